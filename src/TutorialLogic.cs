@@ -9,7 +9,6 @@ using System.Linq;
 using UniRx;
 using UnityEngine;
 using UnityEngine.SceneManagement;
-using ModestTree;
 
 /// <summary>
 /// Runs the tutorial; the current step index lives in the profile and indexes _nodeCanvas.nodes.

@@ -1,0 +1,52 @@
+// Stand-in for UIWidgets' ObservableList (UIWidgets): a list that tells its views when it changes.
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+
+namespace UIWidgets
+{
+    public class ObservableList<T> : Collection<T>
+    {
+        public event Action OnChange;
+
+        public ObservableList()
+        {
+        }
+
+        public ObservableList(IEnumerable<T> items) : base(new List<T>(items))
+        {
+        }
+
+        protected override void InsertItem(int index, T item)
+        {
+            base.InsertItem(index, item);
+            OnChange?.Invoke();
+        }
+
+        protected override void RemoveItem(int index)
+        {
+            base.RemoveItem(index);
+            OnChange?.Invoke();
+        }
+
+        protected override void SetItem(int index, T item)
+        {
+            base.SetItem(index, item);
+            OnChange?.Invoke();
+        }
+
+        protected override void ClearItems()
+        {
+            base.ClearItems();
+            OnChange?.Invoke();
+        }
+    }
+
+    public static class ObservableListExtensions
+    {
+        public static ObservableList<T> ToObservableList<T>(this IEnumerable<T> source)
+        {
+            return new ObservableList<T>(source);
+        }
+    }
+}
