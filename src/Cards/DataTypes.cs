@@ -179,6 +179,7 @@ namespace Cards
         Flesh,
         Steel,
         Wood,
+        None
     }
     
     public enum UnitRangedAttackSoundType
@@ -258,7 +259,7 @@ namespace Cards.Model
     public enum CardRarity { Common, Rare, Epic, Legendary, NotACard }
     public enum Race { Order, Chaos, Nature, Other }
     public enum LotType { Card, Crystal, Gold, SpecialCard }
-    public enum StartBonusType { SingleUse, PentagrammRune, Unit }
+    public enum StartBonusType { SingleUse, PentagrammRune, Unit, AbilityHero }
     public enum SpellTargetingType
     {
         None,
@@ -286,6 +287,8 @@ namespace Cards.Model
         PiercingDamage,
         SplashDamage,
         Undead,
+        Blind,
+        ReduceByAttack,
         /// <summary>
         /// Fixed values 20 and 21 keep these ids stable against values stored elsewhere.
         /// </summary>
@@ -383,7 +386,7 @@ namespace Cards.Model
         AllInFrontOfMainTarget = 10
     }
 
-    public enum CardType { Unit, Spell }
+    public enum CardType { Unit, Spell, Null }
     /// <summary>
     /// The upgrade panel animates only Attack, Hp and the three ability types.
     /// </summary>

@@ -440,11 +440,11 @@ namespace Cards.Model
 
       // memo trigger in case of fatigue
       UnitAbility fatigueTrigger = new UnitAbility("FatigueResult", UnitAbilityType.Trigger,
-          numericValue: FATIGUE_DAMAGE,
+          abilityId: (int) UnitAbilityType.Trigger, numericValue: FATIGUE_DAMAGE,
           effect: new AbilityEffect("", AbilityEffectType.Damage, 0, FATIGUE_DAMAGE, 0,
             target: new Targeting(MainTarget.AbilitySource, TargetingType.MainTargetOnly, TargetPositionFilter.All,
             TargetTypeFilter.None, 0, TargetTypeFilter.None, 0),
-            effectTag: "Fatigue"),
+            tag: "Fatigue"),
         triggering: new Triggering(TriggerType.StartOfTurn, new Targeting(MainTarget.TriggerSource, TargetingType.MainTargetOnly, TargetPositionFilter.All,
             TargetTypeFilter.None, 0, TargetTypeFilter.None, 0)));
 
@@ -682,10 +682,10 @@ namespace Cards.Model
     public static void SummonStartBonus(GameModel model, BattleLogging log, bool summonForPlayer1, StartBonusType bonusType,
         FieldPosition position, int league, int startBonusId = -1)
     {
-      // Unit bonuses summon a creature, hero ability bonuses add an ability, and any other type is
-      // an hp bonus.
+      // Unit bonuses summon a creature, hero ability bonuses add an ability, and the rune bonuses
+      // summon a pentagram or a single-use boost rune.
       AbilityEffectType effectType = (bonusType == StartBonusType.Unit) ? AbilityEffectType.SummonCreature :
-          (bonusType == StartBonusType.AbilityHero) ? AbilityEffectType.AddAbility : AbilityEffectType.HpBonus;
+          (bonusType == StartBonusType.AbilityHero) ? AbilityEffectType.AddAbility : (bonusType == StartBonusType.PentagrammRune) ? AbilityEffectType.SummonPentagrammRune : AbilityEffectType.SummonRune;
       // Units need a free cell suited to their combat type. Other bonuses need a cell with no rune
       // and no unit.
       TargetTypeFilter filterType = (bonusType == StartBonusType.Unit) ? TargetTypeFilter.SuitsForCombatType : TargetTypeFilter.HasNoRunesAndUnits;
@@ -874,7 +874,7 @@ namespace Cards.Model
             // here because of checks in SpecialAbilityApply methods for attacker position
             current0Pos.column++;
 
-            if (unit.combatType == UnitCombatType.Ranged && unit.soundsData.rangedAttackSound != RangedHitSoundType.Silence)
+            if (unit.combatType == UnitCombatType.Ranged && unit.soundsData.rangedAttackSound != UnitRangedAttackSoundType.None)
             {
               log.AddLog(new BattleLogEvent(BattleEventType.UnitRangedAttackSound, (int) unit.soundsData.rangedAttackSound,
                   model.player1Turn, FieldPosition.NullObject, FieldPosition.NullObject));
@@ -893,7 +893,7 @@ namespace Cards.Model
             }
             else
             {
-              UnitHitSoundType hitSound = (heroToAttack.race == UnitRace.Human) ? UnitHitSoundType.BoyHit : UnitHitSoundType.None; // we ignore gender for heroes
+              UnitHitSoundType hitSound = (heroToAttack.race == Race.Order) ? UnitHitSoundType.Flesh : UnitHitSoundType.None; // we ignore gender for heroes
               log.AddLog(new BattleLogEvent(BattleEventType.UnitAttacksSound, (int) unit.soundsData.attackSound, model.player1Turn,
                   FieldPosition.NullObject, FieldPosition.NullObject, (int) hitSound, 0, null, unit.soundsData.attackSoundSpecial));
             }
@@ -948,7 +948,7 @@ namespace Cards.Model
 
           if (log != null)
           {
-            if (unit.combatType == UnitCombatType.Ranged && unit.soundsData.rangedAttackSound != RangedHitSoundType.Silence)
+            if (unit.combatType == UnitCombatType.Ranged && unit.soundsData.rangedAttackSound != UnitRangedAttackSoundType.None)
             {
               log.AddLog(new BattleLogEvent(BattleEventType.UnitRangedAttackSound, (int) unit.soundsData.rangedAttackSound,
                   model.player1Turn, FieldPosition.NullObject, FieldPosition.NullObject));
@@ -1038,7 +1038,7 @@ namespace Cards.Model
         if (divineShield != null)
         {
           damage = 0;
-          Hero.RemoveAbility(model.player1Hero, UnitAbilityType.DivineShield);
+          Hero.RemoveAbility(model.player1Hero, (int) UnitAbilityType.DivineShield);
           if (log != null)
           {
             log.AddLog(new BattleLogEvent(BattleEventType.HeroLoosesAbility, (int) UnitAbilityType.DivineShield, player1HeroDamaged,
@@ -1081,7 +1081,7 @@ namespace Cards.Model
         if (divineShield != null)
         {
           damage = 0;
-          Hero.RemoveAbility(model.player2Hero, UnitAbilityType.DivineShield);
+          Hero.RemoveAbility(model.player2Hero, (int) UnitAbilityType.DivineShield);
           if (log != null)
           {
             log.AddLog(new BattleLogEvent(BattleEventType.HeroLoosesAbility, (int) UnitAbilityType.DivineShield, player1HeroDamaged,
@@ -1203,7 +1203,7 @@ namespace Cards.Model
 
       if (log != null)
       {
-        log.AddLog(new BattleLogEvent(rune.type == RuneType.DisposableBoost ? BattleEventType.SummonBoostRune : BattleEventType.SummonPentagramm,
+        log.AddLog(new BattleLogEvent(rune.type == RuneType.DisposableBoost ? BattleEventType.SpawnRune : BattleEventType.SpawnPermanentRune,
             (int) rune.abilityType, player1Summons, runePos, FieldPosition.NullObject, rune.runeNumericValue, 0, eventSequence));
       }
     }
@@ -1225,7 +1225,7 @@ namespace Cards.Model
 
       // attack related runes do not affect buildings
       bool isInvalid = ((newAbilityForCardOnTop.abilityType == UnitAbilityType.AdditionalStrike ||
-      newAbilityForCardOnTop.abilityType == UnitAbilityType.Attack ||
+      newAbilityForCardOnTop.abilityType == UnitAbilityType.AttackBonus ||
       newAbilityForCardOnTop.abilityType == UnitAbilityType.PiercingDamage ||
       newAbilityForCardOnTop.abilityType == UnitAbilityType.PoisonAttack ||
       newAbilityForCardOnTop.abilityType == UnitAbilityType.SplashDamage ||
@@ -1365,7 +1365,7 @@ namespace Cards.Model
           // The poison value becomes the damage the target takes at each start of its side's turn,
           // through ApplySpecialSingleUnitAbility.
           UnitInfo.AddAbility(attackedUnit, new UnitAbility(UnitAbilityType.Poisoned.ToString(), UnitAbilityType.Poisoned,
-              numericValue: ability.numericValue));
+              abilityId: (int) UnitAbilityType.Poisoned, numericValue: ability.numericValue));
 
           if (log != null)
           {
@@ -1509,7 +1509,7 @@ namespace Cards.Model
       if (divineShield != null)
       {
         damage = 0;
-        UnitInfo.RemoveAbility(unitDamaged, UnitAbilityType.DivineShield);
+        UnitInfo.RemoveAbility(unitDamaged, (int) UnitAbilityType.DivineShield);
         if (log != null)
         {
           log.AddLog(new BattleLogEvent(BattleEventType.UnitLoosesAbility, (int) UnitAbilityType.DivineShield,
@@ -1775,7 +1775,7 @@ namespace Cards.Model
           {
             // it is not allowed to add attack related ability to buildings
             bool isTriggerAbility = (abilityToAdd.abilityType == UnitAbilityType.AdditionalStrike ||
-            abilityToAdd.abilityType == UnitAbilityType.Attack ||
+            abilityToAdd.abilityType == UnitAbilityType.AttackBonus ||
             abilityToAdd.abilityType == UnitAbilityType.PiercingDamage ||
             abilityToAdd.abilityType == UnitAbilityType.PoisonAttack ||
             abilityToAdd.abilityType == UnitAbilityType.SplashDamage ||
@@ -2112,7 +2112,7 @@ namespace Cards.Model
     {
       // wrong inputs, simple target
       if (targeting.targetType == TargetingType.AllyWarlord || targeting.targetType == TargetingType.EnemyWarlord ||
-          targeting.targetType == TargetingType.None || targeting.targetType == TargetingType.AllUnits
+          targeting.targetType == TargetingType.MainTargetOnly || targeting.targetType == TargetingType.AllUnits
           || targeting.targetType == TargetingType.Any)
       {
         return;
@@ -2386,7 +2386,7 @@ namespace Cards.Model
             int unitMaxHp = UnitInfo.GetMaxHp(unitToFilter);
             return unitToFilter.currentHp < unitMaxHp;
           case TargetTypeFilter.IsRace:
-            if (unitToFilter.race != (UnitRace) typeFilterData)
+            if (unitToFilter.race != (Race) typeFilterData)
             {
               return false;
             }

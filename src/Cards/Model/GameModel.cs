@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Cards.Battle;
-using Cards.Battle.BotLogic;
 
 namespace Cards.Model
 {
@@ -300,14 +298,14 @@ namespace Cards.Model
 				{
 					if (player1)
 					{
-						if (model.player1Runes[i * FIELD_WIDTH + j] != null && model.player1Runes[i * FIELD_WIDTH + j].type == RuneType.Disposable)
+						if (model.player1Runes[i * FIELD_WIDTH + j] != null && model.player1Runes[i * FIELD_WIDTH + j].type == RuneType.DisposableBoost)
 						{
 							count += 1;
 						}
 					}
 					else
 					{
-						if (model.player2Runes[i * FIELD_WIDTH + j] != null && model.player2Runes[i * FIELD_WIDTH + j].type == RuneType.Disposable)
+						if (model.player2Runes[i * FIELD_WIDTH + j] != null && model.player2Runes[i * FIELD_WIDTH + j].type == RuneType.DisposableBoost)
 						{
 							count += 1;
 						}

@@ -109,11 +109,11 @@ namespace Cards.Model
                                 newEffect.effectCondition.operand2Targets = null;
                             }
 
-                            if (newEffect.effectCondition.conditionType == EffectConditionType.Empty)
+                            if (newEffect.effectCondition.conditionType == EffectConditionType.None)
                                 newEffect.effectCondition = null;
                         }
 
-                        if(newEffect.effectType == AbilityEffectType.Empty)
+                        if(newEffect.effectType == AbilityEffectType.None)
                             newEffect = null;
                     }
                     // Null entries are kept, so effect positions stay aligned with the Ability1 to

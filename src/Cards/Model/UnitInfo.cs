@@ -117,7 +117,7 @@ namespace Cards.Model
 					{
 						if (nextAbility.effect.effectValueMultiplicationTargeting != null)
 						{
-							if (nextAbility.effect.effectValueMultiplicationTargeting.mainTarget == Targeting.MainTarget.NothingTarget)
+							if (nextAbility.effect.effectValueMultiplicationTargeting.mainTarget == MainTarget.None)
 								nextAbility.effect.effectValueMultiplicationTargeting = null;
 						}
                         
@@ -130,11 +130,11 @@ namespace Cards.Model
 								nextAbility.effect.effectCondition.operand1Targets = null;
 								nextAbility.effect.effectCondition.operand2Targets = null;
 							}
-							if (nextAbility.effect.effectCondition.conditionType == EffectConditionType.NoCondition)
+							if (nextAbility.effect.effectCondition.conditionType == EffectConditionType.None)
 								nextAbility.effect.effectCondition = null;
 						}
                         
-						if (nextAbility.effect.effectType == AbilityEffectType.NoEffect)
+						if (nextAbility.effect.effectType == AbilityEffectType.None)
 							nextAbility.effect = null;
 					}
 				
@@ -282,7 +282,7 @@ namespace Cards.Model
 			}
 			else if (ability.abilityRemainingTurns > 0 || oldAbility == null)
 			{
-				if (ability.abilityType == UnitAbilityType.Attack && (unit.baseAttack + ability.numericValue) < 0)
+				if (ability.abilityType == UnitAbilityType.AttackBonus && (unit.baseAttack + ability.numericValue) < 0)
 				{
 					ability.numericValue = -unit.baseAttack;
 					valueAlteration = ability.numericValue;
@@ -299,7 +299,7 @@ namespace Cards.Model
 				{
 					RemoveAbility(unit, ability.abilityId);
 				}
-				else if (oldAbility.abilityType == UnitAbilityType.Attack && (unit.baseAttack + oldAbility.numericValue) < 0)
+				else if (oldAbility.abilityType == UnitAbilityType.AttackBonus && (unit.baseAttack + oldAbility.numericValue) < 0)
 				{
 					oldAbility.numericValue = -unit.baseAttack;
 				}
@@ -422,7 +422,7 @@ namespace Cards.Model
 					{
 						if (nextAbility.effect.effectValueMultiplicationTargeting != null)
 						{
-							if (nextAbility.effect.effectValueMultiplicationTargeting.mainTarget == Targeting.MainTarget.NothingTarget)
+							if (nextAbility.effect.effectValueMultiplicationTargeting.mainTarget == MainTarget.None)
 								nextAbility.effect.effectValueMultiplicationTargeting = null;
 						}
                         
@@ -433,17 +433,17 @@ namespace Cards.Model
 								nextAbility.effect.effectCondition.operand1Targets = null;
 								nextAbility.effect.effectCondition.operand2Targets = null;
 							}
-							if (nextAbility.effect.effectCondition.conditionType == EffectConditionType.NoCondition)
+							if (nextAbility.effect.effectCondition.conditionType == EffectConditionType.None)
 								nextAbility.effect.effectCondition = null;
 						}
                         
-						if (nextAbility.effect.effectType == AbilityEffectType.NoEffect)
+						if (nextAbility.effect.effectType == AbilityEffectType.None)
 							nextAbility.effect = null;
 					}
                     
 					// The balance value is written to both the ability and its remaining effect,
 					// so upgrades below keep the two in step.
-					if(nextAbility.effect != null && nextAbility.effect.effectType != AbilityEffectType.NoEffect)
+					if(nextAbility.effect != null && nextAbility.effect.effectType != AbilityEffectType.None)
 					{
 						nextAbility.effect.effectNumericValue = balanceData.abilities[i].Value;
 					}
