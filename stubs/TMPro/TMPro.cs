@@ -1,5 +1,6 @@
 // Stand-in for TextMesh Pro (TMPro): text components as plain holders of their text, colour, alignment and
 // size. Nothing is laid out, so the rendered size stays zero.
+using UnityEngine;
 using UnityEngine.UI;
 
 namespace TMPro
@@ -26,9 +27,13 @@ namespace TMPro
 
         public bool enableAutoSizing { get; set; }
 
+        public bool overrideColorTags { get; set; }
+
         public float renderedWidth => 0f;
 
         public float renderedHeight => 0f;
+
+        public Vector2 GetPreferredValues() => Vector2.zero;
 
         public void ForceMeshUpdate(bool ignoreActiveState = false, bool forceTextReparsing = false)
         {
