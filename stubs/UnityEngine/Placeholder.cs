@@ -1,2 +1,0 @@
-// Stand-in for Unity's engine (UnityEngine): filled in by the engine stand-in.
-namespace UnityEngine { }
