@@ -85,6 +85,8 @@ namespace Lean.Localization
 
         public void UpdateLocalization()
         {
+            // A destroyed component that missed its OnDisable is left alone.
+            if (this == null) return;
             UpdateTranslation(LeanLocalization.GetTranslation(PhraseName));
         }
 
