@@ -69,6 +69,7 @@ namespace Cards.Networking
             ApiVersion = null;
             _activeRequest = null;
             _requestOnHold = null;
+            _requestToRepeat = null;
             // Restarting at zero means the next request goes out as #0.
             requestSeq = 0;
             _isBlocked = false;
@@ -153,7 +154,7 @@ namespace Cards.Networking
                             requestSeq = serverSeq + 1;
                             GameRequest hold = _requestOnHold;
                             _requestOnHold = null;
-                            SendGameRequest(hold);
+                            PerformGameRequest(hold);
                         }
                         else
                         {
@@ -196,7 +197,7 @@ namespace Cards.Networking
             PerformGameRequest(currentGameRequest);
         }
 
-        private void SendGameRequest(GameRequest gameRequest)
+        internal void SendGameRequest(GameRequest gameRequest)
         {
             _requestsQueue.Enqueue(gameRequest);
             ProcessRequestQueue();
@@ -386,6 +387,8 @@ namespace Cards.Networking
 
                         return;
                     }
+
+                    gameRequest.callback(new GameRequestResponse(response, resp.StatusCode));
                 }
 
                 if (resp != null)
@@ -407,7 +410,7 @@ namespace Cards.Networking
 
             // The balance version is compared only while no game is active, so a mismatch never
             // asks for a restart mid-game.
-            if (!GameController.Instance.GameActive && int.TryParse(resp.GetFirstHeaderValue("X-Balance-Version"), out resourcesVersion))
+            if ((GameController.Instance == null || !GameController.Instance.GameActive) && int.TryParse(resp.GetFirstHeaderValue("X-Balance-Version"), out resourcesVersion))
             {
                 ResourcesVersionServer = resourcesVersion;
                 restartNeeded = !(ResourcesVersionServer == ResourcesVersionClient);
@@ -429,7 +432,7 @@ namespace Cards.Networking
                 if (Semver.SemVersion.TryParse(resp.GetFirstHeaderValue("X-API-Version"), out apiVersionServer)
                     && apiVersionServer != ApiVersion)
                 {
-                    restartNeeded = apiVersionServer.Major != ApiVersion.Major || apiVersionServer.Minor != ApiVersion.Minor;
+                    restartNeeded |= apiVersionServer.Major != ApiVersion.Major || apiVersionServer.Minor != ApiVersion.Minor;
                 }
             }
 
