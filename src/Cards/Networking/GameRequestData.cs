@@ -1,5 +1,4 @@
 using System;
-using Cards.Network;
 using System.Collections.Generic;
 using MadNetworking.Networking;
 using UnityEngine;
