@@ -15,7 +15,7 @@ namespace Cards.UI
 
         private Action _callbackClose;
 
-        public UniRx.IObservable<GameRequestResponse> ShowWithCallback(string text, UniRx.IObservable<GameRequestResponse> reconnectObs, Action callbackClose)
+        public IObservable<GameRequestResponse> ShowWithCallback(string text, IObservable<GameRequestResponse> reconnectObs, Action callbackClose)
         {
             gameObject.SetActive(true);
             _messageText.text = text;

@@ -532,7 +532,7 @@ namespace Cards.Visualization
         /// this function is called and event is processed, changing the cards in hand 
         /// and their animations. 
         /// </summary>
-        public UniRx.IObservable<UniRx.Unit> ProcessBattleEvent(BattleLogEvent logEvent)
+        public IObservable<UniRx.Unit> ProcessBattleEvent(BattleLogEvent logEvent)
         {
             // When the opponent's hand is not shown, its events finish at once with no change.
             if (!_visualizeOpponentHand && !logEvent.controlledByPlayer1)
