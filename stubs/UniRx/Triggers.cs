@@ -102,6 +102,50 @@ namespace UniRx.Triggers
         }
     }
 
+    /// <summary>Tells of an animator's state changes. The engine stand-in's animator plays its states instantly (there
+    /// are no clips), so the state a caller waits on ends on the frame after it starts waiting.</summary>
+    public class ObservableStateMachineTrigger : StateMachineBehaviour
+    {
+        public class OnStateInfo
+        {
+            public Animator Animator { get; private set; }
+            public AnimatorStateInfo StateInfo { get; private set; }
+            public int LayerIndex { get; private set; }
+
+            public OnStateInfo(Animator animator, AnimatorStateInfo stateInfo, int layerIndex)
+            {
+                Animator = animator;
+                StateInfo = stateInfo;
+                LayerIndex = layerIndex;
+            }
+        }
+
+        Subject<OnStateInfo> _onStateEnter;
+        Subject<OnStateInfo> _onStateExit;
+
+        public override void OnStateEnter(Animator animator, AnimatorStateInfo stateInfo, int layerIndex)
+        {
+            if (_onStateEnter != null) _onStateEnter.OnNext(new OnStateInfo(animator, stateInfo, layerIndex));
+        }
+
+        public override void OnStateExit(Animator animator, AnimatorStateInfo stateInfo, int layerIndex)
+        {
+            if (_onStateExit != null) _onStateExit.OnNext(new OnStateInfo(animator, stateInfo, layerIndex));
+        }
+
+        public IObservable<OnStateInfo> OnStateEnterAsObservable()
+        {
+            return _onStateEnter ?? (_onStateEnter = new Subject<OnStateInfo>());
+        }
+
+        public IObservable<OnStateInfo> OnStateExitAsObservable()
+        {
+            var exits = _onStateExit ?? (_onStateExit = new Subject<OnStateInfo>());
+            var instantEnd = Observable.NextFrame().Select(_ => new OnStateInfo(m_Animator, m_Animator != null ? m_Animator.GetCurrentAnimatorStateInfo(0) : default(AnimatorStateInfo), 0));
+            return Observable.Merge(exits, instantEnd);
+        }
+    }
+
     public static class ObservableTriggerExtensions
     {
         static T GetOrAddComponent<T>(GameObject gameObject) where T : Component

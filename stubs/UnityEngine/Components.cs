@@ -180,6 +180,24 @@ namespace UnityEngine
         public void Update(float deltaTime) { }
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) => new AnimatorStateInfo { m_Hash = m_State, m_Time = 1f };
         public bool IsInTransition(int layerIndex) => false;
+        // The controller's behaviours, one of each type asked for, made when first asked for.
+        readonly List<StateMachineBehaviour> m_Behaviours = new List<StateMachineBehaviour>();
+        public T GetBehaviour<T>() where T : StateMachineBehaviour
+        {
+            foreach (var b in m_Behaviours) if (b is T t) return t;
+            var created = ScriptableObject.CreateInstance<T>();
+            created.m_Animator = this;
+            m_Behaviours.Add(created);
+            return created;
+        }
+    }
+
+    public abstract class StateMachineBehaviour : ScriptableObject
+    {
+        internal Animator m_Animator;
+        public virtual void OnStateEnter(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
+        public virtual void OnStateUpdate(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
+        public virtual void OnStateExit(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
     }
 
     public enum WrapMode { Once = 1, Loop = 2, PingPong = 4, Default = 0, ClampForever = 8, Clamp = 1 }
