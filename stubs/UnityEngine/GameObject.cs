@@ -24,9 +24,10 @@ namespace UnityEngine
             this.name = name;
             m_IsAsset = s_CreatingAsset;
             m_SceneName = SceneManager.s_ActiveName;
+            var prev = Component.s_PendingOwner;
             Component.s_PendingOwner = this;
             m_Transform = new RectTransform();
-            Component.s_PendingOwner = null;
+            Component.s_PendingOwner = prev;
             m_Components.Add(m_Transform);
             if (!m_IsAsset) s_All.Add(this);
         }

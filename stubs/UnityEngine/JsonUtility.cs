@@ -61,7 +61,7 @@ namespace UnityEngine
         protected override System.Collections.Generic.List<MemberInfo> GetSerializableMembers(Type objectType)
         {
             if (objectType.IsPrimitive || objectType == typeof(string) || objectType.IsEnum) return base.GetSerializableMembers(objectType);
-            return SerialRules.SerializedFields(objectType).Where(f => !Unserializable(f.FieldType)).Reverse().Cast<MemberInfo>().ToList();
+            return SerialRules.SerializedFields(objectType).Where(f => !Unserializable(f.FieldType)).Cast<MemberInfo>().ToList();
         }
 
         protected override JsonProperty CreateProperty(MemberInfo member, MemberSerialization memberSerialization)

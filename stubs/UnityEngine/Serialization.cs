@@ -27,11 +27,21 @@ namespace UnityEngine
             return f.IsPublic || f.IsDefined(typeof(SerializeField), true);
         }
 
-        internal static IEnumerable<FieldInfo> SerializedFields(Type type)
+        static readonly Dictionary<Type, FieldInfo[]> s_Fields = new Dictionary<Type, FieldInfo[]>();
+
+        /// <summary>The serialized fields of a type, base class first, each in declaration order.</summary>
+        internal static FieldInfo[] SerializedFields(Type type)
         {
-            for (var t = type; t != null && !IsEngineBase(t); t = t.BaseType)
-                foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                    if (IsSerializedField(f)) yield return f;
+            lock (s_Fields)
+            {
+                if (s_Fields.TryGetValue(type, out var cached)) return cached;
+                var chain = new List<Type>();
+                for (var t = type; t != null && !IsEngineBase(t); t = t.BaseType) chain.Insert(0, t);
+                var fields = chain.SelectMany(t => t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
+                    .Where(IsSerializedField).OrderBy(f => f.MetadataToken)).ToArray();
+                s_Fields[type] = fields;
+                return fields;
+            }
         }
 
         internal static bool IsListType(Type t) => t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>);
