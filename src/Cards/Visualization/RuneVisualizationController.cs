@@ -44,7 +44,7 @@ namespace Cards.Visualization
         /// Completes immediately without an animator; otherwise fires the trigger, waits 5 frames
         /// so the state change takes hold, then completes on the first state exit.
         /// </summary>
-        public IObservable<Unit> StartSpecialAnimationObservable(RuneAnimationState runeAnimation)
+        public System.IObservable<Unit> StartSpecialAnimationObservable(RuneAnimationState runeAnimation)
         {
             if (_animator == null)
             {
