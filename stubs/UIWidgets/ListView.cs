@@ -3,10 +3,11 @@
 // the component when there is none) and has the subclass set each item's data.
 using System.Collections.Generic;
 using UnityEngine;
+using UnityEngine.EventSystems;
 
 namespace UIWidgets
 {
-    public class ListViewItem : MonoBehaviour
+    public class ListViewItem : UIBehaviour
     {
         /// <summary>The position of the item's data in the view's DataSource.</summary>
         public int Index = -1;
