@@ -58,14 +58,15 @@ namespace GameServer
 
         public void SetLastSeq(int seq) => _state["lastSeq"] = seq;
 
-        /// <summary>The known id with its secret opens a new session; an empty or unknown id makes a new account (with no profile yet).</summary>
+        /// <summary>The known id with its secret opens a new session; an empty id makes a new account (with no profile yet); any other id is refused.</summary>
         public (int, string) GetAccount(string id, string secret)
         {
             var account = Account;
-            if (account != null && !string.IsNullOrEmpty(id) && id == (string)account["gClientId"])
+            if (!string.IsNullOrEmpty(id))
             {
-                if (secret != (string)account["gClientSecret"])
-                    return (401, GameServerHost.Error(401, "Wrong client secret"));
+                // GlobalController starts over with a fresh account on this answer.
+                if (account == null || id != (string)account["gClientId"] || secret != (string)account["gClientSecret"])
+                    return (400, GameServerHost.Error(400, "Invalid gClientId and/or gClientSecret"));
             }
             else
             {
@@ -77,7 +78,6 @@ namespace GameServer
             }
             account["unicorn"] = NewId();
             _state["lastSeq"] = -1;
-            Save();
             return (200, account.ToString(Formatting.None));
         }
 
@@ -91,7 +91,11 @@ namespace GameServer
                 return Ok(Profile);
             }
             if (Profile == null)
+            {
+                // GlobalController asks for a new account and creates the profile on this answer.
+                if (action == "profile.getProfile") return (400, GameServerHost.Error(400, "You do not have a profile"));
                 CreateProfile();
+            }
 
             switch (action)
             {
@@ -127,7 +131,7 @@ namespace GameServer
                 case "profileAct.setNewName": return SetNewName(a.Str("name"));
                 case "profileAct.disableBeginnerOffer": PD["beginnerOfferBought"] = true; return Ok(new JObject { ["beginnerOfferBought"] = true });
                 case "profileAct.disableRateTheGameFrame":
-                    bool fully = a.Bool("fully");
+                    bool fully = a.Bool("rated") || a.Bool("fully");
                     if (fully) PD["dontShowRateTheGameFrame"] = true;
                     else PD["rateTheGameFrameHiddenTs"] = Now();
                     return Ok(new JObject { ["fully"] = fully, ["now"] = Now() });
@@ -157,7 +161,7 @@ namespace GameServer
                 case "surrender":
                 case "profileAct.autoWinTest":
                     if (Battle0 == null) return Ok(new JObject { ["error"] = "No PVE battling" });
-                    bool win = action == "profileAct.autoWinTest" || a.Bool("win");
+                    bool win = action == "profileAct.autoWinTest" || a.Bool("autoWin");
                     RecordBattle(win);
                     return Ok(new JObject { ["result"] = win ? "Autowin accepted" : "Autodefeat accepted" });
             }

@@ -160,11 +160,17 @@ namespace GameServer
             }
 
             string unicorn = req.Headers["X-Unicorn"] ?? string.Empty;
+            string seq = req.Headers["X-Req-Seq"];
+            bool hasSeq = int.TryParse(seq, out int seqNumber);
             switch (action)
             {
                 case "accounts.getAccount":
-                    return _rules.GetAccount((string)args["gclientid"], (string)args["gclientsecret"]);
+                    var account = _rules.GetAccount((string)args["gclientid"], (string)args["gclientsecret"]);
+                    if (account.Item1 == 200 && hasSeq) _rules.SetLastSeq(seqNumber);
+                    _rules.Save();
+                    return account;
                 case "utils.getServerTime":
+                    if (hasSeq && _rules.IsSession(unicorn)) _rules.SetLastSeq(seqNumber);
                     return (200, GameRules.Now().ToString("0"));
                 case "utils.ping":
                     return (200, new JObject { ["xrs"] = _rules.LastSeq(unicorn) }.ToString(Newtonsoft.Json.Formatting.None));
@@ -174,20 +180,20 @@ namespace GameServer
                 case "utils.purchaseValidation":
                     return (200, new JObject { ["isValid"] = false }.ToString(Newtonsoft.Json.Formatting.None));
                 case "profileAct.getBalance":
+                    if (hasSeq && _rules.IsSession(unicorn)) _rules.SetLastSeq(seqNumber);
                     return Served(_rules.Balance.Text);
             }
 
             if (!_rules.IsSession(unicorn))
                 return (401, Error(401, "Unknown session"));
 
-            string seq = req.Headers["X-Req-Seq"];
             if (_hmacKey != null)
             {
                 string signed = req.RawUrl + (req.HttpMethod == "POST" ? reqBody : string.Empty) + seq + unicorn + _hmacKey;
                 if (!string.Equals(req.Headers["X-Request-Sign"], Sha256Hex(signed), StringComparison.OrdinalIgnoreCase))
                     return (401, Error(401, "Wrong request sign"));
             }
-            if (int.TryParse(seq, out int seqNumber))
+            if (hasSeq)
                 _rules.SetLastSeq(seqNumber);
 
             var result = _rules.Act(action, new Args(body, args));
@@ -208,7 +214,7 @@ namespace GameServer
 
         public static string Error(int code, string message)
         {
-            return new JObject { ["code"] = code, ["error"] = message }.ToString(Newtonsoft.Json.Formatting.None);
+            return new JObject { ["code"] = code, ["message"] = message }.ToString(Newtonsoft.Json.Formatting.None);
         }
 
         public static string Sha256Hex(string text)
