@@ -79,15 +79,21 @@ public class GooglePlayGamesManager : MonoBehaviour
             PlayGamesPlatform.Activate();
 
             // Any request made before sign-in finished is carried out here, once authentication
-            // reports back.
+            // reports back; when nobody signs in, a pending read is reported as failed and a
+            // pending write is dropped.
             Social.localUser.Authenticate((bool success, string reason) =>
                 {
                     _authDone = success;
 
-                    if (_loading || _saving || _checking)
+                    if (success && (_loading || _saving || _checking))
                     {
                         OpenSavedData();
                     }
+                    else if (!success && (_loading || _checking))
+                    {
+                        SavedGameOpened(SavedGameRequestStatus.AuthenticationError, null);
+                    }
+                    _saving &= success;
                 });
         }
     }

@@ -1,0 +1,88 @@
+// The host: does what Unity's player does for this game — sets the server setting, loads the first scene, runs frames,
+// prints the log — and stops after the work its command line names.
+using System;
+using System.Collections.Generic;
+using Cards;
+using Cards.UI;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+namespace Player
+{
+    public static class Program
+    {
+        /// <summary>
+        /// What `--until NAME` waits for.
+        /// </summary>
+        public static readonly Dictionary<string, Func<bool>> Targets = new Dictionary<string, Func<bool>>
+        {
+            { "loading", () => GlobalController.Instance != null && GlobalController.Instance.loadingFinished },
+            { "menu", MenuFilled },
+        };
+
+        public static int Main(string[] args)
+        {
+            string until = "menu";
+            int frames = 30 * 120;
+            for (int i = 0; i < args.Length; i++)
+            {
+                switch (args[i])
+                {
+                    case "--until": until = args[++i]; break;
+                    case "--frames": frames = int.Parse(args[++i]); break;
+                    case "--new-account": PlayerPrefs.DeleteAll(); PlayerPrefs.Save(); break;
+                    default:
+                        Console.WriteLine("usage: Player [--until " + string.Join("|", Targets.Keys) + "] [--frames N] [--new-account]");
+                        return 2;
+                }
+            }
+            if (!Targets.ContainsKey(until))
+            {
+                Console.WriteLine("Player: unknown --until " + until);
+                return 2;
+            }
+
+            EngineLoop.Pace = 1;
+            Start();
+            bool done = EngineLoop.RunUntil(Targets[until], frames);
+            if (done && until == "menu")
+            {
+                PrintMenu();
+            }
+            Console.WriteLine(done ? "Player: reached '" + until + "' at frame " + Time.frameCount : "Player: '" + until + "' not reached in " + frames + " frames");
+            return done ? 0 : 1;
+        }
+
+        /// <summary>
+        /// The code's own server setting, the scene list, then the first scene in the build.
+        /// </summary>
+        public static void Start()
+        {
+            GeneralGonfig.CurrentServer = Servers.Local;
+            GeneralGonfig.UseHttp = true;
+            SceneManager.SceneBuilder = Scenes.Build;
+            SceneManager.LoadScene("Main");
+        }
+
+        /// <summary>
+        /// GlobalController sets loadingFinished just before it fills the menu; the frame after, the menu shows the profile.
+        /// </summary>
+        private static bool MenuFilled()
+        {
+            var filler = UnityEngine.Object.FindObjectOfType<MainMenuCanvasFiller>();
+            return Targets["loading"]() && filler != null && !string.IsNullOrEmpty(MenuText(filler, "_name"));
+        }
+
+        private static string MenuText(MainMenuCanvasFiller filler, string field)
+        {
+            return ((TMPro.TMP_Text)SceneObjects.Get(filler, field)).text;
+        }
+
+        private static void PrintMenu()
+        {
+            var filler = UnityEngine.Object.FindObjectOfType<MainMenuCanvasFiller>();
+            Console.WriteLine("Player: main menu: name '" + MenuText(filler, "_name") + "', " + MenuText(filler, "_level") +
+                              ", gold " + MenuText(filler, "_gold") + ", crystals " + MenuText(filler, "_crystals"));
+        }
+    }
+}
