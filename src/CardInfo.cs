@@ -1,6 +1,5 @@
 using Cards.Model;
 using Cards.Networking;
-using Cards.Scenes.Battle;
 using UnityEngine;
 
 public class CardInfo : MonoBehaviour

@@ -11,7 +11,6 @@ using UnityEngine.UI;
 using Cards.Metagame.Chests;
 using UniRx;
 using UniRx.Triggers;
-using WebSocketSharp;
 
 /// <summary>
 /// Shows the current tutorial hint by its data type: a finger dragging a card onto the field,

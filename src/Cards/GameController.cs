@@ -13,7 +13,6 @@ using Cards.Metagame;
 using Cards.Visualization;
 using Cards.UI;
 using TMPro;
-using Cards.Metagame.General.WindowsManager;
 
 namespace Cards {
 

@@ -1,6 +1,5 @@
 using System;
 using Cards.Metagame;
-using Cards.Network;
 using Cards.Networking;
 using Cards.UI;
 using MadNetworking.Networking;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Cards.Metagame;
-using Cards.Network;
 using Cards.UI;
 using MadNetworking.Networking;
 using SimpleJson;

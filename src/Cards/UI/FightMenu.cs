@@ -5,7 +5,6 @@ using UnityEngine.UI;
 using UnityEngine.Events;
 using Cards.Metagame;
 using Cards.Model;
-using Cards.Battle;
 
 namespace Cards.UI
 {

@@ -1,5 +1,4 @@
 using System;
-using Cards.Battle;
 using Cards.Metagame;
 using Cards.Metagame.Chests;
 using Cards.Model;

@@ -1,6 +1,4 @@
 using Cards.Model;
-using Network.Kernel;
-using Cards.Extensions;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using TMPro;

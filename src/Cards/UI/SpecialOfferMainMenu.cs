@@ -1,6 +1,5 @@
 using Cards.Metagame;
 using Cards.Model;
-using Notifications;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -3,13 +3,8 @@ using System.Linq;
 using Cards.Metagame;
 using Cards.Metagame.Chests;
 using Cards.Model;
-using Cards.Extensions;
 using Cards.Networking;
-using Cards.Models.Responses;
-using Network.Kernel;
-using Network.Model;
 using UnityEngine;
-using TestTask;
 using TMPro;
 using UnityEngine.UI;
 

@@ -1,5 +1,4 @@
 using System;
-using Cards.Decoration;
 using Cards.Metagame;
 using Cards.Networking;
 using Cards.UI;

@@ -1,3 +1,4 @@
+using System;
 using DG.Tweening;
 using TMPro;
 using UniRx;

@@ -1,5 +1,4 @@
 using Cards;
-using Cards.Metagame.MiniGame;
 using Cards.Model;
 using UnityEngine;
 using UnityEngine.SceneManagement;

@@ -3,7 +3,6 @@ using Cards;
 using UnityEngine;
 using UnityEngine.UI;
 using Cards.UI;
-using Cards.UI.TutorialDialogPanel;
 using Random = UnityEngine.Random;
 
 

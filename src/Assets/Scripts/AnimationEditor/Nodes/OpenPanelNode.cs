@@ -1,7 +1,6 @@
 using UnityEngine;
 using Cards;
 using Cards.UI;
-using Cards.UI.TutorialDialogPanel;
 
 
 namespace Assets.Scripts.AnimationEditor.Nodes
