@@ -248,7 +248,7 @@ public class SpritesConfig : ScriptableObject
     /// Falls back to the first chest entry when no type and rarity pair matches, so _chests must
     /// hold at least one entry.
     /// </summary>
-    public Sprite GetChest(ChestType chestType, Cards.Model.CardRarity rarity, bool opened)
+    public Sprite GetChest(ChestType chestType, Cards.Model.CardRarity rarity, bool opened = false)
     {
         for (int i = 0; i < _chests.Length; i++)
         {

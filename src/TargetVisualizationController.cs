@@ -8,7 +8,7 @@ using UnityEngine.EventSystems;
 public class TargetVisualizationController : MonoBehaviour, IPointerClickHandler
 {
     public bool firstPlayerSide = false;
-    public FieldPosition position = 0;
+    public FieldPosition position = new FieldPosition(0, 0);
     public int internalObjectId = 0;
     public int internalObjectLevel = 1;
     public bool occupied = false;

@@ -146,7 +146,7 @@ public class TutorialHintPanel : BaseWindow
 
                     WaitOpenPanel(sData.windowsIndex);
                 }
-                else if (sData.column == -1 && sData.row == -1 && sData.name.IsNullOrEmpty())
+                else if (sData.column == -1 && sData.row == -1 && string.IsNullOrEmpty(sData.name))
                 {
                     WindowsManager.Instance.ShowWindow<NicknamePanel>();
                     Hide();
@@ -249,7 +249,7 @@ public class TutorialHintPanel : BaseWindow
             Hide();
         }, e =>
         {
-            DebugLogger.Log("Something wrong with Tutorial dialog panel", LogMessageType.Error);
+            DebugLogger.LogError("Something wrong with Tutorial dialog panel");
         }));
     }
 

@@ -22,7 +22,7 @@ namespace Cards
 		/// Overwrites every field except battleErrorMessage, so leaving the optional arguments out
 		/// resets tutorial, campaign and chapter to false and 0.
 		/// </summary>
-		public static void ChooseConfig(bool ladderFightNew, string specialBattleNew, bool hotSeatModeNew, bool campaignBattleNew, bool tutroialBattleNew = false, int campaignIdNew = 0, int chapterIdNew = 0)
+		public static void ChooseConfig(bool ladderFightNew, string specialBattleNew = "", bool hotSeatModeNew = false, bool campaignBattleNew = false, bool tutroialBattleNew = false, int campaignIdNew = 0, int chapterIdNew = 0)
 		{
 			ladderFight = ladderFightNew;
 			specialBattle = specialBattleNew;

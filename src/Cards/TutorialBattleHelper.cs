@@ -34,7 +34,7 @@ namespace Cards
 
                         if (unit != null)
                         {
-                            CardCollection.AddCard(cards, new Card(unit.unitName, unit.id, unit.race, unit.rarity, 1));
+                            CardCollection.AddCard(cards, new Card(unit.unitName, unit.id, unit.race, unit.rarity, 1, 0, CardType.Unit));
                         }
                         else
                         {
@@ -60,7 +60,7 @@ namespace Cards
                     UnitInfo unit = BasicBalanceData.GetUnitById(BalanceInfo.basicBalanceData, opponentForTutorial.cards[i]);
                     if (unit != null)
                     {                        
-                        CardCollection.AddCard(cards, new Card(unit.unitName, unit.id, unit.race, unit.rarity, 1));
+                        CardCollection.AddCard(cards, new Card(unit.unitName, unit.id, unit.race, unit.rarity, 1, 0, CardType.Unit));
                     }
                     else
                     {

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 
 using UnityEngine;
 using UnityEngine.Purchasing;
+using Cards.Metagame.Chests;
 using UnityEngine.Events;
 using Cards.UI;
 using Fabric.Answers;

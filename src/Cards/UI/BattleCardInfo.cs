@@ -76,7 +76,7 @@ namespace Cards.UI
         /// Builds a fresh copy of the basic balance entry at the given level, so editing it never
         /// touches the shared balance data.
         /// </summary>
-        public void ShowInstantly(CardType cardType, int id, int cardLevel)
+        public void ShowInstantly(CardType cardType, int id, int cardLevel = 1)
         {
             WindowsManager.Instance.HideWindow<TutorialHintPanel>();
 
@@ -210,7 +210,7 @@ namespace Cards.UI
             _unitImage.enabled = true;
             _spellImage.enabled = false;
 
-            _skillSlotControllers.ForEach(slot => slot.gameObject.SetActive(false));
+            System.Array.ForEach(_skillSlotControllers, slot => slot.gameObject.SetActive(false));
 
             _skillsText.text = LeanLocalization.GetTranslationText("Skills:") ?? "Skills:";
             _skillsText.gameObject.SetActive(info.abilities.Count > 0);
@@ -245,7 +245,7 @@ namespace Cards.UI
             _unitImage.enabled = false;
             _spellImage.enabled = true;
 
-            _skillSlotControllers.ForEach(slot => slot.gameObject.SetActive(false));
+            System.Array.ForEach(_skillSlotControllers, slot => slot.gameObject.SetActive(false));
 
             _skillsText.text = LeanLocalization.GetTranslationText("Effects:") ?? "Effects:";
             _skillsText.gameObject.SetActive(info.effects.Count > 0);

@@ -153,7 +153,7 @@ namespace Cards.UI
 
         public void OnClick()
         {
-            Cards.UI.WindowsManager.Instance.HideWindow<TutorialHintPanel>();
+            WindowsManager.Instance.HideWindow<TutorialHintPanel>();
             
             var specialList = FindObjectOfType<SpecialOffersInitializer>();
 

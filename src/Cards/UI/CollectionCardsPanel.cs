@@ -822,7 +822,7 @@ namespace Cards.UI
                 bool freeSlotExist = false;
                 for (i = 0; i < _unitSlots.Length; i++)
                 {
-                    if (!_unitSlots[i].IsActive())
+                    if (!_unitSlots[i].gameObject.activeSelf)
                     {
                         freeSlotExist = true;
                         break;
@@ -861,7 +861,7 @@ namespace Cards.UI
                 bool freeSlotExist = false;
                 for (i = 0; i < _spellSlots.Length; i++)
                 {
-                    if (!_spellSlots[i].IsActive())
+                    if (!_spellSlots[i].gameObject.activeSelf)
                     {
                         freeSlotExist = true;
                         break;

@@ -22,7 +22,7 @@ namespace Cards.UI
         /// <summary>
         /// defaultActive is not read here; the first ChangeTab always toggles tab 11 on.
         /// </summary>
-        public void Initialization(ITabChanged window, int defaultActive)
+        public void Initialization(ITabChanged window, int defaultActive = 0)
         {
             _window = window;
 

@@ -176,7 +176,7 @@ namespace Cards.UI
             _priceText.text = price.ToString();
 
             // Disable all skill slots
-            _skillSlotControllers.ForEach(slot =>
+            System.Array.ForEach(_skillSlotControllers, slot =>
             {
                 slot.gameObject.SetActive(false);
             });

@@ -1553,7 +1553,7 @@ namespace Cards.Visualization
                 unit.RemoveAttackImage(ability);
             }
 
-            if (ability == UnitAbilityType.Attack)
+            if (ability == UnitAbilityType.AttackBonus)
             {
                 unit.AddAttack(factor);
                 // A named effect in stringValue overrides the default sword or broken-sword

@@ -142,7 +142,7 @@ namespace Cards.Visualization
             cardObject.cardVisualizationData.cardType = unitCard ? CardType.Unit : CardType.Spell;
             // The last event value means spell targeting for spell cards and combat type for unit
             // cards; the unused field gets a fixed default.
-            cardObject.cardVisualizationData.targetingType = unitCard ? SpellTargetingType.NoTarget : (SpellTargetingType) targeting;
+            cardObject.cardVisualizationData.targetingType = unitCard ? SpellTargetingType.None : (SpellTargetingType) targeting;
             cardObject.cardVisualizationData.combatType = unitCard ? (UnitCombatType) targeting : UnitCombatType.Challenger;
             //Add it to the hand
             cardsToUse.Add(cardObject);
@@ -316,7 +316,7 @@ namespace Cards.Visualization
             _tempSpell.transform.position = new Vector3(inputPosition.x, inputPosition.y, -4.2f);
             // Targeted spells highlight possible targets; spells with no target show a large
             // circle.
-            if (_chosenCard.cardVisualizationData.targetingType != SpellTargetingType.NoTarget)
+            if (_chosenCard.cardVisualizationData.targetingType != SpellTargetingType.None)
             {
                 BattleVisualizer.Instance.ShowTargetSpells(player1Spell, _chosenCard.cardVisualizationData.targetingType);
                 BattleVisualizer.Instance.MakeRunesTransparent();
