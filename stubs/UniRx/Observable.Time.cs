@@ -63,6 +63,12 @@ namespace UniRx
             return Rx.Sample(source, interval, FrameScheduler.Instance);
         }
 
+        /// <summary>Passes each notification on at the next frame of the engine loop (its main thread).</summary>
+        public static IObservable<T> ObserveOnMainThread<T>(this IObservable<T> source)
+        {
+            return Rx.ObserveOn(source, FrameScheduler.Instance);
+        }
+
         // ---- frames ----
 
         /// <summary>Emits the count (0, 1, ...) on every frame after this one.</summary>
