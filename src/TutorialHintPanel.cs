@@ -11,7 +11,6 @@ using UnityEngine.UI;
 using Cards.Metagame.Chests;
 using UniRx;
 using UniRx.Triggers;
-using WebSocketSharp;
 
 /// <summary>
 /// Shows the current tutorial hint by its data type: a finger dragging a card onto the field,
@@ -147,7 +146,7 @@ public class TutorialHintPanel : BaseWindow
 
                     WaitOpenPanel(sData.windowsIndex);
                 }
-                else if (sData.column == -1 && sData.row == -1 && sData.name.IsNullOrEmpty())
+                else if (sData.column == -1 && sData.row == -1 && string.IsNullOrEmpty(sData.name))
                 {
                     WindowsManager.Instance.ShowWindow<NicknamePanel>();
                     Hide();
@@ -250,7 +249,7 @@ public class TutorialHintPanel : BaseWindow
             Hide();
         }, e =>
         {
-            DebugLogger.Log("Something wrong with Tutorial dialog panel", LogMessageType.Error);
+            DebugLogger.LogError("Something wrong with Tutorial dialog panel");
         }));
     }
 
