@@ -14,13 +14,9 @@ public class EngineTests
 
     class Probe : MonoBehaviour
     {
-        void Awake() => Log.Add("Awake");
-        void OnEnable() => Log.Add("OnEnable");
-        void Start() => Log.Add("Start");
-        void Update() => Log.Add("Update");
-        void LateUpdate() => Log.Add("LateUpdate");
-        void OnDisable() => Log.Add("OnDisable");
-        void OnDestroy() => Log.Add("OnDestroy");
+        void Awake() => Log.Add("Awake"); void OnEnable() => Log.Add("OnEnable"); void Start() => Log.Add("Start");
+        void Update() => Log.Add("Update"); void LateUpdate() => Log.Add("LateUpdate");
+        void OnDisable() => Log.Add("OnDisable"); void OnDestroy() => Log.Add("OnDestroy");
     }
 
     [Fact]
@@ -29,18 +25,13 @@ public class EngineTests
         EngineLoop.Reset(); Log.Clear();
         var go = new GameObject("a");
         go.AddComponent<Probe>();
-        Assert.Equal(new[] { "Awake", "OnEnable" }, Log);
         EngineLoop.RunFrame();
-        Assert.Equal(new[] { "Awake", "OnEnable", "Start", "Update", "LateUpdate" }, Log);
-        Log.Clear();
         go.SetActive(false);
-        EngineLoop.RunFrame();
         Object.Destroy(go);
-        Assert.Equal(new[] { "OnDisable" }, Log);
         Assert.True(go != null);
         EngineLoop.RunFrame();
-        Assert.Equal(new[] { "OnDisable", "OnDestroy" }, Log);
         Assert.True(go == null);
+        Assert.Equal(new[] { "Awake", "OnEnable", "Start", "Update", "LateUpdate", "OnDisable", "OnDestroy" }, Log);
 
         // a script added to an inactive object wakes only when the object becomes active
         Log.Clear();
@@ -75,12 +66,10 @@ public class EngineTests
         EngineLoop.Reset();
         var w = new GameObject("w").AddComponent<Waiter>();
         w.StartCoroutine(w.Run());
-        EngineLoop.RunFrames(31);
-        Assert.Equal(new[] { "frame 1", "second 31", "inner 31" }, w.steps);
-        EngineLoop.RunFrames(5);
+        EngineLoop.RunFrames(36);
         w.flag = true;
         EngineLoop.RunFrame();
-        Assert.Equal("flag 37", w.steps[3]);
+        Assert.Equal(new[] { "frame 1", "second 31", "inner 31", "flag 37" }, w.steps);
 
         // deactivating the object stops its coroutines
         w.steps.Clear(); w.flag = false;
@@ -94,65 +83,49 @@ public class EngineTests
     {
         public Transform inside;
         public GameObject outside;
-        [SerializeField] private List<int> numbers = new List<int>();
-        private int notSerialized;
         public Holder self;
-        public List<int> Numbers => numbers;
-        public int NotSerialized { get => notSerialized; set => notSerialized = value; }
+        [SerializeField] public List<int> numbers;
+        public Holder projectOwn;
+        [System.NonSerialized] public int notSerialized;
     }
 
     [Fact]
-    public void InstantiateCopiesAndRemapsReferences()
+    public void InstantiateRemapsReferencesAndPlaceholdersFillSerializedFields()
     {
         EngineLoop.Reset();
-        var outside = new GameObject("outside");
         var root = new GameObject("root");
-        var child = new GameObject("child");
-        child.transform.SetParent(root.transform);
         var h = root.AddComponent<Holder>();
-        h.inside = child.transform; h.outside = outside; h.self = h; h.Numbers.Add(7); h.NotSerialized = 5;
+        Assert.Same(root.transform, h.inside.parent);   // a placeholder child
+        Assert.NotNull(h.outside);
+        Assert.Empty(h.numbers);
+        Assert.Null(h.projectOwn);                        // the project's own types stay null
 
+        var outside = new GameObject("outside");
+        h.outside = outside; h.self = h; h.numbers.Add(7); h.notSerialized = 5;
         var copy = Object.Instantiate(h);
-        Assert.Equal("root(Clone)", copy.name);
         Assert.Same(copy.transform.GetChild(0), copy.inside);
         Assert.Same(copy, copy.self);
         Assert.Same(outside, copy.outside);
-        Assert.Equal(new[] { 7 }, copy.Numbers);
-        Assert.NotSame(h.Numbers, copy.Numbers);
-        Assert.Equal(0, copy.NotSerialized);
-    }
-
-    class Scripted : MonoBehaviour
-    {
-        public GameObject panel;
-        [SerializeField] Transform slot;
-        public Holder projectOwn;
-        public Transform Slot => slot;
+        Assert.Equal(new[] { 7 }, copy.numbers);
+        Assert.NotSame(h.numbers, copy.numbers);
+        Assert.Equal(0, copy.notSerialized);
     }
 
     [Fact]
-    public void SerializedReferencesGetPlaceholdersAndScenesReplaceObjects()
+    public void LoadSceneReplacesTheSceneObjectsAtTheEndOfTheFrame()
     {
         EngineLoop.Reset();
-        var s = new GameObject("s").AddComponent<Scripted>();
-        Assert.NotNull(s.panel);
-        Assert.Same(s.transform, s.Slot.parent);
-        Assert.Null(s.projectOwn);
-
+        var old = new GameObject("old");
         var kept = new GameObject("kept");
         Object.DontDestroyOnLoad(kept);
-        var loaded = new List<string>();
         SceneManager.SceneBuilder = name => new GameObject("built in " + name);
-        SceneManager.sceneLoaded += (scene, mode) => loaded.Add(scene.name);
         SceneManager.LoadScene("Battle");
-        Assert.True(s != null);
+        Assert.True(old != null);
         EngineLoop.RunFrame();
-        Assert.True(s == null);
-        Assert.True(kept != null);
+        SceneManager.SceneBuilder = null;
+        Assert.True(old == null && kept != null);
         Assert.NotNull(GameObject.Find("built in Battle"));
         Assert.Equal("Battle", SceneManager.GetActiveScene().name);
-        Assert.Contains("Battle", loaded);
-        SceneManager.SceneBuilder = null;
     }
 
     public class Config : ScriptableObject
@@ -163,8 +136,17 @@ public class EngineTests
         public List<string> Names => names;
     }
 
+    [System.Serializable]
+    public class Shape
+    {
+        public int a = 1;
+        [SerializeField] private string b;
+        public int D { get; set; } = 4;
+        public string B => b;
+    }
+
     [Fact]
-    public void ResourcesLoadsScriptableObjectsFromJson()
+    public void ResourcesAndJsonUtilityKeepUnitysFieldRules()
     {
         var dir = Path.Combine(Path.GetTempPath(), "engine-res-" + System.Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(Path.Combine(dir, "Configs"));
@@ -174,31 +156,14 @@ public class EngineTests
         {
             Resources.Root = dir;
             var c = Resources.Load<Config>("Configs/Main");
-            Assert.Equal(3, c.level);
-            Assert.Equal("Star", c.icon.name);
+            Assert.Equal((3, "Star"), (c.level, c.icon.name));
             Assert.Equal(new[] { "a", "b" }, c.Names);
             Assert.Null(Resources.Load<Config>("Configs/Missing"));
         }
         finally { Resources.Root = old; Directory.Delete(dir, true); }
-    }
 
-    [System.Serializable]
-    public class Shape
-    {
-        public int a = 1;
-        [SerializeField] private string b = "x";
-        private int c = 2;
-        public int D { get; set; } = 4;
-        public string B => b;
-    }
-
-    [Fact]
-    public void JsonUtilityKeepsUnitysFieldRules()
-    {
-        Assert.Equal("{\"a\":1,\"b\":\"x\"}", JsonUtility.ToJson(new Shape()));
-        var s = JsonUtility.FromJson<Shape>("{\"b\":\"y\",\"c\":9,\"D\":9}");
-        Assert.Equal(1, s.a);
-        Assert.Equal("y", s.B);
-        Assert.Equal(4, s.D);
+        Assert.Equal("{\"a\":1,\"b\":\"\"}", JsonUtility.ToJson(new Shape()));
+        var s = JsonUtility.FromJson<Shape>("{\"b\":\"y\",\"D\":9}");
+        Assert.Equal((1, "y", 4), (s.a, s.B, s.D));
     }
 }

@@ -70,7 +70,25 @@ namespace UnityEngine
             p.Readable = p.Writable = true;
             p.PropertyName = member.Name;
             p.Ignored = false;
+            if (member is FieldInfo f) p.ValueProvider = new UnityValueProvider(p.ValueProvider, f.FieldType);
             return p;
+        }
+
+        // Unity writes a null string as "", a null array/list as [].
+        sealed class UnityValueProvider : IValueProvider
+        {
+            readonly IValueProvider m_Inner; readonly Type m_Type;
+            public UnityValueProvider(IValueProvider inner, Type type) { m_Inner = inner; m_Type = type; }
+            public void SetValue(object target, object value) => m_Inner.SetValue(target, value);
+            public object GetValue(object target)
+            {
+                var v = m_Inner.GetValue(target);
+                if (v != null) return v;
+                if (m_Type == typeof(string)) return "";
+                if (m_Type.IsArray) return Array.CreateInstance(m_Type.GetElementType(), 0);
+                if (SerialRules.IsListType(m_Type)) return Activator.CreateInstance(m_Type);
+                return null;
+            }
         }
 
         protected override JsonObjectContract CreateObjectContract(Type objectType)
