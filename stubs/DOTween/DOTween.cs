@@ -50,9 +50,18 @@ namespace DG.Tweening
             float deltaTime = Time.deltaTime;
             foreach (var tween in _active.ToArray())
             {
-                if (tween.killed || tween.Advance(deltaTime))
+                try
                 {
-                    _active.Remove(tween);
+                    if (tween.killed || tween.Advance(deltaTime))
+                    {
+                        _active.Remove(tween);
+                    }
+                }
+                catch (Exception e)
+                {
+                    // As DOTween's safe mode: a tween whose setter or callback throws is logged and killed.
+                    Debug.LogException(e);
+                    tween.Kill();
                 }
             }
         }

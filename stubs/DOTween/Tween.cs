@@ -34,16 +34,9 @@ namespace DG.Tweening
         private float _elapsed;
         private int _completedLoops;
 
-        public bool IsActive() => !killed;
-
-        public void Kill(bool complete = false)
+        /// <summary>Stops the tween where it is, without its OnComplete.</summary>
+        public void Kill()
         {
-            if (killed) return;
-            if (complete)
-            {
-                Goto(duration, _elapsed);
-                onComplete?.Invoke();
-            }
             killed = true;
             DOTween.Remove(this);
         }
