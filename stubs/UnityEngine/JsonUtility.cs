@@ -104,7 +104,7 @@ namespace UnityEngine
         {
             var token = JToken.Load(reader);
             if (token.Type == JTokenType.String) return Resources.Load((string)token, objectType);
-            if (token.Type == JTokenType.Object && typeof(ScriptableObject).IsAssignableFrom(objectType) && !objectType.IsAbstract && token["instanceID"] == null)
+            if (token.Type == JTokenType.Object && typeof(ScriptableObject).IsAssignableFrom(objectType) && (!objectType.IsAbstract || token["$type"] != null) && token["instanceID"] == null)
                 return Resources.LoadScriptable(objectType, token, objectType.Name);
             return null;
         }

@@ -87,7 +87,7 @@ namespace UnityEngine
                 if (type == typeof(GameObject)) return go;
                 return go.GetComponent(type);
             }
-            if (typeof(ScriptableObject).IsAssignableFrom(type) && !SerialRules.IsStubType(type))
+            if (typeof(ScriptableObject).IsAssignableFrom(type) && (!SerialRules.IsStubType(type) || type == typeof(ScriptableObject)))
             {
                 var f = FindFile(path, ".json", ".asset");
                 if (f == null) return null;
@@ -97,8 +97,11 @@ namespace UnityEngine
             return null;
         }
 
+        /// <summary>A "$type" key (full or short class name) picks the subclass of the requested type, as Unity's asset records its script.</summary>
         internal static ScriptableObject LoadScriptable(Type type, JToken json, string name)
         {
+            var sub = json is JObject o && o["$type"] is JValue v ? FindType((string)v) : null;
+            if (sub != null && type.IsAssignableFrom(sub)) type = sub;
             var so = ScriptableObject.CreateBlank(type);
             so.name = name;
             using (var reader = json.CreateReader()) UnitySerializer.Instance.Populate(reader, so);
