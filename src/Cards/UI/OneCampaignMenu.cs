@@ -76,7 +76,7 @@ namespace Cards.UI
                 passedImage.fillAmount = (float) progress / (float) campaign.chapters.Length;
                 passedNumber.text = progress + "/" + campaign.chapters.Length;
                 // The chest shows its opened variant once progress reaches the chapter count.
-                _prizeChestImage.sprite = SpritesConfig.Instance.GetChest(Chests.ChestType.Battle,
+                _prizeChestImage.sprite = SpritesConfig.Instance.GetChest(Metagame.Chests.ChestType.Battle,
                     Model.CardRarity.Epic, progress >= campaign.chapters.Length);
 
                 openCampaignButton.name = "OpenCampaignButton" + campaign.campaignId.ToString();
