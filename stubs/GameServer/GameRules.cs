@@ -623,7 +623,7 @@ namespace GameServer
 
         /// <summary>
         /// Starts a battle: the player's current hero against the profile's next hero (the stand-in has no
-        /// matchmaking nor campaign opponents). A battle still open counts as lost.
+        /// matchmaking), or in a campaign battle against the chapter's opponent. A battle still open counts as lost.
         /// </summary>
         (int, string) GetTestOpponent(Args a)
         {
@@ -643,7 +643,67 @@ namespace GameServer
                 ["opponentId"] = a.Int("opponentId"), ["ladderFight"] = a.Bool("ladderFight"), ["campaignBattle"] = a.Bool("campaignBattle"),
                 ["campaignId"] = a.Int("campaignId"), ["chapterId"] = a.Int("chapterId"), ["commands"] = 0, ["lastModel"] = null,
             };
-            return Ok(new JObject { ["randomSeed"] = _random.Next(0, 1000), ["player1Hero"] = Ready(Heroes[current]), ["player2Hero"] = Ready(Heroes[(current + 1) % n]) });
+            var opponent = a.Bool("campaignBattle") ? CampaignOpponent(a.Int("campaignId"), a.Int("chapterId"), CurrentHero) : null;
+            return Ok(new JObject { ["randomSeed"] = _random.Next(0, 1000), ["player1Hero"] = Ready(Heroes[current]), ["player2Hero"] = opponent ?? Ready(Heroes[(current + 1) % n]) });
+        }
+
+        /// <summary>
+        /// The chapter's opponent of Configs/CampaignsData.json (beside the balance), built as CampaignController.GetOpponentForCampaign
+        /// builds it: level round(autolevelSpeed * the player's hero level), 5 hp a level; every card at the deck's weighted
+        /// average level (a spell counts twice) plus the truncated speed; the chapter's abilities with their values. Null when
+        /// the file names no such chapter.
+        /// </summary>
+        JObject CampaignOpponent(int campaignId, int chapterId, JObject playerHero)
+        {
+            string dir = Path.GetDirectoryName(Path.GetFullPath(Balance.Path ?? "."));
+            string file = Path.Combine(dir, "CampaignsData.json");
+            if (!File.Exists(file)) return null;
+            var chapter = JObject.Parse(File.ReadAllText(file))["campaigns"]?.ElementAtOrDefault(campaignId)?["chapters"]?.ElementAtOrDefault(chapterId);
+            var opponent = chapter?["opponent"];
+            if (opponent == null) return null;
+
+            float speed = (float)chapter["autolevelSpeed"];
+            int heroLevelBonus = (int)Math.Round((double)(speed * (int)playerHero["level"]));
+            var deck = (JObject)playerHero["deck"];
+            var units = ((JArray)deck["UnitCards"]).Select(c => (int)c["level"]).ToList();
+            var spells = ((JArray)deck["SpellCards"]).Select(c => (int)c["level"]).ToList();
+            int weight = units.Count + 2 * spells.Count;
+            int cardLevel = (weight == 0 ? 0 : (units.Sum() + 2 * spells.Sum()) / weight) + (int)speed;
+
+            var infos = Balance.Cards();
+            var cards = new List<JObject>();
+            foreach (int id in opponent["cards"].Select(c => (int)c))
+            {
+                var info = infos.FirstOrDefault(c => c.Id == id);
+                if (info != null) cards.Add(NewCard(info.Name, info.Id, info.Race, info.Rarity, info.Type, cardLevel, 0));
+            }
+            var hero = NewHero((string)opponent["name"], (int)opponent["id"], (int)opponent["hp"] + heroLevelBonus * 5, 3, Collection(cards));
+            hero["isUnit"] = opponent["isUnit"];
+            hero["level"] = heroLevelBonus;
+            foreach (var data in opponent["heroAbilitiesData"] ?? new JArray())
+            {
+                var ability = Ability(dir, (int)data["abilityId"]);
+                if (ability == null) continue;
+                ability["numericValue"] = data["abilityValue"];
+                if (ability["effect"] is JObject effect) effect["effectNumericValue"] = data["abilityValue"];
+                ((JArray)hero["abilities"]).Add(ability);
+            }
+            return hero;
+        }
+
+        /// <summary>The basic ability of that id among the files that Configs/BasicBalanceData.json lists.</summary>
+        static JObject Ability(string configsDir, int abilityId)
+        {
+            string basic = Path.Combine(configsDir, "BasicBalanceData.json");
+            if (!File.Exists(basic)) return null;
+            foreach (var path in JObject.Parse(File.ReadAllText(basic))["basicUnitAbilityInfoScriptables"] ?? new JArray())
+            {
+                string file = Path.Combine(configsDir, "..", (string)path + ".json");
+                if (!File.Exists(file)) continue;
+                var ability = JObject.Parse(File.ReadAllText(file));
+                if ((int?)ability["abilityId"] == abilityId) return ability;
+            }
+            return null;
         }
 
         /// <summary>The stand-in does not replay the commands: it takes the client's model as right, and closes the battle when that model is over.</summary>
