@@ -26,6 +26,22 @@ namespace BestHTTP
             ConnectCallback = ConnectAsync
         }) { Timeout = System.Threading.Timeout.InfiniteTimeSpan };
 
+        static int s_InFlight;
+        static readonly AutoResetEvent s_Replied = new AutoResetEvent(false);
+
+        static HTTPRequest() { UnityEngine.EngineLoop.OnFrame += PaceFrames; }
+
+        /// <summary>
+        /// While requests are in flight and frames run unpaced (EngineLoop.Pace 0), a frame waits up to
+        /// one frame's real time for a reply, so simulated time (and the timeouts counted in it) never
+        /// runs ahead of the network.
+        /// </summary>
+        static void PaceFrames()
+        {
+            if (UnityEngine.EngineLoop.Pace <= 0 && Volatile.Read(ref s_InFlight) > 0)
+                s_Replied.WaitOne(TimeSpan.FromSeconds(UnityEngine.Time.FrameSeconds));
+        }
+
         readonly List<KeyValuePair<string, string>> _headers = new List<KeyValuePair<string, string>>();
         CancellationTokenSource _cancel;
         bool _aborted;
@@ -70,6 +86,7 @@ namespace BestHTTP
             State = HTTPRequestStates.Processing;
             _cancel = new CancellationTokenSource();
             var message = BuildMessage();
+            Interlocked.Increment(ref s_InFlight);
             Task.Run(() => Run(message, _cancel.Token));
             return this;
         }
@@ -119,6 +136,11 @@ namespace BestHTTP
                         : timeout.IsCancellationRequested ? HTTPRequestStates.TimedOut
                         : HTTPRequestStates.Error;
                     Finish(state, null, state == HTTPRequestStates.Error ? e : null);
+                }
+                finally
+                {
+                    Interlocked.Decrement(ref s_InFlight);
+                    s_Replied.Set();
                 }
             }
         }

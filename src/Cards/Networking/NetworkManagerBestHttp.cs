@@ -197,7 +197,7 @@ namespace Cards.Networking
             PerformGameRequest(currentGameRequest);
         }
 
-        internal void SendGameRequest(GameRequest gameRequest)
+        public void SendGameRequest(GameRequest gameRequest)
         {
             _requestsQueue.Enqueue(gameRequest);
             ProcessRequestQueue();
