@@ -147,11 +147,11 @@ public class NetworkTests : IDisposable
         Assert.Equal(new[] { "0", "1", null, "1", "2" }, Received().Select(r => r.seq));
         Assert.Equal(1f, Time.timeScale);
 
-        // The abandoned first try ends as a connection error once the server drops it.
+        // The abandoned first try is ended here, so that its late reply lands in this test.
         int errors = 0;
         NetworkManagerBestHttp.ServerError onError = (data, status, code) => errors++;
         NetworkManagerBestHttp.OnServerError += onError;
-        lock (_held) _held.ForEach(c => c.Response.Abort());
+        lock (_held) _held.ForEach(c => { c.Response.StatusCode = 500; c.Response.Close(); });
         Assert.True(EngineLoop.RunUntil(() => errors == 1, 3000));
         NetworkManagerBestHttp.OnServerError -= onError;
     }
