@@ -63,13 +63,22 @@ namespace UnityEngine
             return null;
         }
 
-        static bool IsArt(Type t) => typeof(Object).IsAssignableFrom(t) && t != typeof(Object) && SerialRules.IsStubType(t)
+        static bool IsArt(Type t) => typeof(Object).IsAssignableFrom(t) && t != typeof(Object) && t != typeof(ScriptableObject) && SerialRules.IsStubType(t)
             && t != typeof(TextAsset) && t != typeof(GameObject) && !typeof(Component).IsAssignableFrom(t) && !t.IsAbstract;
 
         static Object LoadUncached(string path, Type type)
         {
             var stem = Path.GetFileName(path);
-            if (type == typeof(TextAsset) || type == typeof(Object))
+            if (type == typeof(Object))
+            {
+                // untyped: a prefab JSON is the prefab, another file its text; no file is a blank prefab (art is never shipped)
+                var f = FindFile(path);
+                if (f == null) return GameObject.CreateAsset(stem);
+                if (f.EndsWith(".json", StringComparison.OrdinalIgnoreCase) && TryParseObject(f) is JObject j && (j["components"] != null || j["children"] != null))
+                    return BuildPrefab(j, stem);
+                return new TextAsset { name = stem, m_Bytes = File.ReadAllBytes(f) };
+            }
+            if (type == typeof(TextAsset))
             {
                 var f = FindFile(path);
                 return f == null ? null : new TextAsset { name = stem, m_Bytes = File.ReadAllBytes(f) };
@@ -87,14 +96,24 @@ namespace UnityEngine
                 if (type == typeof(GameObject)) return go;
                 return go.GetComponent(type);
             }
-            if (typeof(ScriptableObject).IsAssignableFrom(type) && !SerialRules.IsStubType(type))
+            if (typeof(ScriptableObject).IsAssignableFrom(type) && (!SerialRules.IsStubType(type) || type == typeof(ScriptableObject) || type.IsAbstract))
             {
+                // the asset's own type: the requested one, or the one its "m_Script" (or "$type") names
                 var f = FindFile(path, ".json", ".asset");
-                if (f == null) return null;
-                return LoadScriptable(type, JToken.Parse(File.ReadAllText(f)), stem);
+                if (f == null || !(TryParseObject(f) is JObject j)) return null;
+                var named = FindType((string)(j["m_Script"] ?? j["$type"]));
+                var t = named != null && type.IsAssignableFrom(named) ? named : type;
+                if (t.IsAbstract || t == typeof(ScriptableObject)) return null;
+                return LoadScriptable(t, j, stem);
             }
             if (IsArt(type)) return Placeholders.Blank(type, stem);
             return null;
+        }
+
+        static JToken TryParseObject(string file)
+        {
+            try { return JToken.Parse(File.ReadAllText(file)); }
+            catch (JsonException e) { Debug.LogError($"Resources: {file}: {e.Message}"); return null; }
         }
 
         internal static ScriptableObject LoadScriptable(Type type, JToken json, string name)

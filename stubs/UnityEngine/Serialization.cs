@@ -87,7 +87,8 @@ namespace UnityEngine
             }
             if (typeof(Object).IsAssignableFrom(ft))
             {
-                if (!SerialRules.IsStubType(ft) || ft.IsAbstract || ft.ContainsGenericParameters) return null;
+                if (!SerialRules.IsStubType(ft) || ft.ContainsGenericParameters) return null;
+                if (ft.IsAbstract && (ft = Concrete(ft)) == null) return null;
                 if (ft == typeof(GameObject)) return NewChild(owner, name);
                 if (typeof(Component).IsAssignableFrom(ft))
                 {
@@ -104,6 +105,22 @@ namespace UnityEngine
                 return inst;
             }
             return null;
+        }
+
+        static readonly Dictionary<Type, Type> s_Concrete = new Dictionary<Type, Type>();
+
+        // An abstract engine/library type (Graphic, TMP_Text, ...) gets its nearest concrete subclass from the stand-ins.
+        static Type Concrete(Type abstractType)
+        {
+            lock (s_Concrete)
+            {
+                if (s_Concrete.TryGetValue(abstractType, out var c)) return c;
+                int Depth(Type t) { int d = 0; for (; t != null && t != abstractType; t = t.BaseType) d++; return d; }
+                c = SerialRules.StubsAssembly.GetTypes()
+                    .Where(t => abstractType.IsAssignableFrom(t) && !t.IsAbstract && !t.ContainsGenericParameters && t.GetConstructor(Type.EmptyTypes) != null)
+                    .OrderBy(Depth).ThenBy(t => t.FullName, StringComparer.Ordinal).FirstOrDefault();
+                return s_Concrete[abstractType] = c;
+            }
         }
 
         static GameObject NewChild(Component owner, string name)
