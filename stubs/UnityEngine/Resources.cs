@@ -98,10 +98,10 @@ namespace UnityEngine
             }
             if (typeof(ScriptableObject).IsAssignableFrom(type) && (!SerialRules.IsStubType(type) || type == typeof(ScriptableObject) || type.IsAbstract))
             {
-                // the asset's own type: the requested one, or the one its "m_Script" (or "$type") names
+                // the asset's own type: the requested one, or the subclass its "$type" names
                 var f = FindFile(path, ".json", ".asset");
                 if (f == null || !(TryParseObject(f) is JObject j)) return null;
-                var named = FindType((string)(j["m_Script"] ?? j["$type"]));
+                var named = FindType((string)j["$type"]);
                 var t = named != null && type.IsAssignableFrom(named) ? named : type;
                 if (t.IsAbstract || t == typeof(ScriptableObject)) return null;
                 return LoadScriptable(t, j, stem);
@@ -116,8 +116,11 @@ namespace UnityEngine
             catch (JsonException e) { Debug.LogError($"Resources: {file}: {e.Message}"); return null; }
         }
 
+        /// <summary>A "$type" key (full or short class name) picks the subclass of the requested type, as Unity's asset records its script.</summary>
         internal static ScriptableObject LoadScriptable(Type type, JToken json, string name)
         {
+            var sub = json is JObject o && o["$type"] is JValue v ? FindType((string)v) : null;
+            if (sub != null && type.IsAssignableFrom(sub)) type = sub;
             var so = ScriptableObject.CreateBlank(type);
             so.name = name;
             using (var reader = json.CreateReader()) UnitySerializer.Instance.Populate(reader, so);
