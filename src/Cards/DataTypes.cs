@@ -486,7 +486,8 @@ namespace Cards.Metagame.Chests
         SimplyGold,
         SimplyCrystals,
         Campaign,
-        SpecialOffer
+        SpecialOffer,
+        Casual
     }
 
     enum DonateType{ Gold, Crystal, Iap}

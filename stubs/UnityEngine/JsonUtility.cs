@@ -32,6 +32,27 @@ namespace UnityEngine
         {
             using (var reader = new JsonTextReader(new System.IO.StringReader(json)))
                 UnitySerializer.Instance.Populate(reader, target);
+            NoNulls(target, 0);
+        }
+
+        // Unity's rule: a serialized list, array or serializable class is never null after reading; missing or null reads back empty.
+        static void NoNulls(object target, int depth)
+        {
+            if (target == null || depth > 10) return;
+            if (target is IList list) { foreach (var e in list) if (e != null && SerialRules.IsSerializableClass(e.GetType())) NoNulls(e, depth + 1); return; }
+            foreach (var f in SerialRules.SerializedFields(target.GetType()))
+            {
+                var t = f.FieldType;
+                var v = f.GetValue(target);
+                if (v == null)
+                {
+                    if (t.IsArray) v = Array.CreateInstance(t.GetElementType(), 0);
+                    else if (SerialRules.IsListType(t) || (SerialRules.IsSerializableClass(t) && t != typeof(object))) v = SerialRules.NewInstance(t);
+                    else continue;
+                    f.SetValue(target, v);
+                }
+                if (v is IList || SerialRules.IsSerializableClass(t)) NoNulls(v, depth + 1);
+            }
         }
         public static void FromJsonOverwrite(string json, object objectToOverwrite)
         {

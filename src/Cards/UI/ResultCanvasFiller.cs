@@ -205,7 +205,7 @@ namespace Cards.UI
                 }
             }, exception =>
             {
-                DebugLogger.Log("Something wrong with Tutorial dialog panel", DebugLogger.LogType.Gameplay);
+                DebugLogger.Log("Something wrong with Tutorial dialog panel");
             }).AddTo(_compositeDisposable);
         }
 
