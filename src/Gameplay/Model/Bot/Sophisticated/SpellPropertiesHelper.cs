@@ -159,7 +159,7 @@ namespace Gameplay.Model.Bot.Sophisticated
             {
                 return 0;
             }
-            if (effect.target.targetType == TargetingType.Self)
+            if (effect.target.targetType == TargetingType.MainTargetOnly)
             {
                 return 1;
             }
@@ -258,11 +258,11 @@ namespace Gameplay.Model.Bot.Sophisticated
             {
                 return true;
             }
-            if (effect.target.targetType != TargetingType.Self)
+            if (effect.target.targetType != TargetingType.MainTargetOnly)
             {
                 return false;
             }
-            if (effect.target.positionFilter != TargetPositionFilter.None)
+            if (effect.target.positionFilter != TargetPositionFilter.All)
             {
                 return false;
             }
@@ -299,7 +299,7 @@ namespace Gameplay.Model.Bot.Sophisticated
             {
                 return false;
             }
-            if (effect.target.positionFilter != TargetPositionFilter.None)
+            if (effect.target.positionFilter != TargetPositionFilter.All)
             {
                 return false;
             }
@@ -459,7 +459,7 @@ namespace Gameplay.Model.Bot.Sophisticated
             int scoreForSimpleAbility,
             float additionalScoreForKill,
             int minHp,
-            float averageAttack
+            float averageAttack = 0
         )
         {
             switch (effect.effectType)

@@ -34,7 +34,7 @@ namespace Gameplay.Model.Bot.Sophisticated.Scorers
             {
                 foreach (var position in context.Positions)
                 {
-                    if (GameModel.CanUnitBePlaced(context.Model, card.unitInfo.combatType, position.Position))
+                    if (GameModel.CanUnitBePlaced(context.Model, card.unitInfo.combatType, position.Position, false))
                         return true;
                 }
             }

@@ -28,7 +28,7 @@ namespace Gameplay.Model.Bot.Sophisticated.Scorers
                     {
                         // The check depends only on the combat type, so hand cards of the same
                         // type add equal amounts.
-                        if (GameModel.CanUnitAttack(context.Model, card.unitInfo.combatType, position.Position))
+                        if (GameModel.CanUnitAttack(context.Model, card.unitInfo.combatType, position.Position, false))
                         {
                             num += score;
                         }

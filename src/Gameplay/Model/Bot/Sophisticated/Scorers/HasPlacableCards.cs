@@ -22,7 +22,7 @@ namespace Gameplay.Model.Bot.Sophisticated.Scorers
                 foreach (var position in context.Positions)
                 {
                     // Assumes every entry in UnitsInHandCards has unit info.
-                    if (GameModel.CanUnitBePlaced(context.Model, card.unitInfo.combatType, position.Position))
+                    if (GameModel.CanUnitBePlaced(context.Model, card.unitInfo.combatType, position.Position, false))
                     {
                         num += score;
                     }

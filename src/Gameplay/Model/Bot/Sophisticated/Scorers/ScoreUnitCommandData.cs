@@ -231,7 +231,7 @@ namespace Gameplay.Model.Bot.Sophisticated.Scorers
                 // A self-targeted enter-battlefield seal activates once; other triggers are
                 // assumed to fire the default number of times per unit.
                 if (ability.triggering.triggerType == TriggerType.UnitEnterBattlefield &&
-                    ability.triggering.target.targetType == TargetingType.Self)
+                    ability.triggering.target.targetType == TargetingType.MainTargetOnly)
                     result += scoreForActivation * abilitiesToActivate;
                 else
                 {
