@@ -17,9 +17,9 @@ namespace Assets.Scripts.AnimationEditor.Nodes
         {
             base.ActivateStep();
             // An empty fightName skips ChooseConfig; fightName must not be null, since Equals is
-            // called on it.
+            // called on it. The fight name picks TutorialBotLogic's script for the tutorial battle.
             if (!fightName.Equals(string.Empty))
-                BattleConfig.ChooseConfig(false, fightName);
+                BattleConfig.ChooseConfig(false, fightName, false, false, true);
             // Loads the Battle scene whether or not a config was chosen.
             SceneManager.LoadScene("Battle");
             
