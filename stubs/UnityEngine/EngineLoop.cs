@@ -14,21 +14,12 @@ namespace UnityEngine
         public const float FrameSeconds = 1f / 30f;
         internal static double s_Time, s_Unscaled;
         public static float time => (float)s_Time;
-        public static double timeAsDouble => s_Time;
         public static float unscaledTime => (float)s_Unscaled;
         public static float realtimeSinceStartup => (float)s_Unscaled;
-        public static double realtimeSinceStartupAsDouble => s_Unscaled;
-        public static float timeSinceLevelLoad => (float)(s_Time - SceneManager.s_LoadTime);
         public static float deltaTime { get; internal set; }
         public static float unscaledDeltaTime { get; internal set; }
-        public static float smoothDeltaTime => deltaTime;
-        public static float fixedDeltaTime { get; set; } = 0.02f;
-        public static float fixedTime => time;
-        public static float fixedUnscaledDeltaTime => fixedDeltaTime;
-        public static float maximumDeltaTime { get; set; } = 0.3333333f;
         public static float timeScale { get; set; } = 1f;
         public static int frameCount { get; internal set; }
-        public static bool inFixedTimeStep => false;
     }
 
     public static class EngineLoop
@@ -38,11 +29,8 @@ namespace UnityEngine
         static readonly List<MonoBehaviour> s_PendingStart = new List<MonoBehaviour>();
         static readonly List<Coroutine> s_Coroutines = new List<Coroutine>();
         static readonly List<(Object obj, double at)> s_Destroys = new List<(Object, double)>();
-        static readonly List<InvokeEntry> s_Invokes = new List<InvokeEntry>();
         static readonly Stopwatch s_Clock = Stopwatch.StartNew();
         static double s_LastFrameReal;
-
-        class InvokeEntry { public MonoBehaviour owner; public string name; public double at; public float repeat; }
 
         /// <summary>Raised once per frame after the MonoBehaviour Updates and coroutines.</summary>
         public static event Action OnFrame;
@@ -91,8 +79,7 @@ namespace UnityEngine
             foreach (var b in s_Behaviours.ToArray())
                 if (Object.IsAlive(b) && b.m_Started && b.m_InEnabledState && b.gameObject.activeInHierarchy) Messages.Call(b, "Update");
 
-            // 5. Invoke and coroutines
-            RunInvokes();
+            // 5. coroutines
             foreach (var co in s_Coroutines.ToArray())
                 if (!co.m_Done && IsReady(co, false)) Step(co);
 
@@ -194,28 +181,6 @@ namespace UnityEngine
             Debug.LogError("A coroutine yielded too many nested enumerators in one frame.");
         }
 
-        // ---- Invoke
-        internal static void AddInvoke(MonoBehaviour owner, string name, float time, float repeat)
-            => s_Invokes.Add(new InvokeEntry { owner = owner, name = name, at = Time.s_Time + Math.Max(0f, time), repeat = repeat });
-        internal static void CancelInvoke(MonoBehaviour owner, string name)
-            => s_Invokes.RemoveAll(e => ReferenceEquals(e.owner, owner) && (name == null || e.name == name));
-        internal static bool IsInvoking(MonoBehaviour owner, string name)
-            => s_Invokes.Any(e => ReferenceEquals(e.owner, owner) && (name == null || e.name == name));
-
-        static void RunInvokes()
-        {
-            foreach (var e in s_Invokes.ToArray())
-            {
-                if (!s_Invokes.Contains(e) || e.at > Time.s_Time + 1e-6) continue;
-                if (!Object.IsAlive(e.owner)) { s_Invokes.Remove(e); continue; }
-                if (e.repeat > 0f) e.at += e.repeat; else s_Invokes.Remove(e);
-                if (!e.owner.gameObject.activeInHierarchy && e.repeat > 0f) continue;
-                var m = Messages.Find(e.owner.GetType(), e.name, 0);
-                if (m == null) Debug.LogError($"Trying to Invoke method: {e.owner.GetType().Name}.{e.name} couldn't be called.");
-                else Messages.Invoke(e.owner, m, null);
-            }
-        }
-
         /// <summary>Destroys every object, clears the queues and puts Time back to 0 (for tests).</summary>
         public static void Reset()
         {
@@ -223,7 +188,7 @@ namespace UnityEngine
             foreach (var go in GameObject.s_All.ToArray())
                 if (Object.IsAlive(go) && ReferenceEquals(go.transform.m_Parent, null)) Safe(go.DestroyNow);
             GameObject.s_All.Clear();
-            s_Behaviours.Clear(); s_PendingStart.Clear(); s_Coroutines.Clear(); s_Destroys.Clear(); s_Invokes.Clear();
+            s_Behaviours.Clear(); s_PendingStart.Clear(); s_Coroutines.Clear(); s_Destroys.Clear();
             Time.s_Time = Time.s_Unscaled = 0; Time.frameCount = 0; Time.deltaTime = Time.unscaledDeltaTime = 0f; Time.timeScale = 1f;
             SceneManager.ResetState();
             Resources.ClearCache();

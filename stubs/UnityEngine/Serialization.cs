@@ -191,7 +191,7 @@ namespace UnityEngine
         {
             var dst = GameObject.CreateAsset(src.name);
             dst.m_ActiveSelf = src.m_ActiveSelf;
-            dst.tag = src.tag; dst.layer = src.layer;
+            dst.tag = src.tag;
             map[src] = dst;
             var st = src.transform; var dt = dst.transform;
             map[st] = dt;

@@ -12,11 +12,9 @@ namespace UnityEngine.SceneManagement
         readonly string m_Name;
         internal Scene(string name) { m_Name = name; }
         public string name => m_Name ?? "";
-        public string path => "Assets/Scenes/" + name + ".unity";
         public int buildIndex => SceneManager.BuildIndexOf(name);
         public bool isLoaded => m_Name != null && (m_Name == SceneManager.s_ActiveName || m_Name == "DontDestroyOnLoad");
         public bool IsValid() => m_Name != null;
-        public int rootCount => GetRootGameObjects().Length;
         public GameObject[] GetRootGameObjects()
         {
             var n = name;
@@ -32,7 +30,6 @@ namespace UnityEngine.SceneManagement
     public static class SceneManager
     {
         internal static string s_ActiveName = "";
-        internal static double s_LoadTime;
         static string s_Pending;
         static LoadSceneMode s_PendingMode;
         static AsyncOperation s_PendingOp;
@@ -43,15 +40,9 @@ namespace UnityEngine.SceneManagement
         public static List<string> BuildScenes = new List<string>();
 
         public static event Action<Scene, LoadSceneMode> sceneLoaded;
-        public static event Action<Scene> sceneUnloaded;
-        public static event Action<Scene, Scene> activeSceneChanged;
 
-        public static int sceneCount => 1;
         public static int sceneCountInBuildSettings => BuildScenes.Count;
         public static Scene GetActiveScene() => new Scene(s_ActiveName);
-        public static Scene GetSceneByName(string name) => new Scene(name);
-        public static Scene GetSceneAt(int index) => GetActiveScene();
-        public static bool SetActiveScene(Scene scene) { s_ActiveName = scene.name; return true; }
 
         internal static int BuildIndexOf(string name) => BuildScenes.IndexOf(name);
         static string NameOf(int index) => index >= 0 && index < BuildScenes.Count ? BuildScenes[index] : index.ToString();
@@ -70,12 +61,10 @@ namespace UnityEngine.SceneManagement
             LoadScene(sceneName, mode);
             return s_PendingOp = new AsyncOperation();
         }
-        public static AsyncOperation UnloadSceneAsync(string sceneName) { var op = new AsyncOperation(); op.Complete(); return op; }
 
         /// <summary>Loads a scene at once: destroys the old scene's objects, builds the new one, raises sceneLoaded.</summary>
         public static void LoadNow(string sceneName, LoadSceneMode mode = LoadSceneMode.Single)
         {
-            var old = GetActiveScene();
             if (mode == LoadSceneMode.Single)
             {
                 foreach (var go in GameObject.s_All.ToArray())
@@ -83,12 +72,9 @@ namespace UnityEngine.SceneManagement
                     {
                         try { go.DestroyNow(); } catch (Exception e) { Debug.LogException(e); }
                     }
-                if (old.IsValid() && old.name != "") sceneUnloaded?.Invoke(old);
             }
             s_ActiveName = sceneName;
-            s_LoadTime = Time.s_Time;
             var scene = GetActiveScene();
-            if (mode == LoadSceneMode.Single) activeSceneChanged?.Invoke(old, scene);
             SceneBuilder?.Invoke(sceneName);
             sceneLoaded?.Invoke(scene, mode);
         }
@@ -104,7 +90,7 @@ namespace UnityEngine.SceneManagement
 
         internal static void ResetState()
         {
-            s_Pending = null; s_PendingOp = null; s_ActiveName = ""; s_LoadTime = 0;
+            s_Pending = null; s_PendingOp = null; s_ActiveName = "";
         }
     }
 }
