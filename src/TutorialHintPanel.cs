@@ -11,6 +11,7 @@ using UnityEngine.UI;
 using Cards.Metagame.Chests;
 using UniRx;
 using UniRx.Triggers;
+using WebSocketSharp;
 
 /// <summary>
 /// Shows the current tutorial hint by its data type: a finger dragging a card onto the field,
@@ -146,7 +147,7 @@ public class TutorialHintPanel : BaseWindow
 
                     WaitOpenPanel(sData.windowsIndex);
                 }
-                else if (sData.column == -1 && sData.row == -1 && string.IsNullOrEmpty(sData.name))
+                else if (sData.column == -1 && sData.row == -1 && sData.name.IsNullOrEmpty())
                 {
                     WindowsManager.Instance.ShowWindow<NicknamePanel>();
                     Hide();

@@ -19,7 +19,7 @@ namespace Player
 
             var buildVersions = Root("BuildVersionsConfig");
             var config = buildVersions.AddComponent<BuildVersionsConfig>();
-            config.android = new AndroidConfig { version = "1.0.0", versionCode = 1, hmac = new HmacKeys { Local = "local" } };
+            config.android = new AndroidConfig { version = "1.0.0", versionCode = 1, hmac = new HmacKeys { Local = Program.HmacKey } };
 
             var eventSystem = Root("EventSystem");
             eventSystem.AddComponent<EventSystem>();
@@ -28,24 +28,25 @@ namespace Player
             gpg.AddComponent<GooglePlayGamesManager>();
 
             var windows = Root("WindowsCanvas");
-            var alert = Add<Alert>(windows, "Alert", false);
+            var alert = Texts(Add<Alert>(windows, "Alert", false));
             var windowsManager = windows.AddComponent<WindowsManager>();
 
             var uiRoot = Root("UIManager");
             var uiManager = uiRoot.AddComponent<UIManager>();
-            var simpleChest = Add<SimpleChestController>(uiRoot, "SimpleChest");
+            var simpleChest = Texts(Add<SimpleChestController>(uiRoot, "SimpleChest"));
             Set(uiManager, "_basicBalanceData", basicBalanceData);
             Set(uiManager, "_alert", alert);
             Set(uiManager, "_simpleChestController", simpleChest);
 
             var menu = Root("MainMenuCanvas");
-            var menuFiller = menu.AddComponent<MainMenuCanvasFiller>();
+            var menuFiller = Texts(menu.AddComponent<MainMenuCanvasFiller>());
             var offers = Add<SpecialOffersControllerMainMenu>(menu, "SpecialOffers");
             Set(offers, "_offers", new[] { Add<SpecialOfferMainMenu>(offers.gameObject, "Offer1"), Add<SpecialOfferMainMenu>(offers.gameObject, "Offer2") });
             Set(menuFiller, "_specialOffersController", offers);
 
             var splash = Root("SplashScreen");
-            var splashController = splash.AddComponent<SplashScreenController>();
+            var splashController = Texts(splash.AddComponent<SplashScreenController>());
+            Set(splashController, "splashScreenSprites", new[] { Resources.Load<Sprite>("SplashScreens/Splash1"), Resources.Load<Sprite>("SplashScreens/Splash2") });
             splash.AddComponent<SimpleFader>();
 
             var tutorial = Root("TutorialLogic");

@@ -24,6 +24,7 @@ namespace Player
         {
             string until = "menu";
             int frames = 30 * 120;
+            bool server = true;
             for (int i = 0; i < args.Length; i++)
             {
                 switch (args[i])
@@ -31,8 +32,9 @@ namespace Player
                     case "--until": until = args[++i]; break;
                     case "--frames": frames = int.Parse(args[++i]); break;
                     case "--new-account": PlayerPrefs.DeleteAll(); PlayerPrefs.Save(); break;
+                    case "--no-server": server = false; break;
                     default:
-                        Console.WriteLine("usage: Player [--until " + string.Join("|", Targets.Keys) + "] [--frames N] [--new-account]");
+                        Console.WriteLine("usage: Player [--until " + string.Join("|", Targets.Keys) + "] [--frames N] [--new-account] [--no-server]");
                         return 2;
                 }
             }
@@ -42,9 +44,23 @@ namespace Player
                 return 2;
             }
 
-            EngineLoop.Pace = 1;
+            // The game server's stand-in on 127.0.0.1:8000, in this process (--no-server when it runs on its own).
+            using (var host = server ? GameServer.GameServerHost.Start(8000, "server-profile.json", null, HmacKey) : null)
+            {
+                return Run(until, frames);
+            }
+        }
+
+        /// <summary>
+        /// The request-signing key that BuildVersionsConfig holds for the local server (MainScene) and the server checks.
+        /// </summary>
+        public const string HmacKey = "local";
+
+        private static int Run(string until, int frames)
+        {
             Start();
             bool done = EngineLoop.RunUntil(Targets[until], frames);
+            Console.WriteLine("Player: GlobalController.loadingFinished = " + (GlobalController.Instance != null && GlobalController.Instance.loadingFinished));
             if (done && until == "menu")
             {
                 PrintMenu();
@@ -54,10 +70,12 @@ namespace Player
         }
 
         /// <summary>
-        /// The code's own server setting, the scene list, then the first scene in the build.
+        /// The code's own server setting, the scene list, then the first scene in the build; frames at a device's pace
+        /// (simulated time keeps up with real time, so request timeouts mean what they say).
         /// </summary>
         public static void Start()
         {
+            EngineLoop.Pace = 1;
             GeneralGonfig.CurrentServer = Servers.Local;
             GeneralGonfig.UseHttp = true;
             SceneManager.SceneBuilder = Scenes.Build;

@@ -23,10 +23,10 @@ namespace Gameplay.Model.Bot.Sophisticated
         public GameModel Model;
         public readonly List<PlayerCommand> Commands;
         public readonly IList<FieldPositionWrapper> Positions;
-        public readonly IList<Card> UnitsInHandCards;
-        public readonly IList<Card> SpellsInHand; 
-        public readonly IList<UnitCommandData> UnitCommandDataList; 
-        public readonly IList<SpellCommandData> SpellCommandDataList; 
+        public readonly List<Card> UnitsInHandCards;
+        public readonly List<Card> SpellsInHand; 
+        public readonly List<UnitCommandData> UnitCommandDataList; 
+        public readonly List<SpellCommandData> SpellCommandDataList; 
         public FieldPositionWrapper ChosenPosition;
 
         
