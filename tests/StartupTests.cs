@@ -15,7 +15,7 @@ public class StartupTests
     public void FreshStartCreatesAccountAndProfileUpToLoadingFinished()
     {
         var profilePath = Path.Combine(Path.GetTempPath(), "startup-tests-" + System.Guid.NewGuid().ToString("N") + ".json");
-        using (GameServer.GameServerHost.Start(8000, profilePath, null, Player.Program.HmacKey))
+        using (StartServer(profilePath))
         {
             EngineLoop.Reset();
             PlayerPrefs.DeleteAll();
@@ -29,5 +29,23 @@ public class StartupTests
         EngineLoop.Pace = 0;
         EngineLoop.Reset();
         File.Delete(profilePath);
+    }
+
+    /// <summary>
+    /// The code's Servers.Local is 127.0.0.1:8000; another program on this machine may hold the port for a while.
+    /// </summary>
+    private static GameServer.GameServerHost StartServer(string profilePath)
+    {
+        for (int i = 0; ; i++)
+        {
+            try
+            {
+                return GameServer.GameServerHost.Start(8000, profilePath, null, Player.Program.HmacKey);
+            }
+            catch (System.Net.HttpListenerException) when (i < 120)
+            {
+                System.Threading.Thread.Sleep(500);
+            }
+        }
     }
 }

@@ -23,7 +23,7 @@ namespace Player
         public static int Main(string[] args)
         {
             string until = "menu";
-            int frames = 30 * 120;
+            int frames = 30 * 60;
             bool server = true;
             for (int i = 0; i < args.Length; i++)
             {
@@ -45,9 +45,22 @@ namespace Player
             }
 
             // The game server's stand-in on 127.0.0.1:8000, in this process (--no-server when it runs on its own).
-            using (var host = server ? GameServer.GameServerHost.Start(8000, "server-profile.json", null, HmacKey) : null)
+            using (var host = server ? StartServer() : null)
             {
                 return Run(until, frames);
+            }
+        }
+
+        private static GameServer.GameServerHost StartServer()
+        {
+            try
+            {
+                return GameServer.GameServerHost.Start(8000, "server-profile.json", null, HmacKey);
+            }
+            catch (System.Net.HttpListenerException e)
+            {
+                Console.WriteLine("Player: the server stand-in could not listen on 127.0.0.1:8000 (" + e.Message + "); using whatever listens there");
+                return null;
             }
         }
 
