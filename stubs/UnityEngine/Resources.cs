@@ -13,7 +13,7 @@ namespace UnityEngine
         static string s_Root;
         static readonly Dictionary<(string, Type), Object> s_Cache = new Dictionary<(string, Type), Object>();
 
-        /// <summary>The Resources folder: `Resources` beside the running assembly, else the nearest src/Assets/Resources up from the current directory (settable).</summary>
+        /// <summary>The Resources folder: `Resources` (or `Assets/Resources`) beside the running assembly, else the nearest src/Assets/Resources up from the current directory (settable).</summary>
         public static string Root
         {
             get
@@ -21,6 +21,8 @@ namespace UnityEngine
                 if (s_Root != null) return s_Root;
                 var beside = Path.Combine(AppContext.BaseDirectory, "Resources");
                 if (Directory.Exists(beside)) return s_Root = beside;
+                var copied = Path.Combine(AppContext.BaseDirectory, "Assets", "Resources");   // where the build's copy of src/Assets/Resources lands
+                if (Directory.Exists(copied)) return s_Root = copied;
                 for (var d = new DirectoryInfo(Directory.GetCurrentDirectory()); d != null; d = d.Parent)
                 {
                     var p = Path.Combine(d.FullName, "src", "Assets", "Resources");
