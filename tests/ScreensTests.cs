@@ -1,0 +1,122 @@
+using System.Linq;
+using System.Reflection;
+using Cards;
+using Cards.Metagame;
+using Cards.Metagame.Chests;
+using Cards.Model;
+using Cards.UI;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// The menu screens' own rules over the project's balance: the collection's filter tabs and the shop's tabs.
+/// </summary>
+public class ScreensTests
+{
+    static ScreensTests()
+    {
+        BasicBalanceData basic = Resources.Load<BasicBalanceData>("Configs/BasicBalanceData");
+        basic.ConvertScriptables();
+        BalanceInfo.basicBalanceData = basic;
+        Assert.True(BalanceInfo.FromJson(Resources.Load<TextAsset>("Configs/Balance").text));
+    }
+
+    /// <summary>
+    /// Sets a serialized field as the scene would, and gives the TMP_Text fields (abstract, left null by the engine) a text object.
+    /// </summary>
+    static T Wire<T>(T component, params (string field, object value)[] fields) where T : Component
+    {
+        for (var type = component.GetType(); type != typeof(MonoBehaviour); type = type.BaseType)
+            foreach (var info in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+            {
+                var given = fields.FirstOrDefault(f => f.field == info.Name);
+                if (given.field != null)
+                    info.SetValue(component, given.value);
+                else if (info.FieldType == typeof(TMPro.TMP_Text) && info.GetValue(component) == null)
+                    info.SetValue(component, Child<TMPro.TextMeshProUGUI>(component.gameObject, info.Name));
+            }
+        return component;
+    }
+
+    static T Child<T>(GameObject parent, string name, bool active = true) where T : Component
+    {
+        var go = new GameObject(name);
+        go.transform.SetParent(parent.transform, false);
+        go.SetActive(active);
+        return go.AddComponent<T>();
+    }
+
+    static object Field(object target, string name) =>
+        target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(target);
+
+    [Fact]
+    public void CollectionTabsFilterTheCardPoolAndAnEmptyResultShowsItsText()
+    {
+        EngineLoop.Reset();
+        PlayerProfile.SetDefault();
+        var root = new GameObject("Collection");
+        root.SetActive(false);
+        var panel = root.AddComponent<CollectionCardsPanel>();
+        CardViewItem Item(string name, bool active = true) => Wire(Child<CardViewItem>(root, name, active), ("_collectionCardsPanel", panel));
+        var tiles = Child<CardsTileView>(root, "Tiles");
+        tiles.DefaultItem = Item("Template", false);
+        var tabs = Wire(Child<TabsController>(root, "Tabs"), ("_tabs", Enumerable.Range(0, 12).Select(i => Child<UnityEngine.UI.Image>(root, "Tab" + i)).ToArray()));
+        Wire(panel, ("_cardsTileView", tiles), ("_tabsController", tabs),
+            ("_spellSlots", Enumerable.Range(0, 4).Select(i => Item("Spell" + i)).ToArray()),
+            ("_unitSlots", Enumerable.Range(0, 8).Select(i => Item("Unit" + i)).ToArray()), ("_movedCard", Item("Moved", false)));
+        root.AddComponent<WindowsManager>();
+        root.SetActive(true);
+        EngineLoop.RunFrame();
+
+        var noCards = (GameObject)Field(panel, "_noSuchCardsText");
+        CardCollection pool = PlayerProfile.Instance.profileData.cardPool;
+        Assert.Equal(pool.UnitCards.Length + pool.SpellCards.Length, tiles.DataSource.Count);
+
+        tabs.ChangeTab(2); // Melee: melee units only, spells hidden
+        Assert.Equal(pool.UnitCards.Count(c => c.unitInfo.combatType == UnitCombatType.Melee), tiles.DataSource.Count);
+        Assert.All(tiles.DataSource, c => Assert.Equal(UnitCombatType.Melee, c.unitInfo.combatType));
+        Assert.False(noCards.activeSelf);
+
+        tabs.ChangeTab(7); // and Epic/Legendary: the pool's epic cards are spells, so nothing is left
+        Assert.Empty(tiles.DataSource);
+        Assert.True(noCards.activeSelf);
+
+        tabs.ChangeTab(2); // Melee off again: Units goes with it, the epic spells show
+        Assert.Equal(pool.SpellCards.Count(c => c.rarity == CardRarity.Epic), tiles.DataSource.Count);
+        Assert.All(tiles.DataSource, c => Assert.Equal(CardType.Spell, c.cardType));
+    }
+
+    [Fact]
+    public void ShopTabsSwitchTheItemListToThatTabsChests()
+    {
+        EngineLoop.Reset();
+        PlayerProfile.SetDefault();
+        PlayerProfile.Instance.profileData.currentTutorialStep = 1000; // past the tutorial
+        new GameObject("TutorialLogic").AddComponent<TutorialLogic>().assetName = "Configs/Tutorial";
+        EngineLoop.RunFrame();
+        var root = new GameObject("Shop");
+        root.SetActive(false);
+        var shop = Child<ShopPanel>(root, "ShopPanel", false);
+        var tiles = Child<ShopTileView>(shop.gameObject, "Tiles");
+        tiles.DefaultItem = Wire(Child<ShopViewItem>(root, "Template", false));
+        var tabList = new[] { "Chests", "Gold", "Crystals", "Offers" }.Select(n => Child<Tab>(root, n)).ToArray();
+        foreach (var tab in tabList)
+            Wire(tab, ("_other", tabList.Where(t => t != tab).ToList()));
+        var tabs = Wire(Child<ShopTabsController>(root, "Tabs"), ("_tabs", tabList));
+        Wire(shop, ("_shopTileView", tiles), ("_tabsController", tabs), ("_speccialOferrs", new BigSpecialOffer[0]));
+        var initializer = new GameObject("Initializer").AddComponent<ShopOrCollectionInitializer>();
+        root.AddComponent<WindowsManager>();
+        root.SetActive(true);
+
+        initializer.ChangeTab((int)ShopFilters.Gold);
+        initializer.InitShop(shop);
+        int league = PlayerProfile.Instance.League;
+        Assert.Equal(BalanceInfo.chestsBalanceData.GetChestDataAll(ChestType.SimplyGold, league), tiles.DataSource);
+
+        tabList[(int)ShopFilters.Chests].Press();
+        Assert.Equal(new[] { BalanceInfo.chestsBalanceData.GetChestData(ChestType.Donate, league) }, tiles.DataSource);
+        Assert.Equal(ShopFilters.Crystals, (ShopFilters)tabs.ChangeTab((int)ShopFilters.Crystals));
+        Assert.All(tiles.DataSource, c => Assert.Equal(ChestType.SimplyCrystals, c.chestType));
+        Assert.NotEmpty(tiles.DataSource);
+    }
+}
