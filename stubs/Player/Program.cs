@@ -25,6 +25,7 @@ namespace Player
             string until = "menu";
             int frames = 30 * 60;
             bool server = true;
+            string battle = null;
             for (int i = 0; i < args.Length; i++)
             {
                 switch (args[i])
@@ -33,8 +34,9 @@ namespace Player
                     case "--frames": frames = int.Parse(args[++i]); break;
                     case "--new-account": PlayerPrefs.DeleteAll(); PlayerPrefs.Save(); break;
                     case "--no-server": server = false; break;
+                    case "--battle": battle = args[++i]; break;
                     default:
-                        Console.WriteLine("usage: Player [--until " + string.Join("|", Targets.Keys) + "] [--frames N] [--new-account] [--no-server]");
+                        Console.WriteLine("usage: Player [--until " + string.Join("|", Targets.Keys) + "] [--frames N] [--new-account] [--no-server] [--battle " + BattleScenes.Usage + "]");
                         return 2;
                 }
             }
@@ -47,7 +49,8 @@ namespace Player
             // The game server's stand-in on 127.0.0.1:8000, in this process (--no-server when it runs on its own).
             using (var host = server ? StartServer() : null)
             {
-                return Run(until, frames);
+                int code = Run(until, frames);
+                return code == 0 && battle != null ? BattleScenes.Run(battle, frames) : code;
             }
         }
 

@@ -13,6 +13,8 @@ namespace Player
         public static readonly Dictionary<string, Action> Builders = new Dictionary<string, Action>
         {
             { "Main", MainScene.Build },
+            { "Battle", BattleScenes.BuildBattle },
+            { "ResultScreen", BattleScenes.BuildResultScreen },
         };
 
         public static void Build(string name)

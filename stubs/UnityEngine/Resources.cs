@@ -135,6 +135,7 @@ namespace UnityEngine
         {
             var go = GameObject.CreateAsset((string)json["name"] ?? defaultName);
             if (json["active"] != null) go.m_ActiveSelf = (bool)json["active"];
+            if (json["tag"] != null) go.tag = (string)json["tag"];
             foreach (JObject child in (json["children"] as JArray ?? new JArray()).OfType<JObject>())
                 BuildPrefab(child, "GameObject").transform.SetParent(go.transform, false);
             foreach (JObject comp in (json["components"] as JArray ?? new JArray()).OfType<JObject>())

@@ -485,6 +485,8 @@ namespace Cards.Visualization
             }
 
 
+            // A spell card (combat type Challenger) has no unit targets to hide.
+            if (tempTargets == null) return;
             for (int i = 0; i < 4; i++)
             {
                 for (int j = 0; j < 3; j++)

@@ -1,0 +1,50 @@
+using System;
+using System.IO;
+using Cards;
+using Cards.UI;
+using UnityEngine;
+using Xunit;
+
+public class BattleSceneTests
+{
+    /// <summary>
+    /// From the Player's start to the menu, then a battle opened as FightMenu's variant buttons open it: the Battle scene's
+    /// GameController plays "order vs undead" against SophisticatedBotLogic through the visualisation, the player's
+    /// finger dragging cards through BattleInput, until a hero dies; the ResultScreen shows the result.
+    /// </summary>
+    [Fact]
+    public void SpecialBattleRunsToTheResultScreen()
+    {
+        RunBattle("order vs undead");
+        var filler = UnityEngine.Object.FindObjectOfType<ResultCanvasFiller>();
+        Assert.Equal(GameController.Instance.Victory ? "VICTORY!" : "DEFEAT!", ((TMPro.TMP_Text)Player.SceneObjects.Get(filler, "_result")).text);
+        EngineLoop.Reset();
+    }
+
+    private static void RunBattle(string battle)
+    {
+        var profilePath = Path.Combine(Path.GetTempPath(), "battle-tests-" + Guid.NewGuid().ToString("N") + ".json");
+        using (StartServer(profilePath))
+        {
+            EngineLoop.Reset();
+            PlayerPrefs.DeleteAll();
+            Player.Program.Start();
+            EngineLoop.Pace = 0;
+            Assert.True(EngineLoop.RunUntil(() => GlobalController.Instance != null && GlobalController.Instance.loadingFinished, 3000));
+            Player.BattleScenes.Choose(battle);
+            GlobalController.Instance.StartBattle();
+            Assert.True(EngineLoop.RunUntil(Player.BattleScenes.ResultShown, 60000));
+            Assert.Equal("", BattleConfig.battleErrorMessage);
+        }
+        File.Delete(profilePath);
+    }
+
+    private static GameServer.GameServerHost StartServer(string profilePath)
+    {
+        for (int i = 0; ; i++)
+        {
+            try { return GameServer.GameServerHost.Start(8000, profilePath, null, Player.Program.HmacKey); }
+            catch (System.Net.HttpListenerException) when (i < 120) { System.Threading.Thread.Sleep(500); }
+        }
+    }
+}
