@@ -57,6 +57,8 @@ namespace Player
             Set(globalController, "_mainMenuCanvasFiller", menuFiller);
             Set(globalController, "basicBalanceData", basicBalanceData);
 
+            ChestsObjects.Build(windows, menu);
+
             var faderSpawner = Root("ScreenFaderSpawner");
             faderSpawner.AddComponent<ScreenFaderSpawner>();
             var audioSpawner = Root("AudioManagerSpawner");
