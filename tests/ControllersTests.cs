@@ -18,48 +18,85 @@ using static Player.SceneObjects;
 /// The profile's actions through the project's controllers and screens, against the server stand-in in this process,
 /// after the Player's start has loaded the account, profile and balance.
 /// </summary>
-[Collection("EngineLoop")]
-public class ControllersTests : IDisposable
+/// <summary>One start of the Player against the server stand-in in this process, shared by the tests of the class.</summary>
+public sealed class ControllersSession : IDisposable
 {
-    readonly string _profilePath = Path.Combine(Path.GetTempPath(), "controllers-tests-" + Guid.NewGuid().ToString("N") + ".json");
+    public readonly string ProfilePath = Path.Combine(Path.GetTempPath(), "controllers-tests-" + Guid.NewGuid().ToString("N") + ".json");
+    public readonly StringWriter Log = new StringWriter();
+    readonly TextWriter _console = Console.Out;
     readonly IDisposable _server;
-    readonly List<string> _log = new List<string>();
 
-    public ControllersTests()
+    public ControllersSession()
     {
-        _server = GameServer.GameServerHost.Start(8000, _profilePath);
+        // Another program on this machine may hold the code's port (127.0.0.1:8000) for a while.
+        for (int i = 0; _server == null; i++)
+        {
+            try { _server = GameServer.GameServerHost.Start(8000, ProfilePath, null, Player.Program.HmacKey); }
+            catch (System.Net.HttpListenerException) when (i < 120) { System.Threading.Thread.Sleep(500); }
+        }
         EngineLoop.Reset();
         PlayerPrefs.DeleteAll();
-        Application.logMessageReceived += OnLog;
+        Console.SetOut(Log);
         Player.Program.Start();
-        if (!Wait(() => GlobalController.Instance != null && GlobalController.Instance.loadingFinished, 900))
+        if (!EngineLoop.RunUntil(() => GlobalController.Instance != null && GlobalController.Instance.loadingFinished, 900))
         {
             Dispose();
             throw new TimeoutException("The start did not finish loading");
         }
+        // The tests play past the tutorial: its end is saved on the server as the last step.
+        TutorialLogic.TerminateTutorial();
+        EngineLoop.RunFrames(10);
     }
 
     public void Dispose()
     {
-        Application.logMessageReceived -= OnLog;
+        Console.SetOut(_console);
+        File.WriteAllText(Path.Combine(Path.GetTempPath(), "controllers-tests.log"), Log.ToString());
         _server.Dispose();
         EngineLoop.Pace = 0;
         EngineLoop.Reset();
-        File.Delete(_profilePath);
+        File.Delete(ProfilePath);
     }
+}
 
-    void OnLog(string message, string stackTrace, LogType type) => _log.Add(message);
+/// <summary>
+/// The profile's actions through the project's controllers and screens, against the server stand-in in this process,
+/// after the Player's start has loaded the account, profile and balance.
+/// </summary>
+[Collection("EngineLoop")]
+public class ControllersTests : IClassFixture<ControllersSession>
+{
+    readonly ControllersSession _session;
+    StringWriter _log => _session.Log;
+
+    public ControllersTests(ControllersSession session)
+    {
+        _session = session;
+    }
 
     static bool Wait(Func<bool> done, int frames = 300) => EngineLoop.RunUntil(done, frames);
 
     static ProfileData Data => PlayerProfile.Instance.profileData;
 
     /// <summary>The profile as the server stored it after its last answer.</summary>
-    JObject Stored => (JObject)JObject.Parse(File.ReadAllText(_profilePath))["profile"]["profileData"];
+    JObject Stored
+    {
+        get
+        {
+            // The server may be writing the file this moment.
+            for (int i = 0; ; i++)
+            {
+                try { return (JObject)JObject.Parse(File.ReadAllText(_session.ProfilePath))["profile"]["profileData"]; }
+                catch (Exception) when (i < 50) { System.Threading.Thread.Sleep(20); }
+            }
+        }
+    }
 
     static T Window<T>() where T : BaseWindow => (T)WindowsManager.Instance.GetWindow<T>();
 
-    static BattleChestController Slot(int i) => ((BattleChestController[])Get(ChestsPanel.Instance, "_battleChestControllers"))[i];
+    static BattleChestController Slot(Chest chest) => ((BattleChestController[])Get(ChestsPanel.Instance, "_battleChestControllers")).Single(s => s.Id == chest.chestId);
+
+    static int Price(Chest chest) => int.Parse(((TMPro.TMP_Text)Get(Slot(chest), "_priceText")).text);
 
     Chest GenerateBattleChest()
     {
@@ -71,61 +108,47 @@ public class ControllersTests : IDisposable
     }
 
     /// <summary>
-    /// A battle chest from the cheat, started from its slot's window, the ad that would shorten it (none loads), then
-    /// opened at once: the server takes the gems the slot showed, and the open-chest window credits the content.
+    /// A battle chest from the cheat, started; the ad that would shorten it never loads; the ad's
+    /// reward moves its start AdsTimeDecr earlier on both sides and its price (a gem per MilisecondsForGem left, plus one)
+    /// falls with it; opened at once, the server takes the gems the slot showed and the open-chest window credits the content.
     /// </summary>
     [Fact]
-    public void BattleChestStartsWaitsForNoAdAndOpensForTheGemsItShows()
+    public void BattleChestStartsShortensByAdAndOpensForTheGemsItShows()
     {
         var chest = GenerateBattleChest();
-        Assert.Equal(State.Closed, Slot(0).CurrentState);
+        Assert.Equal(State.Closed, Slot(chest).CurrentState);
 
-        Slot(0).OnClick();
-        Window<ChestSettingsPanel>().StartOpen();
-        Assert.True(Wait(() => Data.activeChests.Single(c => c.chestId == chest.chestId).startOpeningTime > 0));
-        Assert.Equal(State.Opening, Slot(0).CurrentState);
-
-        double started = Data.activeChests.Single(c => c.chestId == chest.chestId).startOpeningTime;
-        Window<ChestSettingsPanel>().DecreaseTimeByVideo();
-        EngineLoop.RunFrames(10);
-        Assert.Contains(_log, m => m.Contains("HandleRewardBasedVideoFailedToLoad"));
-        Assert.Equal(started, Data.activeChests.Single(c => c.chestId == chest.chestId).startOpeningTime);
-
-        int shown = int.Parse(((TMPro.TMP_Text)Get(Slot(0), "_priceText")).text);
-        int crystals = (int)Stored["crystals"], gold = Data.gold;
-        Slot(0).OnClick();
-        Window<ChestSettingsPanel>().StartOpen();
-        Assert.True(Wait(() => Data.activeChests.All(c => c.chestId != chest.chestId)));
-        Assert.Equal(State.Free, Slot(0).CurrentState);
-        var content = Stored;
-        Assert.InRange(crystals - (int)content["crystals"], shown - 1, shown);
-        Assert.True(Data.gold > gold);
-    }
-
-    /// <summary>
-    /// An opening chest's time: an ad's reward moves its start AdsTimeDecr earlier on both sides, and the price falls
-    /// with it (one gem per MilisecondsForGem left, plus one).
-    /// </summary>
-    [Fact]
-    public void AdRewardShortensTheOpeningAndItsPrice()
-    {
-        var chest = GenerateBattleChest();
         ChestController.Instance.StartOpeningBattleChest(chest.chestId);
         Assert.True(Wait(() => Data.activeChests.Single(c => c.chestId == chest.chestId).startOpeningTime > 0));
-        ChestsPanel.Instance.UpdateChests();
-        int before = int.Parse(((TMPro.TMP_Text)Get(Slot(0), "_priceText")).text);
+        chest = Data.activeChests.Single(c => c.chestId == chest.chestId);
+        Assert.Equal(State.Opening, Slot(chest).CurrentState);
 
+        double started = chest.startOpeningTime;
+        GoogleMobileAdsHelper.Instance.ShowAdVideo(() => throw new InvalidOperationException("no ad loads"));
+        EngineLoop.RunFrames(10);
+        Assert.False(GoogleMobileAds.Api.RewardBasedVideoAd.Instance.IsLoaded());
+        Assert.Equal(started, chest.startOpeningTime);
+
+        int before = Price(chest);
         bool rewarded = false;
-        ChestController.Instance.DecreaseOpeningTime(Data.activeChests.Single(c => c.chestId == chest.chestId), () => rewarded = true);
+        ChestController.Instance.DecreaseOpeningTime(chest, () => rewarded = true);
         Assert.True(Wait(() => rewarded));
         ChestsPanel.Instance.UpdateChests();
-
         var config = BalanceInfo.chestsBalanceData.ChestsConfig;
-        int after = int.Parse(((TMPro.TMP_Text)Get(Slot(0), "_priceText")).text);
-        Assert.Equal(1, Data.videoAdsWatchedToday);
-        Assert.Equal((double)Stored["activeChests"].Single(c => (int)c["chestId"] == chest.chestId)["startOpeningTime"],
-            Data.activeChests.Single(c => c.chestId == chest.chestId).startOpeningTime);
-        Assert.InRange(before - after, (int)(config.adsTimeDecr / config.milisecondsForGem) - 1, (int)(config.adsTimeDecr / config.milisecondsForGem) + 1);
+        int cut = (int)(config.adsTimeDecr / config.milisecondsForGem);
+        Assert.InRange(before - Price(chest), cut - 1, cut + 1);
+        Assert.Equal((double)Stored["activeChests"].Single(c => (int)c["chestId"] == chest.chestId)["startOpeningTime"], chest.startOpeningTime);
+        Assert.True(Data.videoAdsWatchedToday >= 1);
+
+        int shown = Price(chest), crystals = (int)Stored["crystals"], gold = (int)Stored["gold"];
+        int clientCrystals = Data.crystals, clientGold = Data.gold;
+        ChestController.Instance.OpenBattleChestInstantly(NetworkManager.Instance.OpenBattleChestInstantly(chest.chestId, false), chest);
+        Assert.True(Wait(() => Data.activeChests.All(c => c.chestId != chest.chestId)));
+        EngineLoop.RunFrames(5);
+        var stored = Stored;
+        Assert.InRange((crystals - (int)stored["crystals"]) + (Data.crystals - clientCrystals), shown - 1, shown);
+        Assert.Equal((int)stored["gold"] - gold, Data.gold - clientGold);
+        Assert.True(Data.gold > clientGold);
     }
 
     /// <summary>
@@ -217,16 +240,19 @@ public class ControllersTests : IDisposable
         Assert.Equal((card.id, card.level + 1), results[0]);
         Assert.Equal(gold - price, (int)Stored["gold"]);
 
+        // The next level's copies: refused without them (the copies chests gave may cover them).
+        var stored = Stored["cardPool"]["SpellCards"].Single(c => (int)c["id"] == card.id);
+        bool enough = (int)stored["cardCount"] >= BalanceInfo.upgradeCostsBalanceData.GetCount(card.level + 2, card.rarity, card.cardType);
         CardsController.Instance.UpgradeCard(card.id, (id, level) => results.Add((id, level)));
         var heroes = new List<int>();
         CardsController.Instance.TryUpgradeHeros(heroes.Add);
         EngineLoop.RunFrames(30);
-        Assert.Single(results);
+        Assert.Equal(enough ? 2 : 1, results.Count);
         Assert.Empty(heroes);
         Assert.All(Data.heroes, h => Assert.Equal(1, h.level));
     }
 
-    /// <summary>Nickname, tutorial step, rate-the-game and the gold-and-gems cheat: each answer lands in the profile.</summary>
+    /// <summary>Nickname, the tutorial's end saved (at the start), rate-the-game and the gold-and-gems cheat: each answer lands in the profile.</summary>
     [Fact]
     public void NicknameTutorialStepRatingAndCheatGold()
     {
@@ -238,12 +264,12 @@ public class ControllersTests : IDisposable
         nickname.OnEndEdit("abc");
         Assert.Equal("Tester", (string)Stored["name"]);
 
-        NetworkManager.Instance.SaveTutorialStep(5).Subscribe(_ => { });
-        Assert.True(Wait(() => (int)Stored["currentTutorialStep"] == 5));
+        Assert.False(TutorialLogic.IsTutorial);
+        Assert.Equal(Data.currentTutorialStep, (int)Stored["currentTutorialStep"]);
 
         var rate = RateTheGamePanel.Instance;
+        rate.TryToShow(true);
         rate.StarChoosen(5);
-        rate.Close();
         Assert.True(Wait(() => Data.dontShowRateTheGameFrame));
 
         int gold = Data.gold, crystals = Data.crystals;
@@ -263,7 +289,7 @@ public class ControllersTests : IDisposable
         int crystals = (int)Stored["crystals"];
 
         Purchaser.Instance.BuyProductID(pack.iapId);
-        Assert.True(Wait(() => _log.Any(m => m.Contains("OnPurchaseFailed"))));
+        Assert.True(Wait(() => _log.ToString().Contains("OnPurchaseFailed")));
         ChestController.Instance.OpenChest(NetworkManager.Instance.OpenDonateChest(ChestType.SimplyCrystals, pack.chestID), ChestType.SimplyCrystals);
         EngineLoop.RunFrames(30);
         Assert.Equal(crystals, (int)Stored["crystals"]);

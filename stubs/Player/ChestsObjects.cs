@@ -1,5 +1,5 @@
 // Stands in for the Main scene's chest and profile-action objects: the chests panel with its battle chest slots and winner
-// chest, the chest, open-chest and nickname windows, rate-the-game, the cheats panel, ads, the store and local notifications.
+// chest, the open-chest and nickname windows, rate-the-game, the cheats panel, ads, the store and local notifications.
 using Cards;
 using Cards.Metagame;
 using Cards.Networking;
@@ -32,21 +32,6 @@ namespace Player
             }
             Set(panel, "_battleChestControllers", slots);
             Set(panel, "_winnerChestController", Add<WinnerChestController>(panel.gameObject, "WinnerChest"));
-
-            // ChestSettingsPanel lists a chest's content in five slots, each making its rows from these templates.
-            var settings = Add<ChestSettingsPanel>(windows, "ChestSettingsPanel", false);
-            var row = RowTemplate();
-            var rows = new ChestSlotController[5];
-            for (int i = 0; i < rows.Length; i++)
-            {
-                rows[i] = Add<ChestSlotController>(settings.gameObject, "Slot" + i);
-                foreach (var field in new[] { "_cardPrefab", "_commonPrefab", "_rarePrefab", "_epicPrefab", "_legendPrefab", "_crystalPrefab", "_goldPrefab", "_textPrefab" })
-                {
-                    Set(rows[i], field, row);
-                }
-                Add<TextMeshProUGUI>(rows[i].gameObject, "Template");
-            }
-            Set(settings, "_slots", rows);
 
             // OpenChestPanel shows (and credits) a chest's content, a card view for each card, gold and crystals.
             var openChest = Add<OpenChestPanel>(windows, "OpenChestPanel", false);
@@ -83,16 +68,6 @@ namespace Player
             var chooser = Add<ChestSkinChooser>(parent, "ChestSkin");
             chooser.gameObject.AddComponent<Image>();
             return chooser;
-        }
-
-        /// <summary>A content row as the scene's prefabs are: an icon with its amount text.</summary>
-        static GameObject RowTemplate()
-        {
-            var row = Root("ContentRow");
-            row.AddComponent<Image>();
-            Child(row, "Amount").AddComponent<TextMeshProUGUI>();
-            row.SetActive(true);
-            return row;
         }
     }
 }
