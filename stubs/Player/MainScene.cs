@@ -63,6 +63,8 @@ namespace Player
             var audioSpawner = Root("AudioManagerSpawner");
             audioSpawner.AddComponent<AudioManagerSpawner>();
 
+            MenuScenes.MainMenu(windows, menu);
+
             // As a loaded scene: every root wakes, in this order, once its references are in place.
             foreach (var root in new[] { buildVersions, eventSystem, gpg, windows, uiRoot, menu, splash, tutorial, global, faderSpawner, audioSpawner })
             {

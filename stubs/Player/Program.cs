@@ -22,6 +22,7 @@ namespace Player
 
         public static int Main(string[] args)
         {
+            MenuScenes.Register();
             string until = "menu";
             int frames = 30 * 60;
             bool server = true;

@@ -1,0 +1,370 @@
+// Stands in for the menu screens' scenes (CardsCollection, Shop, SpecialOffer, Campaign, Lobby), the main menu's
+// buttons that open them as their persistent onClick listeners do, and the `--until` targets that open each screen.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Cards;
+using Cards.Metagame;
+using Cards.Model;
+using Cards.UI;
+using UnityEngine;
+using UnityEngine.UI;
+using static Player.SceneObjects;
+
+namespace Player
+{
+    public static class MenuScenes
+    {
+        public const string CampaignsDataPath = "Configs/CampaignsData";
+
+        /// <summary>
+        /// Adds the screens' scenes to the build's scene list, the menu buttons to Main, and a target per screen.
+        /// </summary>
+        public static void Register()
+        {
+            Scenes.Builders["CardsCollection"] = CardsCollection;
+            Scenes.Builders["Shop"] = Shop;
+            Scenes.Builders["SpecialOffer"] = SpecialOffer;
+            Scenes.Builders["Campaign"] = Campaign;
+            Scenes.Builders["Lobby"] = Lobby;
+
+            Program.Targets["collection"] = FromMenu(() => Click("Collection"), CollectionShown);
+            Program.Targets["shop"] = FromMenu(() => Click("Shop"), ShopShown);
+            Program.Targets["offer"] = FromMenu(ClickOffer, OfferShown);
+            Program.Targets["campaign"] = FromMenu(() => Click("Campaign"), CampaignShown);
+            Program.Targets["lobby"] = FromMenu(() => Click("Fight"), LobbyShown);
+            Program.Targets["settings"] = FromMenu(() => Click("Settings"), SettingsShown);
+        }
+
+        // ---- Main: the menu's buttons ----
+
+        private static readonly Dictionary<string, Button> MenuButtons = new Dictionary<string, Button>();
+
+        /// <summary>
+        /// Main's part for the screens (MainScene calls it before the roots wake): the menu's buttons with the listeners
+        /// the scene gives them, the initializer they call (a root of its own: it outlives the scene change), the settings panel.
+        /// </summary>
+        public static void MainMenu(GameObject windows, GameObject menu)
+        {
+            var initializer = Root("ShopOrCollectionInitializer").AddComponent<ShopOrCollectionInitializer>();
+            initializer.gameObject.SetActive(true);
+            var settings = Settings(menu, true);
+
+            MenuButtons.Clear();
+            MenuButtons["Collection"] = MenuButton(menu, "Collection", initializer.OpenCardsCollection);
+            MenuButtons["Shop"] = MenuButton(menu, "Shop", () => initializer.OpenShop((int)ShopFilters.Chests));
+            MenuButtons["Campaign"] = MenuButton(menu, "Campaign", () => UIManager.Instance.OpenCampaignsMenu());
+            MenuButtons["Settings"] = MenuButton(menu, "Settings", settings.Toggle);
+            MenuButtons["Fight"] = (Button)Get(menu.GetComponent<MainMenuCanvasFiller>(), "_fightButton");
+        }
+
+        private static Button MenuButton(GameObject root, string name, UnityEngine.Events.UnityAction action)
+        {
+            var button = Add<Button>(root, name);
+            button.onClick.AddListener(action);
+            return button;
+        }
+
+        /// <summary>
+        /// The settings panel, hidden until its button toggles it; a language button per name of SettingsMenu's list.
+        /// </summary>
+        private static SettingsMenu Settings(GameObject parent, bool mainScene)
+        {
+            var settings = Texts(Add<SettingsMenu>(parent, "Settings", false));
+            Set(settings, "_mainScene", mainScene);
+            Set(settings, "_music", new ToggleButton { Button = Add<Button>(settings.gameObject, "Music") });
+            Set(settings, "_sounds", new ToggleButton { Button = Add<Button>(settings.gameObject, "Sounds") });
+            var names = (List<string>)Get(settings, "_languageNames");
+            Set(settings, "_languageButtons", names.Select(n => Add<Button>(settings.gameObject, n)).ToList());
+            return settings;
+        }
+
+        // ---- CardsCollection ----
+
+        public static void CardsCollection()
+        {
+            var canvas = Root("CollectionCanvas");
+            var panel = Texts(Add<CollectionCardsPanel>(canvas, "CollectionCardsPanel"));
+            var tiles = Add<CardsTileView>(panel.gameObject, "CardsTileView");
+            tiles.DefaultItem = CardItem(tiles.gameObject, "CardTemplate", panel, false);
+            var tabs = Add<TabsController>(panel.gameObject, "Tabs");
+            // One tab per filter flag up to the one Initialization toggles (11).
+            Set(tabs, "_tabs", Enumerable.Range(0, 12).Select(i => Add<Image>(tabs.gameObject, "Tab" + i)).ToArray());
+            Set(panel, "_cardsTileView", tiles);
+            Set(panel, "_tabsController", tabs);
+            Set(panel, "_spellSlots", Enumerable.Range(0, 4).Select(i => CardItem(panel.gameObject, "SpellSlot" + i, panel)).ToArray());
+            Set(panel, "_unitSlots", Enumerable.Range(0, CardCollection.FULL_DECK_SIZE).Select(i => CardItem(panel.gameObject, "UnitSlot" + i, panel)).ToArray());
+            Set(panel, "_movedCard", CardItem(panel.gameObject, "MovedCard", null, false));
+
+            var heroes = Add<HerosPanel>(panel.gameObject, "Heroes", false);
+            Set(heroes, "_herosImages", PlayerProfile.Instance.profileData.heroes.Select((h, i) => Add<Image>(heroes.gameObject, "Hero" + i)).ToArray());
+            Set(heroes, "_collectionCardsPanel", panel);
+            Set(heroes, "_tabsController", tabs);
+
+            var decks = Texts(Add<DecksPanel>(canvas, "Decks", false));
+            Set(decks, "_decksListView", Add<DecksListView>(decks.gameObject, "DecksList"));
+
+            var upgrade = Texts(Add<UpgradeCardPanel>(canvas, "UpgradeCardPanel", false));
+            Set(upgrade, "_collectionCardsPanel", panel);
+            Set(upgrade, "_skillSlotControllers", Enumerable.Range(0, 3).Select(i => Add<SkillSlotController>(upgrade.gameObject, "Skill" + i)).ToArray());
+            ((Button)Get(upgrade, "_levelUpButton")).gameObject.AddComponent<ButtonBounce>();
+            Texts(Add<Alert>(canvas, "Alert", false));
+            canvas.AddComponent<WindowsManager>();
+
+            canvas.SetActive(true);
+            heroes.gameObject.SetActive(true);
+        }
+
+        private static CardViewItem CardItem(GameObject parent, string name, CollectionCardsPanel panel, bool active = true)
+        {
+            var item = Texts(Add<CardViewItem>(parent, name, active));
+            Set(item, "_collectionCardsPanel", panel);
+            return item;
+        }
+
+        private static bool CollectionShown()
+        {
+            var panel = UnityEngine.Object.FindObjectOfType<CollectionCardsPanel>();
+            if (panel == null || Get(Get(panel, "_tabsController"), "_window") == null)
+                return false;
+            var tiles = (CardsTileView)Get(panel, "_cardsTileView");
+            var tabs = (TabsController)Get(panel, "_tabsController");
+            int deckUnits = ((CardViewItem[])Get(panel, "_unitSlots")).Count(s => s.gameObject.activeSelf && s.Card != null);
+            int deckSpells = ((CardViewItem[])Get(panel, "_spellSlots")).Count(s => s.gameObject.activeSelf && s.Card != null);
+            Console.WriteLine("Player: collection: hero '" + ((TMPro.TMP_Text)Get(panel, "_nameText")).text + "', " + tiles.DataSource.Count +
+                              " cards, deck " + deckUnits + " units + " + deckSpells + " spells");
+            // The tabs as pressed one after another: each press toggles its filter; the last two turn them off again.
+            foreach (var tab in new[] { Filters.Spells, Filters.Spells, Filters.Ranged, Filters.Melee, Filters.EpicAndLegend, Filters.Ranged, Filters.Melee, Filters.EpicAndLegend })
+            {
+                tabs.ChangeTab((int)Math.Log((int)tab, 2));
+                Console.WriteLine("Player: collection: tab " + tab + " pressed, filters " + Get(tabs, "_filters") + ": " + tiles.DataSource.Count + " cards" +
+                                  (((GameObject)Get(panel, "_noSuchCardsText")).activeSelf ? ", empty-state text shown" : ""));
+            }
+
+            Card spell = PlayerProfile.Instance.profileData.cardPool.SpellCards.FirstOrDefault();
+            if (spell != null)
+            {
+                WindowsManager.Instance.ShowWindow<UpgradeCardPanel>(spell);
+                var upgrade = UnityEngine.Object.FindObjectOfType<UpgradeCardPanel>();
+                Console.WriteLine("Player: collection: upgrade panel for '" + ((TMPro.TMP_Text)Get(upgrade, "_nameText")).text + "': " +
+                                  ((TMPro.TMP_Text)Get(upgrade, "_countText")).text + " cards, price " + ((TMPro.TMP_Text)Get(upgrade, "_priceText")).text);
+                WindowsManager.Instance.HideWindow<UpgradeCardPanel>();
+            }
+
+            var heroes = UnityEngine.Object.FindObjectOfType<HerosPanel>();
+            heroes.RightScroll(null);
+            Console.WriteLine("Player: collection: next hero '" + ((TMPro.TMP_Text)Get(panel, "_nameText")).text + "' (" + PlayerProfile.Instance.CurrentHero.race + ")");
+            heroes.LeftScroll(null);
+
+            var decks = UnityEngine.Object.FindObjectsOfType<DecksPanel>(true).First();
+            decks.gameObject.SetActive(true);
+            Console.WriteLine("Player: collection: saved decks: '" + ((Text)Get(decks, "_text")).text + "'");
+            decks.gameObject.SetActive(false);
+            return true;
+        }
+
+        // ---- Shop ----
+
+        public static void Shop()
+        {
+            var canvas = Root("ShopCanvas");
+            var filler = Texts(canvas.AddComponent<ShopCanvasFiller>());
+            var shop = Add<ShopPanel>(canvas, "ShopPanel", false);
+            var tiles = Add<ShopTileView>(shop.gameObject, "ShopTileView");
+            tiles.DefaultItem = Texts(Add<ShopViewItem>(tiles.gameObject, "ShopItemTemplate", false));
+            Set(shop, "_shopTileView", tiles);
+            Set(shop, "_speccialOferrs", BalanceInfo.chestsBalanceData == null ? new BigSpecialOffer[0] :
+                BalanceInfo.chestsBalanceData.GetChestDataAll(Cards.Metagame.Chests.ChestType.SpecialOffer, PlayerProfile.Instance.League)
+                    .Select(c => c.iapId).Distinct().Select(id => BigOffer(shop.gameObject, id)).ToArray());
+            var tabs = Add<ShopTabsController>(shop.gameObject, "Tabs");
+            var tabList = Enum.GetNames(typeof(ShopFilters)).Select(n => Add<Tab>(tabs.gameObject, n)).ToArray();
+            foreach (var tab in tabList)
+            {
+                Set(tab, "_other", tabList.Where(t => t != tab).ToList());
+            }
+            Set(tabs, "_tabs", tabList);
+            Set(shop, "_tabsController", tabs);
+            Set(filler, "_shopPanel", shop);
+            Texts(Add<Alert>(canvas, "Alert", false));
+            canvas.AddComponent<WindowsManager>();
+            canvas.SetActive(true);
+        }
+
+        private static BigSpecialOffer BigOffer(GameObject parent, string iapId)
+        {
+            var offer = Texts(Add<BigSpecialOffer>(parent, iapId));
+            offer.SpecialOfferId = iapId;
+            return offer;
+        }
+
+        private static bool ShopShown()
+        {
+            var shop = UnityEngine.Object.FindObjectOfType<ShopPanel>();
+            if (shop == null)
+                return false;
+            var tiles = (ShopTileView)Get(shop, "_shopTileView");
+            var tabs = (Tab[])Get(Get(shop, "_tabsController"), "_tabs");
+            foreach (var tab in tabs)
+            {
+                tab.Press();
+                Console.WriteLine("Player: shop: tab " + tab.name + ": " + tiles.DataSource.Count + " items" +
+                                  string.Concat(tiles.DataSource.Select(d => ", " + d.chestType + " #" + d.chestID + (d.crystalPrice > 0 ? " " + d.crystalPrice + " gems" : d.goldPrice > 0 ? " " + d.goldPrice + " gold" : " " + d.iapId))));
+            }
+            return true;
+        }
+
+        // ---- SpecialOffer ----
+
+        public static void SpecialOffer()
+        {
+            var root = Root("SpecialOfferScene");
+            var controller = Texts(root.AddComponent<SpecialOffersController>());
+            Set(controller, "_specialOfferItems", Enumerable.Range(0, 5).Select(i => Texts(Add<SpecialOfferItem>(root, "Item" + i))).ToArray());
+            Texts(Add<Alert>(root, "Alert", false));
+            root.AddComponent<WindowsManager>();
+            root.SetActive(true);
+        }
+
+        private static void ClickOffer()
+        {
+            var offer = UnityEngine.Object.FindObjectsOfType<SpecialOfferMainMenu>().FirstOrDefault(o => o.gameObject.activeInHierarchy);
+            if (offer != null)
+            {
+                ((Button)Get(offer, "_selfButton")).onClick.Invoke();
+            }
+        }
+
+        private static bool OfferShown()
+        {
+            var controller = UnityEngine.Object.FindObjectOfType<SpecialOffersController>();
+            if (controller == null)
+                return false;
+            var items = ((SpecialOfferItem[])Get(controller, "_specialOfferItems")).Where(i => i.initialized).ToArray();
+            Console.WriteLine("Player: special offer: " + items.Length + " lots:" + string.Concat(items.Select(i => " " + i.offerItemType + " " + ((TMPro.TMP_Text)Get(i, "_countText")).text)) +
+                              ", price '" + ((TMPro.TMP_Text)Get(controller, "_price")).text + "'");
+            return true;
+        }
+
+        // ---- Campaign ----
+
+        public static void Campaign()
+        {
+            var campaignsData = Resources.Load<CampaignsData>(CampaignsDataPath);
+            var canvas = Root("CampaignCanvas");
+            var controller = Texts(canvas.AddComponent<CampaignsUIController>());
+            Set(controller, "campaignsData", campaignsData);
+            Set(controller, "basicBalanceData", Resources.Load<BasicBalanceData>(MainScene.BasicBalancePath));
+            Set(controller, "campaignsPlaceholder", Child(canvas, "Campaigns"));
+            Set(controller, "openedCampaignPlaceholder", Child(canvas, "OpenedCampaign"));
+            // The prefabs: active templates under a holder that never wakes, so their clones are active.
+            var prefabs = Child(canvas, "Prefabs", false);
+            Set(controller, "campaignMenuItemPrefab", Texts(Add<OneCampaignMenu>(prefabs, "CampaignMenuItemPrefab")).gameObject);
+            Set(controller, "campaignsPrefabs", campaignsData.campaigns.Select(c => OpenedCampaignPrefab(prefabs, c)).ToArray());
+            Texts(Add<TutorialHintPanel>(canvas, "TutorialHint", false));
+            canvas.AddComponent<WindowsManager>();
+            canvas.SetActive(true);
+        }
+
+        /// <summary>
+        /// A campaign's map: one screen of all its chapters, a base object per chapter, and the chapter prefabs.
+        /// </summary>
+        private static GameObject OpenedCampaignPrefab(GameObject parent, Campaign campaign)
+        {
+            var opened = Add<OpenedCampaign>(parent, "Campaign" + campaign.campaignId + "Prefab");
+            Set(opened, "_campaignId", campaign.campaignId);
+            var screen = new CampaignScreen { Self = Child(opened.gameObject, "Screen0"), Chapters = campaign.chapters.Length };
+            screen.ProgressFiller = Add<Image>(screen.Self, "Progress");
+            Set(opened, "_campaignScreens", new[] { screen });
+            Set(opened, "_chaptersBaseObjects", campaign.chapters.Select((c, i) => Child(screen.Self, "Chapter" + i).transform).ToArray());
+            Set(opened, "_startChapterButtonPrefab", Add<CampaignChapterButton>(parent, "StartChapterButton").gameObject);
+            return opened.gameObject;
+        }
+
+        private static bool CampaignShown()
+        {
+            var menus = UnityEngine.Object.FindObjectsOfType<OneCampaignMenu>();
+            if (menus.Length == 0)
+                return false;
+            foreach (var menu in menus)
+            {
+                Console.WriteLine("Player: campaign: '" + ((TMPro.TMP_Text)Get(menu, "campaignName")).text + "' " + ((TMPro.TMP_Text)Get(menu, "passedNumber")).text);
+            }
+            ((Button)Get(menus[0], "openCampaignButton")).onClick.Invoke();
+            var opened = UnityEngine.Object.FindObjectOfType<OpenedCampaign>();
+            var button = UnityEngine.Object.FindObjectOfType<CampaignChapterButton>();
+            Console.WriteLine("Player: campaign: opened " + (opened != null ? opened.name : "none") + ", current chapter " + (button != null ? (button.buttonId + 1).ToString() : "none"));
+            return true;
+        }
+
+        // ---- Lobby ----
+
+        public static void Lobby()
+        {
+            var canvas = Root("LobbyCanvas");
+            Texts(canvas.AddComponent<LobbyCanvasFiller>());
+            Set(canvas.GetComponent<LobbyCanvasFiller>(), "_stars", Enumerable.Range(0, 5).Select(i => Child(canvas, "Star" + i)).ToArray());
+            Set(canvas.GetComponent<LobbyCanvasFiller>(), "_blackStars", Enumerable.Range(0, 5).Select(i => Child(canvas, "BlackStar" + i)).ToArray());
+            var fight = Texts(Add<FightMenu>(canvas, "FightMenu"));
+            ((Button)Get(fight, "fightButton")).gameObject.AddComponent<ButtonBounce>();
+            Settings(canvas, true);
+            Texts(Add<Alert>(canvas, "Alert", false));
+            canvas.AddComponent<WindowsManager>();
+            canvas.SetActive(true);
+        }
+
+        private static bool LobbyShown()
+        {
+            var filler = UnityEngine.Object.FindObjectOfType<LobbyCanvasFiller>();
+            if (filler == null || string.IsNullOrEmpty(((TMPro.TMP_Text)Get(filler, "_name")).text))
+                return false;
+            var fight = UnityEngine.Object.FindObjectOfType<FightMenu>();
+            Console.WriteLine("Player: lobby: '" + ((TMPro.TMP_Text)Get(filler, "_name")).text + "', league " + ((TMPro.TMP_Text)Get(filler, "_league")).text +
+                              ", " + ((TMPro.TMP_Text)Get(filler, "_reward")).text + ", fight button '" + ((TMPro.TMP_Text)Get(fight, "fightButtonText")).text + "'");
+            return true;
+        }
+
+        // ---- Settings (main menu) ----
+
+        private static bool SettingsShown()
+        {
+            var settings = UnityEngine.Object.FindObjectOfType<SettingsMenu>();
+            if (settings == null)
+                return false;
+            var music = (ToggleButton)Get(settings, "_music");
+            music.Button.onClick.Invoke();
+            ((Button)Get(settings, "_language")).onClick.Invoke();
+            ((List<Button>)Get(settings, "_languageButtons"))[2].onClick.Invoke();
+            Console.WriteLine("Player: settings: music " + (music.IsActive ? "on" : "off") + ", sounds " + (((ToggleButton)Get(settings, "_sounds")).IsActive ? "on" : "off") +
+                              ", language " + Lean.Localization.LeanLocalization.CurrentLanguage + ", " + ((TMPro.TMP_Text)Get(settings, "_versionText")).text);
+            return true;
+        }
+
+        // ---- helpers ----
+
+        /// <summary>
+        /// A target that waits for the main menu, presses its button once, then waits until the screen is shown.
+        /// </summary>
+        private static Func<bool> FromMenu(Action press, Func<bool> shown)
+        {
+            bool pressed = false;
+            return () =>
+            {
+                if (!pressed)
+                {
+                    if (!Program.Targets["menu"]())
+                        return false;
+                    pressed = true;
+                    press();
+                    return false;
+                }
+                return shown();
+            };
+        }
+
+        private static void Click(string button)
+        {
+            Console.WriteLine("Player: main menu: " + button);
+            MenuButtons[button].onClick.Invoke();
+        }
+    }
+}
