@@ -29,6 +29,7 @@ namespace Player
 
             var windows = Root("WindowsCanvas");
             var alert = Texts(Add<Alert>(windows, "Alert", false));
+            Tutorial.AddWindows(windows);
             var windowsManager = windows.AddComponent<WindowsManager>();
 
             var uiRoot = Root("UIManager");

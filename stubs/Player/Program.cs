@@ -18,6 +18,7 @@ namespace Player
         {
             { "loading", () => GlobalController.Instance != null && GlobalController.Instance.loadingFinished },
             { "menu", MenuFilled },
+            { "tutorial", Tutorial.Follow },
         };
 
         public static int Main(string[] args)

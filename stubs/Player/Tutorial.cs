@@ -1,0 +1,152 @@
+// Stands in for the tutorial's part of the scenes (its windows under a scene's WindowsCanvas) and for the new player who
+// follows it (`--until tutorial`): taps through the dialogs, plays the card a hint points at (else any card that fits),
+// takes the chest, types a nickname; done when the tutorial is over and the main menu shows.
+using System;
+using System.IO;
+using Cards;
+using Cards.Metagame;
+using Cards.Model;
+using Cards.UI;
+using Cards.Visualization;
+using Newtonsoft.Json.Linq;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using static Player.SceneObjects;
+
+namespace Player
+{
+    public static class Tutorial
+    {
+        /// <summary>
+        /// Frames the player takes to read a dialog line or a hint before acting.
+        /// </summary>
+        private const int ReadingFrames = 15;
+
+        private static int _nextActionFrame;
+
+        /// <summary>
+        /// The tutorial's windows, inactive under a scene's WindowsCanvas before it wakes (each once, whoever adds it).
+        /// </summary>
+        public static void AddWindows(GameObject windowsCanvas)
+        {
+            if (windowsCanvas.GetComponentInChildren<TutorialDialogPanel>(true) == null)
+            {
+                Texts(Add<TutorialDialogPanel>(windowsCanvas, "TutorialDialogPanel", false));
+            }
+            if (windowsCanvas.GetComponentInChildren<TutorialHintPanel>(true) == null)
+            {
+                var hint = Add<TutorialHintPanel>(windowsCanvas, "TutorialHintPanel", false);
+                Set(hint, "_arrows", new[] { Add<RectTransform>(hint.gameObject, "Arrow1"), Add<RectTransform>(hint.gameObject, "Arrow2"), Add<RectTransform>(hint.gameObject, "Arrow3") });
+            }
+            if (windowsCanvas.GetComponentInChildren<NicknamePanel>(true) == null)
+            {
+                Texts(Add<NicknamePanel>(windowsCanvas, "NicknamePanel", false));
+            }
+        }
+
+        /// <summary>
+        /// The `tutorial` target: called once a frame; does what the player does on screen, true once the tutorial is over
+        /// and the main menu shows.
+        /// </summary>
+        public static bool Follow()
+        {
+            if (Time.frameCount < _nextActionFrame)
+            {
+                return false;
+            }
+            if (Act())
+            {
+                _nextActionFrame = Time.frameCount + ReadingFrames;
+                return false;
+            }
+            if (GlobalController.Instance == null || !GlobalController.Instance.loadingFinished || TutorialLogic.IsTutorial ||
+                SceneManager.GetActiveScene().name != "Main" || Active<TutorialDialogPanel>() != null || Active<NicknamePanel>() != null)
+            {
+                return false;
+            }
+            Console.WriteLine("Player: tutorial over, step " + PlayerProfile.Instance.profileData.currentTutorialStep + "; on the server: " + ServerStep());
+            return true;
+        }
+
+        private static bool Act()
+        {
+            var dialog = Active<TutorialDialogPanel>();
+            if (dialog != null)
+            {
+                Console.WriteLine("Player: taps the dialog");
+                dialog.Click();
+                return true;
+            }
+            var nickname = Active<NicknamePanel>();
+            if (nickname != null && nickname.GetComponentInChildren<TMPro.TMP_Text>(true).text != "Newcomer")
+            {
+                Console.WriteLine("Player: types the nickname 'Newcomer'");
+                nickname.GetComponentInChildren<TMPro.TMP_Text>(true).text = "Newcomer";
+                nickname.OnEndEdit("Newcomer");
+                return true;
+            }
+            var chest = Active<OpenChestPanel>();
+            if (chest != null && ((GameObject)Get(chest, "_okButton")).activeSelf)
+            {
+                Console.WriteLine("Player: takes the chest's content (OK)");
+                chest.Hide();
+                return true;
+            }
+            return Play();
+        }
+
+        /// <summary>
+        /// On the player's turn: the card and cell a battle-step hint shows, else the first unit card that fits a cell, else skip.
+        /// </summary>
+        private static bool Play()
+        {
+            var game = GameController.Instance;
+            var input = BattleInput.Instance;
+            if (game == null || input == null || (BattleState)Get(game, "_gameState") != BattleState.WaitingForPlayerCommands ||
+                Get(input, "_currentState").ToString() != "Active" || input.command.Value != null)
+            {
+                return false;
+            }
+            var model = (GameModel)Get(game, "_gameModel");
+            PlayerCommand command = null;
+            if (Active<TutorialHintPanel>() != null && TutorialLogic.GetCurrentData() is StepData step)
+            {
+                command = new PlayerCommand(true, CardType.Unit, new FieldPosition(step.row, step.column), step.card, true);
+                Console.WriteLine("Player: plays card " + step.card + " where the hint shows (row " + step.row + ", column " + step.column + ")");
+            }
+            var units = model.player1Hero.hand.UnitCards;
+            for (int i = 0; command == null && i < units.Length; i++)
+            {
+                for (int cell = 0; cell < 12 && command == null; cell++)
+                {
+                    var position = new FieldPosition(cell / 3, cell % 3);
+                    if (GameModel.CanUnitBePlaced(model, units[i].unitInfo.combatType, position, true))
+                    {
+                        command = new PlayerCommand(true, CardType.Unit, position, i, true);
+                        Console.WriteLine("Player: plays " + units[i].unitInfo.unitName + " at row " + position.row + ", column " + position.column);
+                    }
+                }
+            }
+            if (command == null)
+            {
+                Console.WriteLine("Player: skips the turn");
+                input.SkipTurn();
+                return true;
+            }
+            input.command.Value = command;
+            return true;
+        }
+
+        private static T Active<T>() where T : Component
+        {
+            var found = UnityEngine.Object.FindObjectOfType<T>();
+            return found != null && found.gameObject.activeInHierarchy ? found : null;
+        }
+
+        private static string ServerStep()
+        {
+            var path = Environment.GetEnvironmentVariable("GAMESERVER_PROFILE") ?? "server-profile.json";
+            return File.Exists(path) ? (string)JObject.Parse(File.ReadAllText(path)).SelectToken("..currentTutorialStep") : "?";
+        }
+    }
+}
