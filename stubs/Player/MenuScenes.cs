@@ -219,10 +219,21 @@ namespace Player
         {
             var root = Root("SpecialOfferScene");
             var controller = Texts(root.AddComponent<SpecialOffersController>());
-            Set(controller, "_specialOfferItems", Enumerable.Range(0, 5).Select(i => Texts(Add<SpecialOfferItem>(root, "Item" + i))).ToArray());
+            Set(controller, "_specialOfferItems", Enumerable.Range(0, 5).Select(i => OfferItem(root, "Item" + i)).ToArray());
             Texts(Add<Alert>(root, "Alert", false));
             root.AddComponent<WindowsManager>();
             root.SetActive(true);
+        }
+
+        /// <summary>
+        /// A lot's slot, with a card and a circle sprite per rarity.
+        /// </summary>
+        private static SpecialOfferItem OfferItem(GameObject parent, string name)
+        {
+            var item = Texts(Add<SpecialOfferItem>(parent, name));
+            Set(item, "_rarityCards", Enum.GetNames(typeof(CardRarity)).Select(r => Resources.Load<Sprite>("UI/RarityCard" + r)).ToArray());
+            Set(item, "_rarityCircles", Enum.GetNames(typeof(CardRarity)).Select(r => Resources.Load<Sprite>("UI/RarityCircle" + r)).ToArray());
+            return item;
         }
 
         private static void ClickOffer()
@@ -230,6 +241,7 @@ namespace Player
             var offer = UnityEngine.Object.FindObjectsOfType<SpecialOfferMainMenu>().FirstOrDefault(o => o.gameObject.activeInHierarchy);
             if (offer != null)
             {
+                Console.WriteLine("Player: main menu: special offer " + offer.name);
                 ((Button)Get(offer, "_selfButton")).onClick.Invoke();
             }
         }
@@ -237,7 +249,9 @@ namespace Player
         private static bool OfferShown()
         {
             var controller = UnityEngine.Object.FindObjectOfType<SpecialOffersController>();
-            if (controller == null)
+            // Started, and the store's price in once the purchaser has initialized.
+            if (controller == null || Get(controller, "_iappId") == null ||
+                (Purchaser.Instance != null && string.IsNullOrEmpty(((TMPro.TMP_Text)Get(controller, "_price")).text)))
                 return false;
             var items = ((SpecialOfferItem[])Get(controller, "_specialOfferItems")).Where(i => i.initialized).ToArray();
             Console.WriteLine("Player: special offer: " + items.Length + " lots:" + string.Concat(items.Select(i => " " + i.offerItemType + " " + ((TMPro.TMP_Text)Get(i, "_countText")).text)) +
