@@ -1,7 +1,12 @@
 using System.Collections.Generic;
+using System.Linq;
 using Apex.AI;
 using Apex.Serialization;
 using ApexSerialization;
+using Cards.Metagame;
+using Cards.Model;
+using Gameplay.Model.Bot.Sophisticated;
+using UnityEngine;
 using Xunit;
 
 public class SophisticatedBotTests
@@ -50,5 +55,68 @@ public class SophisticatedBotTests
         pick.Options.AddRange(new[] { 1, 5, 3 });
         pick.Execute(new Ctx());
         Assert.Equal(3, pick.Chosen);
+    }
+
+    /// <summary>
+    /// The bot as GameController makes it plays the second side; ImprovedBotLogic, which also plays the
+    /// second side, plays the first with the sides swapped around its call.
+    /// </summary>
+    [Fact]
+    public void SophisticatedBotPlacesUnitsAndPlaysSpellsThroughAWholeBattle()
+    {
+        BasicBalanceData basic = Resources.Load<BasicBalanceData>("Configs/BasicBalanceData");
+        basic.ConvertScriptables();
+        BalanceInfo.basicBalanceData = basic;
+        Assert.True(BalanceInfo.FromJson(Resources.Load<TextAsset>("Configs/Balance").text));
+        var log = new BattleLogging();
+        var model = new GameModel(4, PlayerProfile.DefaultHeroTutorialOrder, PlayerProfile.DefaultHeroTutorialChaos, log, 25);
+        IBotLogic sophisticated = new SophisticatedBotLogic();
+        IBotLogic improved = new ImprovedBotLogic();
+        int units = 0, spells = 0;
+        for (var turn = 0; !model.isGameOver && turn < 4 * BattleProcess.MAX_TURN_COUNT; turn++)
+        {
+            List<PlayerCommand> commands;
+            if (model.player1Turn)
+            {
+                Swap(model);
+                commands = improved.ProduceCommands(model);
+                Swap(model);
+            }
+            else
+            {
+                commands = sophisticated.ProduceCommands(model).ToList();
+                Hero hero = model.player2Hero;
+                foreach (PlayerCommand command in commands.Where(c => c != null))
+                {
+                    Assert.True(PlayerCommand.CheckCommand(command, hero.hand.SpellCards.Length, hero.hand.UnitCards.Length));
+                    if (command.cardType == CardType.Unit)
+                    {
+                        Assert.True(GameModel.CanUnitBePlaced(model, hero.hand.UnitCards[command.cardNumInHand].unitInfo.combatType, command.target, false));
+                        units++;
+                    }
+                    else
+                    {
+                        spells++;
+                    }
+                }
+            }
+            if (commands.Count == 0)
+                commands.Add(null);
+            foreach (PlayerCommand command in commands)
+                BattleProcess.ProcessPlayerOrBotCommand(model, command, log);
+        }
+
+        Assert.True(model.isGameOver);
+        Assert.True((model.player1Wins ? model.player2Hero : model.player1Hero).currentHp <= 0);
+        Assert.True(units > 3);
+        Assert.True(spells > 0);
+        Assert.Contains(log.Logs, e => e.battleEventType == BattleEventType.SpawnUnit && !e.controlledByPlayer1);
+    }
+
+    static void Swap(GameModel m)
+    {
+        (m.player1Hero, m.player2Hero) = (m.player2Hero, m.player1Hero);
+        (m.player1Units, m.player2Units) = (m.player2Units, m.player1Units);
+        (m.player1Runes, m.player2Runes) = (m.player2Runes, m.player1Runes);
     }
 }
