@@ -47,10 +47,11 @@ namespace UniRx
             return Rx.DelaySubscription(source, dueTime, FrameScheduler.Instance);
         }
 
-        /// <summary>Errors with a TimeoutException when no value comes within dueTime (counted again after each value).</summary>
+        /// <summary>Errors with a TimeoutException when no value comes within dueTime (counted again after each value),
+        /// worded as on Unity's runtime, which the callers look for.</summary>
         public static IObservable<T> Timeout<T>(this IObservable<T> source, TimeSpan dueTime)
         {
-            return Rx.Timeout(source, dueTime, FrameScheduler.Instance);
+            return Rx.Timeout(source, dueTime, Rx.Throw<T>(new TimeoutException("The operation has timed-out.")), FrameScheduler.Instance);
         }
 
         public static IObservable<T> Throttle<T>(this IObservable<T> source, TimeSpan dueTime)
