@@ -29,6 +29,7 @@ namespace Player
 
             var windows = Root("WindowsCanvas");
             var alert = Texts(Add<Alert>(windows, "Alert", false));
+            Tutorial.AddWindows(windows);
             var windowsManager = windows.AddComponent<WindowsManager>();
 
             var uiRoot = Root("UIManager");
@@ -64,6 +65,8 @@ namespace Player
             faderSpawner.AddComponent<ScreenFaderSpawner>();
             var audioSpawner = Root("AudioManagerSpawner");
             audioSpawner.AddComponent<AudioManagerSpawner>();
+
+            MenuScenes.MainMenu(windows, menu);
 
             // As a loaded scene: every root wakes, in this order, once its references are in place.
             foreach (var root in new[] { buildVersions, eventSystem, gpg, windows, uiRoot, menu, splash, tutorial, global, faderSpawner, audioSpawner })

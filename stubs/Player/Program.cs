@@ -18,10 +18,12 @@ namespace Player
         {
             { "loading", () => GlobalController.Instance != null && GlobalController.Instance.loadingFinished },
             { "menu", MenuFilled },
+            { "tutorial", Tutorial.Follow },
         };
 
         public static int Main(string[] args)
         {
+            MenuScenes.Register();
             string until = "menu";
             int frames = 30 * 60;
             bool server = true;
