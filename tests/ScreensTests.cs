@@ -9,7 +9,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// The menu screens' own rules over the project's balance: the collection's filter tabs and the shop's tabs.
+/// The menu screens' own rules over the project's balance: the collection's filter tabs, the shop's tabs and ShopMenu's offer grid.
 /// </summary>
 public class ScreensTests
 {
@@ -118,5 +118,33 @@ public class ScreensTests
         Assert.Equal(ShopFilters.Crystals, (ShopFilters)tabs.ChangeTab((int)ShopFilters.Crystals));
         Assert.All(tiles.DataSource, c => Assert.Equal(ChestType.SimplyCrystals, c.chestType));
         Assert.NotEmpty(tiles.DataSource);
+    }
+
+    [Fact]
+    public void ShopMenuLaysItsOffersFourARowAndHidesAnInactiveOne()
+    {
+        EngineLoop.Reset();
+        var root = new GameObject("ShopMenu");
+        root.SetActive(false);
+        var menu = root.AddComponent<ShopMenu>();
+        var example = Child<ShopItem>(root, "Offer");
+        var exampleRect = example.gameObject.AddComponent<RectTransform>();
+        exampleRect.sizeDelta = new Vector2(100f, 216f);
+        exampleRect.anchorMax = new Vector2(0.24f, 1f);
+        Wire(menu, ("_exampleOffer", example), ("_specialOffers", new ShopItem[0]));
+        root.SetActive(true);
+
+        var offers = Enumerable.Range(1, 9).Select(i => new ShopItemData { OfferValue = 100 * i, Price = i, HasTimer = true, IsActive = i != 5 }).ToArray();
+        menu.Setup(new ShopItemData[0], offers);
+
+        var content = (RectTransform)Field(menu, "_content");
+        float row = 5f + 216f * Screen.currentResolution.height / 1080f;
+        Assert.Equal(3 * (row + 5f), content.sizeDelta.y, 3); // nine offers: two full rows and a third
+        var tiles = content.GetComponentsInChildren<ShopItem>(true);
+        Assert.Equal(9, tiles.Length);
+        Assert.False(tiles[4].gameObject.activeSelf);
+        Assert.Equal("900", ((TMPro.TMP_Text)Field(tiles[8], "_currentOffer")).text);
+        Assert.Equal(-2 * row, tiles[8].GetComponent<RectTransform>().offsetMax.y - tiles[3].GetComponent<RectTransform>().offsetMax.y, 3); // offer 8 two rows below offer 3
+        Assert.False(example.gameObject.activeSelf);
     }
 }
