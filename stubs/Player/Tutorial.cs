@@ -10,7 +10,6 @@ using Cards.UI;
 using Cards.Visualization;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using static Player.SceneObjects;
 
 namespace Player
@@ -59,8 +58,10 @@ namespace Player
                 _nextActionFrame = Time.frameCount + ReadingFrames;
                 return false;
             }
-            if (GlobalController.Instance == null || !GlobalController.Instance.loadingFinished || TutorialLogic.IsTutorial ||
-                SceneManager.GetActiveScene().name != "Main" || Active<TutorialDialogPanel>() != null || Active<NicknamePanel>() != null)
+            // Back in Main after the battle, GlobalController goes straight to the menu (loadingFinished is set only once).
+            var menu = UnityEngine.Object.FindObjectOfType<MainMenuCanvasFiller>();
+            if (GlobalController.Instance == null || menu == null || string.IsNullOrEmpty(((TMPro.TMP_Text)Get(menu, "_name")).text) ||
+                TutorialLogic.IsTutorial || Active<TutorialDialogPanel>() != null || Active<NicknamePanel>() != null)
             {
                 return false;
             }
