@@ -106,8 +106,15 @@ namespace Player
 
             var upgrade = Texts(Add<UpgradeCardPanel>(canvas, "UpgradeCardPanel", false));
             Set(upgrade, "_collectionCardsPanel", panel);
-            Set(upgrade, "_skillSlotControllers", Enumerable.Range(0, 3).Select(i => Add<SkillSlotController>(upgrade.gameObject, "Skill" + i)).ToArray());
+            Set(upgrade, "_skillSlotControllers", Enumerable.Range(0, 3).Select(i => Texts(Add<SkillSlotController>(upgrade.gameObject, "Skill" + i))).ToArray());
+            // The upgrade's animations: the stat icon with its value, the hp value, a skill slot.
+            var animationType = (Transform)Get(upgrade, "_animationType");
+            animationType.gameObject.AddComponent<Image>();
+            Add<TMPro.TextMeshProUGUI>(animationType.gameObject, "Value");
+            Add<TMPro.TextMeshProUGUI>(((Transform)Get(upgrade, "_animationHP")).gameObject, "Value");
+            Texts(((Transform)Get(upgrade, "_animationSkillSlot")).gameObject.AddComponent<SkillSlotController>());
             ((Button)Get(upgrade, "_levelUpButton")).gameObject.AddComponent<ButtonBounce>();
+            ((Button)Get(upgrade, "_levelUpButton")).onClick.AddListener(upgrade.UpgradeCard);
             Texts(Add<Alert>(canvas, "Alert", false));
             canvas.AddComponent<WindowsManager>();
 
@@ -122,11 +129,20 @@ namespace Player
             return item;
         }
 
+        private static Card _upgrading;
+        private static int _upgradeFrom, _upgradeWait;
+
+        /// <summary>
+        /// The collection, once filled: the tabs, a card's upgrade panel and its level-up button; then, when the upgrade is
+        /// answered (or after three seconds), the next hero and the saved decks.
+        /// </summary>
         private static bool CollectionShown()
         {
             var panel = UnityEngine.Object.FindObjectOfType<CollectionCardsPanel>();
             if (panel == null || Get(Get(panel, "_tabsController"), "_window") == null)
                 return false;
+            if (_upgrading != null)
+                return CollectionUpgraded(panel);
             var tiles = (CardsTileView)Get(panel, "_cardsTileView");
             var tabs = (TabsController)Get(panel, "_tabsController");
             int deckUnits = ((CardViewItem[])Get(panel, "_unitSlots")).Count(s => s.gameObject.activeSelf && s.Card != null);
@@ -146,10 +162,32 @@ namespace Player
             {
                 WindowsManager.Instance.ShowWindow<UpgradeCardPanel>(spell);
                 var upgrade = UnityEngine.Object.FindObjectOfType<UpgradeCardPanel>();
-                Console.WriteLine("Player: collection: upgrade panel for '" + ((TMPro.TMP_Text)Get(upgrade, "_nameText")).text + "': " +
-                                  ((TMPro.TMP_Text)Get(upgrade, "_countText")).text + " cards, price " + ((TMPro.TMP_Text)Get(upgrade, "_priceText")).text);
-                WindowsManager.Instance.HideWindow<UpgradeCardPanel>();
+                var levelUp = (Button)Get(upgrade, "_levelUpButton");
+                Console.WriteLine("Player: collection: upgrade panel for '" + ((TMPro.TMP_Text)Get(upgrade, "_nameText")).text + "' level " + spell.level + ": " +
+                                  ((TMPro.TMP_Text)Get(upgrade, "_countText")).text + " cards, price " + ((TMPro.TMP_Text)Get(upgrade, "_priceText")).text +
+                                  ", level-up button " + (((GameObject)Get(upgrade, "_levelUpGroup")).activeSelf && levelUp.enabled ? "on: pressed" : "off"));
+                if (((GameObject)Get(upgrade, "_levelUpGroup")).activeSelf && levelUp.enabled)
+                {
+                    _upgrading = spell;
+                    _upgradeFrom = spell.level;
+                    _upgradeWait = 0;
+                    levelUp.onClick.Invoke();
+                    return false;
+                }
             }
+            return CollectionUpgraded(panel);
+        }
+
+        private static bool CollectionUpgraded(CollectionCardsPanel panel)
+        {
+            if (_upgrading != null)
+            {
+                if (_upgrading.level == _upgradeFrom && ++_upgradeWait < 90)
+                    return false;
+                Console.WriteLine("Player: collection: '" + _upgrading.name + "' now level " + _upgrading.level + ", gold " + PlayerProfile.Instance.profileData.gold);
+                _upgrading = null;
+            }
+            WindowsManager.Instance.HideWindow<UpgradeCardPanel>();
 
             var heroes = UnityEngine.Object.FindObjectOfType<HerosPanel>();
             heroes.RightScroll(null);
