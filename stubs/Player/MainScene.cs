@@ -29,6 +29,7 @@ namespace Player
 
             var windows = Root("WindowsCanvas");
             var alert = Texts(Add<Alert>(windows, "Alert", false));
+            Tutorial.AddWindows(windows);
             var windowsManager = windows.AddComponent<WindowsManager>();
 
             var uiRoot = Root("UIManager");
@@ -58,10 +59,14 @@ namespace Player
             Set(globalController, "_mainMenuCanvasFiller", menuFiller);
             Set(globalController, "basicBalanceData", basicBalanceData);
 
+            ChestsObjects.Build(windows, menu);
+
             var faderSpawner = Root("ScreenFaderSpawner");
             faderSpawner.AddComponent<ScreenFaderSpawner>();
             var audioSpawner = Root("AudioManagerSpawner");
             audioSpawner.AddComponent<AudioManagerSpawner>();
+
+            MenuScenes.MainMenu(windows, menu);
 
             // As a loaded scene: every root wakes, in this order, once its references are in place.
             foreach (var root in new[] { buildVersions, eventSystem, gpg, windows, uiRoot, menu, splash, tutorial, global, faderSpawner, audioSpawner })
