@@ -116,10 +116,27 @@ namespace Player
             ((Button)Get(upgrade, "_levelUpButton")).gameObject.AddComponent<ButtonBounce>();
             ((Button)Get(upgrade, "_levelUpButton")).onClick.AddListener(upgrade.UpgradeCard);
             Texts(Add<Alert>(canvas, "Alert", false));
+            Tutorial.AddWindows(canvas);
             canvas.AddComponent<WindowsManager>();
 
             canvas.SetActive(true);
             heroes.gameObject.SetActive(true);
+        }
+
+        /// <summary>
+        /// The chest-opening window (ChestController and the tutorial's chest show it), inactive under a scene's windows
+        /// canvas before it wakes: a slot per card it can lay out, each with its CardViewItem.
+        /// </summary>
+        public static OpenChestPanel OpenChestPanel(GameObject windows)
+        {
+            var panel = Add<OpenChestPanel>(windows, "OpenChestPanel", false);
+            var cardsParent = Child(panel.gameObject, "Cards");
+            var slots = Enumerable.Range(0, 10).Select(i => Child(cardsParent, "Card" + i).transform).ToArray();
+            Set(panel, "_cardsParent", cardsParent.transform);
+            Set(panel, "_cardsTransforms", slots);
+            Set(panel, "_cards", slots.Select(slot => Texts(slot.gameObject.AddComponent<CardViewItem>())).ToArray());
+            Set(panel, "_chestSkinChooser", Add<ChestSkinChooser>(panel.gameObject, "Chest"));
+            return panel;
         }
 
         private static CardViewItem CardItem(GameObject parent, string name, CollectionCardsPanel panel, bool active = true)
@@ -224,6 +241,7 @@ namespace Player
             Set(shop, "_tabsController", tabs);
             Set(filler, "_shopPanel", shop);
             Texts(Add<Alert>(canvas, "Alert", false));
+            Tutorial.AddWindows(canvas);
             canvas.AddComponent<WindowsManager>();
             canvas.SetActive(true);
         }
@@ -259,6 +277,7 @@ namespace Player
             var controller = Texts(root.AddComponent<SpecialOffersController>());
             Set(controller, "_specialOfferItems", Enumerable.Range(0, 5).Select(i => OfferItem(root, "Item" + i)).ToArray());
             Texts(Add<Alert>(root, "Alert", false));
+            Tutorial.AddWindows(root);
             root.AddComponent<WindowsManager>();
             root.SetActive(true);
         }
@@ -312,7 +331,7 @@ namespace Player
             var prefabs = Child(canvas, "Prefabs", false);
             Set(controller, "campaignMenuItemPrefab", Texts(Add<OneCampaignMenu>(prefabs, "CampaignMenuItemPrefab")).gameObject);
             Set(controller, "campaignsPrefabs", campaignsData.campaigns.Select(c => OpenedCampaignPrefab(prefabs, c)).ToArray());
-            Texts(Add<TutorialHintPanel>(canvas, "TutorialHint", false));
+            Tutorial.AddWindows(canvas);
             canvas.AddComponent<WindowsManager>();
             canvas.SetActive(true);
         }
@@ -360,6 +379,7 @@ namespace Player
             ((Button)Get(fight, "fightButton")).gameObject.AddComponent<ButtonBounce>();
             Settings(canvas, true);
             Texts(Add<Alert>(canvas, "Alert", false));
+            Tutorial.AddWindows(canvas);
             canvas.AddComponent<WindowsManager>();
             canvas.SetActive(true);
         }
