@@ -1,0 +1,317 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Cards;
+using Cards.Metagame;
+using Cards.Metagame.Chests;
+using Cards.Model;
+using Cards.Networking;
+using Newtonsoft.Json.Linq;
+using UniRx;
+using UnityEngine;
+using UnityEngine.Purchasing;
+using Xunit;
+using static Player.SceneObjects;
+
+/// <summary>
+/// The profile's actions through the project's controllers and screens, against the server stand-in in this process,
+/// after the Player's start has loaded the account, profile and balance.
+/// </summary>
+/// <summary>One start of the Player against the server stand-in in this process, shared by the tests of the class.</summary>
+public sealed class ControllersSession : IDisposable
+{
+    public readonly string ProfilePath = Path.Combine(Path.GetTempPath(), "controllers-tests-" + Guid.NewGuid().ToString("N") + ".json");
+    public readonly StringWriter Log = new StringWriter();
+    readonly TextWriter _console = Console.Out;
+    readonly IDisposable _server;
+
+    public ControllersSession()
+    {
+        // Another program on this machine may hold the code's port (127.0.0.1:8000) for a while.
+        for (int i = 0; _server == null; i++)
+        {
+            try { _server = GameServer.GameServerHost.Start(8000, ProfilePath, null, Player.Program.HmacKey); }
+            catch (System.Net.HttpListenerException) when (i < 120) { System.Threading.Thread.Sleep(500); }
+        }
+        EngineLoop.Reset();
+        PlayerPrefs.DeleteAll();
+        Console.SetOut(Log);
+        Player.Program.Start();
+        if (!EngineLoop.RunUntil(() => GlobalController.Instance != null && GlobalController.Instance.loadingFinished, 900))
+        {
+            Dispose();
+            throw new TimeoutException("The start did not finish loading");
+        }
+        // The tests play past the tutorial: its end is saved on the server as the last step.
+        TutorialLogic.TerminateTutorial();
+        EngineLoop.RunFrames(10);
+    }
+
+    public void Dispose()
+    {
+        Console.SetOut(_console);
+        File.WriteAllText(Path.Combine(Path.GetTempPath(), "controllers-tests.log"), Log.ToString());
+        _server.Dispose();
+        EngineLoop.Pace = 0;
+        EngineLoop.Reset();
+        File.Delete(ProfilePath);
+    }
+}
+
+/// <summary>
+/// The profile's actions through the project's controllers and screens, against the server stand-in in this process,
+/// after the Player's start has loaded the account, profile and balance.
+/// </summary>
+[Collection("EngineLoop")]
+public class ControllersTests : IClassFixture<ControllersSession>
+{
+    readonly ControllersSession _session;
+    StringWriter _log => _session.Log;
+
+    public ControllersTests(ControllersSession session)
+    {
+        _session = session;
+    }
+
+    static bool Wait(Func<bool> done, int frames = 300) => EngineLoop.RunUntil(done, frames);
+
+    static ProfileData Data => PlayerProfile.Instance.profileData;
+
+    /// <summary>The profile as the server stored it after its last answer.</summary>
+    JObject Stored
+    {
+        get
+        {
+            // The server may be writing the file this moment.
+            for (int i = 0; ; i++)
+            {
+                try { return (JObject)JObject.Parse(File.ReadAllText(_session.ProfilePath))["profile"]["profileData"]; }
+                catch (Exception) when (i < 50) { System.Threading.Thread.Sleep(20); }
+            }
+        }
+    }
+
+    static T Window<T>() where T : BaseWindow => (T)WindowsManager.Instance.GetWindow<T>();
+
+    static BattleChestController Slot(Chest chest) => ((BattleChestController[])Get(ChestsPanel.Instance, "_battleChestControllers")).Single(s => s.Id == chest.chestId);
+
+    static int Price(Chest chest) => int.Parse(((TMPro.TMP_Text)Get(Slot(chest), "_priceText")).text);
+
+    Chest GenerateBattleChest()
+    {
+        int count = Data.activeChests.Length;
+        UnityEngine.Object.FindObjectOfType<CheatsController>().GenerateBattleChest();
+        Assert.True(Wait(() => Data.activeChests.Length == count + 1));
+        ChestsPanel.Instance.RefreshOpenChestButtons();
+        return Data.activeChests.Last();
+    }
+
+    /// <summary>
+    /// A battle chest from the cheat, started; the ad that would shorten it never loads; the ad's
+    /// reward moves its start AdsTimeDecr earlier on both sides and its price (a gem per MilisecondsForGem left, plus one)
+    /// falls with it; opened at once, the server takes the gems the slot showed and the open-chest window credits the content.
+    /// </summary>
+    [Fact]
+    public void BattleChestStartsShortensByAdAndOpensForTheGemsItShows()
+    {
+        var chest = GenerateBattleChest();
+        Assert.Equal(State.Closed, Slot(chest).CurrentState);
+
+        ChestController.Instance.StartOpeningBattleChest(chest.chestId);
+        Assert.True(Wait(() => Data.activeChests.Single(c => c.chestId == chest.chestId).startOpeningTime > 0));
+        chest = Data.activeChests.Single(c => c.chestId == chest.chestId);
+        Assert.Equal(State.Opening, Slot(chest).CurrentState);
+
+        double started = chest.startOpeningTime;
+        GoogleMobileAdsHelper.Instance.ShowAdVideo(() => throw new InvalidOperationException("no ad loads"));
+        EngineLoop.RunFrames(10);
+        Assert.False(GoogleMobileAds.Api.RewardBasedVideoAd.Instance.IsLoaded());
+        Assert.Equal(started, chest.startOpeningTime);
+
+        int before = Price(chest);
+        bool rewarded = false;
+        ChestController.Instance.DecreaseOpeningTime(chest, () => rewarded = true);
+        Assert.True(Wait(() => rewarded));
+        ChestsPanel.Instance.UpdateChests();
+        var config = BalanceInfo.chestsBalanceData.ChestsConfig;
+        int cut = (int)(config.adsTimeDecr / config.milisecondsForGem);
+        Assert.InRange(before - Price(chest), cut - 1, cut + 1);
+        Assert.Equal((double)Stored["activeChests"].Single(c => (int)c["chestId"] == chest.chestId)["startOpeningTime"], chest.startOpeningTime);
+        Assert.True(Data.videoAdsWatchedToday >= 1);
+
+        int shown = Price(chest), crystals = (int)Stored["crystals"], gold = (int)Stored["gold"];
+        int clientCrystals = Data.crystals, clientGold = Data.gold;
+        ChestController.Instance.OpenBattleChestInstantly(NetworkManager.Instance.OpenBattleChestInstantly(chest.chestId, false), chest);
+        Assert.True(Wait(() => Data.activeChests.All(c => c.chestId != chest.chestId)));
+        EngineLoop.RunFrames(5);
+        var stored = Stored;
+        Assert.InRange((crystals - (int)stored["crystals"]) + (Data.crystals - clientCrystals), shown - 1, shown);
+        Assert.Equal((int)stored["gold"] - gold, Data.gold - clientGold);
+        Assert.True(Data.gold > clientGold);
+    }
+
+    /// <summary>
+    /// The other chests: a chest slot bought for gems, the simple chest, the winner chest after the cheat's wins, the
+    /// season chest, a shop chest for gems and the campaign chest with nothing won; each lands in the profile.
+    /// </summary>
+    [Fact]
+    public void SlotSimpleWinnerSeasonDonateAndCampaignChests()
+    {
+        int slots = Data.chestsSlotsCount, crystals = Data.crystals;
+        bool unlocked = false;
+        ChestController.Instance.BuyChestSlot(() => unlocked = true);
+        Assert.True(Wait(() => unlocked));
+        Assert.Equal(slots + 1, Data.chestsSlotsCount);
+        Assert.Equal(crystals - BalanceInfo.chestsBalanceData.ChestsConfig.unlockChestSlot, Data.crystals);
+
+        int gold = Data.gold;
+        ChestController.Instance.OpenSimpleChest();
+        Assert.True(Wait(() => Data.gold > gold));
+        Assert.Contains(Data.activeChests, c => c.chestType == ChestType.Simple && c.startOpeningTime > 0);
+
+        UnityEngine.Object.FindObjectOfType<CheatsController>().WinBattles();
+        Assert.True(Wait(() => Data.winsCount >= BalanceInfo.chestsBalanceData.ChestsConfig.winsToUnlock));
+        ChestController.Instance.OpenChest(NetworkManager.Instance.OpenWinnerChest(), ChestType.Winner);
+        Assert.True(Wait(() => Data.winsCount == 0 && Data.winnerChestResetTimestamp > 0));
+
+        ChestController.Instance.GetSeasonChestTime();
+        Assert.True(Wait(() => (double)Stored["lastOpenedSeasonChest"] > 0));
+        Assert.True(ChestController.Instance.SeasonChestTime > 0);
+
+        // The shop's gem chest: the server takes its price, the open-chest window credits the content.
+        var donate = BalanceInfo.chestsBalanceData.GetChestData(ChestType.Donate, Data.currentLeague);
+        int stored = (int)Stored["crystals"], client = Data.crystals;
+        ChestController.Instance.OpenChest(NetworkManager.Instance.OpenDonateChest(ChestType.Donate, donate.chestID), ChestType.Donate);
+        Assert.True(Wait(() => (int)Stored["crystals"] != stored || Data.gold != gold));
+        EngineLoop.RunFrames(5);
+        Assert.Equal(donate.crystalPrice, (stored - (int)Stored["crystals"]) - (client - Data.crystals));
+
+        gold = Data.gold;
+        ChestController.Instance.OpenChest(NetworkManager.Instance.GetCampaignChest(), ChestType.Campaign);
+        EngineLoop.RunFrames(30);
+        Assert.Equal(gold, Data.gold);
+    }
+
+    /// <summary>
+    /// The deck's limits (8 units; 2 spells below league 20), a card out of the deck and back in, the hero changed:
+    /// the server's stored deck follows each move and refuses what the limits forbid.
+    /// </summary>
+    [Fact]
+    public void DeckMovesKeepTheirLimits()
+    {
+        JArray Deck(string list) => (JArray)Stored["heroes"][(int)Stored["currentHeroNum"]]["deck"][list];
+        var hero = PlayerProfile.Instance.CurrentHero;
+        Assert.Equal(CardCollection.FULL_DECK_SIZE, hero.deck.UnitCards.Length);
+        int spare = Data.cardPool.SpellCards.Select(c => c.id).First(id => hero.deck.SpellCards.All(c => c.id != id));
+
+        CardsController.Instance.MoveCardToDeck(spare);
+        CardsController.Instance.MoveCardToDeck(Data.cardPool.UnitCards.First().id);
+        EngineLoop.RunFrames(30);
+        Assert.Equal(hero.deck.SpellCards.Length, Deck("SpellCards").Count);
+        Assert.Equal(CardCollection.FULL_DECK_SIZE, Deck("UnitCards").Count);
+
+        int unit = hero.deck.UnitCards[0].id;
+        CardsController.Instance.MoveCardFromDeck(unit);
+        Assert.True(Wait(() => Deck("UnitCards").All(c => (int)c["id"] != unit)));
+        CardsController.Instance.MoveCardToDeck(unit);
+        Assert.True(Wait(() => Deck("UnitCards").Any(c => (int)c["id"] == unit)));
+
+        Data.currentHeroNum = 1;
+        NetworkManager.Instance.ChangeHero(1).Subscribe(_ => { });
+        Assert.True(Wait(() => (int)Stored["currentHeroNum"] == 1));
+    }
+
+    /// <summary>
+    /// A card upgraded is that card one level up for the balance's price of the next level; without the copies the
+    /// next level needs the server refuses and the controller reports nothing; no hero rises without card upgrades.
+    /// </summary>
+    [Fact]
+    public void UpgradeCardCostsTheNextLevelsPrice()
+    {
+        var card = Data.cardPool.SpellCards.First(c => c.rarity == CardRarity.Epic);
+        int price = BalanceInfo.upgradeCostsBalanceData.GetPrice(card.level + 1, card.rarity, card.cardType);
+        Assert.True(BalanceInfo.upgradeCostsBalanceData.GetCount(card.level + 1, card.rarity, card.cardType) <= card.cardCount);
+        int gold = (int)Stored["gold"];
+        var results = new List<(int id, int level)>();
+
+        CardsController.Instance.UpgradeCard(card.id, (id, level) => results.Add((id, level)));
+        Assert.True(Wait(() => results.Count == 1));
+        Assert.Equal((card.id, card.level + 1), results[0]);
+        Assert.Equal(gold - price, (int)Stored["gold"]);
+
+        // The next level's copies: refused without them (the copies chests gave may cover them).
+        var stored = Stored["cardPool"]["SpellCards"].Single(c => (int)c["id"] == card.id);
+        bool enough = (int)stored["cardCount"] >= BalanceInfo.upgradeCostsBalanceData.GetCount(card.level + 2, card.rarity, card.cardType);
+        CardsController.Instance.UpgradeCard(card.id, (id, level) => results.Add((id, level)));
+        var heroes = new List<int>();
+        CardsController.Instance.TryUpgradeHeros(heroes.Add);
+        EngineLoop.RunFrames(30);
+        Assert.Equal(enough ? 2 : 1, results.Count);
+        Assert.Empty(heroes);
+        Assert.All(Data.heroes, h => Assert.Equal(1, h.level));
+    }
+
+    /// <summary>Nickname, the tutorial's end saved (at the start), rate-the-game and the gold-and-gems cheat: each answer lands in the profile.</summary>
+    [Fact]
+    public void NicknameTutorialStepRatingAndCheatGold()
+    {
+        var nickname = Window<NicknamePanel>();
+        WindowsManager.Instance.ShowWindow<NicknamePanel>();
+        nickname.OnEndEdit("Tester");
+        Assert.True(Wait(() => Data.name == "Tester"));
+        Assert.All(Data.heroes, h => Assert.Equal("Tester", h.name));
+        nickname.OnEndEdit("abc");
+        Assert.Equal("Tester", (string)Stored["name"]);
+
+        Assert.False(TutorialLogic.IsTutorial);
+        Assert.Equal(Data.currentTutorialStep, (int)Stored["currentTutorialStep"]);
+
+        var rate = RateTheGamePanel.Instance;
+        rate.TryToShow(true);
+        rate.StarChoosen(5);
+        Assert.True(Wait(() => Data.dontShowRateTheGameFrame));
+
+        int gold = Data.gold, crystals = Data.crystals;
+        UnityEngine.Object.FindObjectOfType<CheatsController>().GetGemsAndGold();
+        Assert.True(Wait(() => Data.gold > gold));
+        Assert.Equal((int)Stored["gold"], Data.gold);
+        Assert.Equal((int)Stored["crystals"], Data.crystals);
+    }
+
+    /// <summary>A store product bought ends unpaid, in the store's failure callback and the purchase-failed alert; the server never sells it for gems.</summary>
+    [Fact]
+    public void PurchaseEndsUnpaid()
+    {
+        Assert.True(Wait(() => Purchaser.Instance.IsInitialized()));
+        var pack = BalanceInfo.chestsBalanceData.GetChestDataAll(ChestType.SimplyCrystals, Data.currentLeague).First(c => !string.IsNullOrEmpty(c.iapId));
+        Assert.True(Purchaser.Instance.HasPurchase(pack.iapId));
+        int crystals = (int)Stored["crystals"];
+
+        Purchaser.Instance.BuyProductID(pack.iapId);
+        Assert.True(Wait(() => _log.ToString().Contains("OnPurchaseFailed")));
+        ChestController.Instance.OpenChest(NetworkManager.Instance.OpenDonateChest(ChestType.SimplyCrystals, pack.chestID), ChestType.SimplyCrystals);
+        EngineLoop.RunFrames(30);
+        Assert.Equal(crystals, (int)Stored["crystals"]);
+        Assert.False(Data.firstCrystalsPurchaseBought);
+    }
+
+    /// <summary>Every chapter of the campaigns' data makes an opponent: its deck from the chapter's cards, its level and hp from the player's hero.</summary>
+    [Fact]
+    public void EveryCampaignChapterMakesAnOpponent()
+    {
+        CampaignController.campaignsData = Resources.Load<CampaignsData>("Configs/CampaignsData");
+        var hero = PlayerProfile.Instance.CurrentHero;
+        foreach (var campaign in CampaignController.campaignsData.campaigns)
+        {
+            for (int i = 0; i < campaign.chapters.Length; i++)
+            {
+                var chapter = campaign.chapters[i];
+                var opponent = CampaignController.GetOpponentForCampaign(campaign.campaignId, i, hero.level, hero.deck);
+                Assert.Equal(chapter.opponent.cards.Length, opponent.deck.UnitCards.Length + opponent.deck.SpellCards.Length);
+                Assert.Equal(chapter.opponent.hp + opponent.level * 5, opponent.baseHp);
+                Assert.Equal(chapter.opponent.heroAbilitiesData.Length, opponent.abilities.Count);
+            }
+        }
+    }
+}
