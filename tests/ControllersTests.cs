@@ -51,7 +51,10 @@ public sealed class ControllersSession : IDisposable
     public void Dispose()
     {
         Console.SetOut(_console);
-        File.WriteAllText(Path.Combine(Path.GetTempPath(), "controllers-tests.log"), Log.ToString());
+        // The next start in this process begins with no account, as a fresh install does.
+        NetworkManagerBestHttp.Instance.Reset();
+        PlayerAccount.Instance.gClientId = PlayerAccount.Instance.gClientSecret = PlayerAccount.Instance.unicorn = string.Empty;
+        PlayerPrefs.DeleteAll();
         _server.Dispose();
         EngineLoop.Pace = 0;
         EngineLoop.Reset();

@@ -46,7 +46,10 @@ namespace Player
             Set(openChest, "_cardsTransforms", cardTransforms);
             Set(openChest, "_chestSkinChooser", SkinChooser(openChest.gameObject));
 
-            Add<NicknamePanel>(windows, "NicknamePanel", false);
+            if (windows.GetComponentInChildren<NicknamePanel>(true) == null)
+            {
+                Add<NicknamePanel>(windows, "NicknamePanel", false);
+            }
 
             var rate = Add<RateTheGamePanel>(menu, "RateTheGamePanel");
             var stars = new RectTransform[5];
