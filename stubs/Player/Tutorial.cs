@@ -24,7 +24,8 @@ namespace Player
         private static int _nextActionFrame;
 
         /// <summary>
-        /// The tutorial's windows, inactive under a scene's WindowsCanvas before it wakes (each once, whoever adds it).
+        /// The tutorial's windows, inactive under a scene's WindowsCanvas before it wakes (each once, whoever adds it); the
+        /// nickname window that the tutorial's panel opens is among the Main scene's chest objects (ChestsObjects).
         /// </summary>
         public static void AddWindows(GameObject windowsCanvas)
         {
@@ -36,10 +37,6 @@ namespace Player
             {
                 var hint = Add<TutorialHintPanel>(windowsCanvas, "TutorialHintPanel", false);
                 Set(hint, "_arrows", new[] { Add<RectTransform>(hint.gameObject, "Arrow1"), Add<RectTransform>(hint.gameObject, "Arrow2"), Add<RectTransform>(hint.gameObject, "Arrow3") });
-            }
-            if (windowsCanvas.GetComponentInChildren<NicknamePanel>(true) == null)
-            {
-                Texts(Add<NicknamePanel>(windowsCanvas, "NicknamePanel", false));
             }
         }
 
