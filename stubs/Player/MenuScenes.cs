@@ -404,10 +404,17 @@ namespace Player
                 return false;
             var music = (ToggleButton)Get(settings, "_music");
             music.Button.onClick.Invoke();
+            var languages = (List<Button>)Get(settings, "_languageButtons");
             ((Button)Get(settings, "_language")).onClick.Invoke();
-            ((List<Button>)Get(settings, "_languageButtons"))[2].onClick.Invoke();
+            languages[2].onClick.Invoke();
             Console.WriteLine("Player: settings: music " + (music.IsActive ? "on" : "off") + ", sounds " + (((ToggleButton)Get(settings, "_sounds")).IsActive ? "on" : "off") +
-                              ", language " + Lean.Localization.LeanLocalization.CurrentLanguage + ", " + ((TMPro.TMP_Text)Get(settings, "_versionText")).text);
+                              ", language " + Lean.Localization.LeanLocalization.CurrentLanguage + " ('Fight': '" + Lean.Localization.LeanLocalization.GetTranslationText("Fight") + "'), " +
+                              ((TMPro.TMP_Text)Get(settings, "_versionText")).text);
+            // Back as it was: music toggled again, English picked.
+            music.Button.onClick.Invoke();
+            ((Button)Get(settings, "_language")).onClick.Invoke();
+            languages[1].onClick.Invoke();
+            Console.WriteLine("Player: settings: music " + (music.IsActive ? "on" : "off") + ", language " + Lean.Localization.LeanLocalization.CurrentLanguage);
             return true;
         }
 
