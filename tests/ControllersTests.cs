@@ -36,6 +36,7 @@ public sealed class ControllersSession : IDisposable
         }
         EngineLoop.Reset();
         PlayerPrefs.DeleteAll();
+        Cards.Metagame.PlayerProfile.SetDefault();
         Console.SetOut(Log);
         Player.Program.Start();
         if (!EngineLoop.RunUntil(() => GlobalController.Instance != null && GlobalController.Instance.loadingFinished, 900))

@@ -19,6 +19,8 @@ public class StartupTests
         {
             EngineLoop.Reset();
             PlayerPrefs.DeleteAll();
+            // No profile from an earlier start in this process, as on a fresh install.
+            PlayerProfile.SetDefault();
             Player.Program.Start();
 
             Assert.True(EngineLoop.RunUntil(() => GlobalController.Instance != null && GlobalController.Instance.loadingFinished, 900));
