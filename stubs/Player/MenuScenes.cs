@@ -8,6 +8,7 @@ using Cards.Metagame;
 using Cards.Model;
 using Cards.UI;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using static Player.SceneObjects;
 
@@ -84,6 +85,7 @@ namespace Player
         public static void CardsCollection()
         {
             var canvas = Root("CollectionCanvas");
+            EventSystemRoot();
             var panel = Texts(Add<CollectionCardsPanel>(canvas, "CollectionCardsPanel"));
             var tiles = Add<CardsTileView>(panel.gameObject, "CardsTileView");
             tiles.DefaultItem = CardItem(tiles.gameObject, "CardTemplate", panel, false);
@@ -223,6 +225,7 @@ namespace Player
         public static void Shop()
         {
             var canvas = Root("ShopCanvas");
+            EventSystemRoot();
             var filler = Texts(canvas.AddComponent<ShopCanvasFiller>());
             var shop = Add<ShopPanel>(canvas, "ShopPanel", false);
             var tiles = Add<ShopTileView>(shop.gameObject, "ShopTileView");
@@ -253,8 +256,21 @@ namespace Player
             return offer;
         }
 
+        private static bool _shopClosed;
+
+        /// <summary>
+        /// The shop, once shown: each tab pressed in turn, then its close button; done when the main menu is back.
+        /// </summary>
         private static bool ShopShown()
         {
+            if (_shopClosed)
+            {
+                var filler = UnityEngine.Object.FindObjectOfType<MainMenuCanvasFiller>();
+                if (filler == null || string.IsNullOrEmpty(((TMPro.TMP_Text)Get(filler, "_name")).text))
+                    return false;
+                Console.WriteLine("Player: shop: closed, back in the " + SceneManager.GetActiveScene().name + " menu");
+                return true;
+            }
             var shop = UnityEngine.Object.FindObjectOfType<ShopPanel>();
             if (shop == null)
                 return false;
@@ -266,7 +282,9 @@ namespace Player
                 Console.WriteLine("Player: shop: tab " + tab.name + ": " + tiles.DataSource.Count + " items" +
                                   string.Concat(tiles.DataSource.Select(d => ", " + d.chestType + " #" + d.chestID + (d.crystalPrice > 0 ? " " + d.crystalPrice + " gems" : d.goldPrice > 0 ? " " + d.goldPrice + " gold" : " " + d.iapId))));
             }
-            return true;
+            _shopClosed = true;
+            ((Button)Get(shop, "_closeButton")).onClick.Invoke();
+            return false;
         }
 
         // ---- SpecialOffer ----
@@ -274,6 +292,7 @@ namespace Player
         public static void SpecialOffer()
         {
             var root = Root("SpecialOfferScene");
+            EventSystemRoot();
             var controller = Texts(root.AddComponent<SpecialOffersController>());
             Set(controller, "_specialOfferItems", Enumerable.Range(0, 5).Select(i => OfferItem(root, "Item" + i)).ToArray());
             Texts(Add<Alert>(root, "Alert", false));
@@ -322,6 +341,7 @@ namespace Player
         {
             var campaignsData = Resources.Load<CampaignsData>(CampaignsDataPath);
             var canvas = Root("CampaignCanvas");
+            EventSystemRoot();
             var controller = Texts(canvas.AddComponent<CampaignsUIController>());
             Set(controller, "campaignsData", campaignsData);
             Set(controller, "basicBalanceData", Resources.Load<BasicBalanceData>(MainScene.BasicBalancePath));
@@ -372,6 +392,7 @@ namespace Player
         public static void Lobby()
         {
             var canvas = Root("LobbyCanvas");
+            EventSystemRoot();
             Texts(canvas.AddComponent<LobbyCanvasFiller>());
             Set(canvas.GetComponent<LobbyCanvasFiller>(), "_stars", Enumerable.Range(0, 5).Select(i => Child(canvas, "Star" + i)).ToArray());
             Set(canvas.GetComponent<LobbyCanvasFiller>(), "_blackStars", Enumerable.Range(0, 5).Select(i => Child(canvas, "BlackStar" + i)).ToArray());
@@ -419,6 +440,16 @@ namespace Player
         }
 
         // ---- helpers ----
+
+        /// <summary>
+        /// Every scene has its EventSystem (ScreenFader switches it off while a scene loads).
+        /// </summary>
+        private static void EventSystemRoot()
+        {
+            var root = Root("EventSystem");
+            root.AddComponent<UnityEngine.EventSystems.EventSystem>();
+            root.SetActive(true);
+        }
 
         /// <summary>
         /// A target that waits for the main menu, presses its button once, then waits until the screen is shown.
