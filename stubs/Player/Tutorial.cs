@@ -23,6 +23,8 @@ namespace Player
 
         private static int _nextActionFrame;
 
+        private static bool _nicknameTyped;
+
         /// <summary>
         /// The tutorial's windows, inactive under a scene's WindowsCanvas before it wakes (each once, whoever adds it); the
         /// nickname window that the tutorial's panel opens is among the Main scene's chest objects (ChestsObjects).
@@ -76,13 +78,14 @@ namespace Player
                 return true;
             }
             var nickname = Active<NicknamePanel>();
-            if (nickname != null && nickname.GetComponentInChildren<TMPro.TMP_Text>(true).text != "Newcomer")
+            if (nickname != null && !_nicknameTyped)
             {
                 Console.WriteLine("Player: types the nickname 'Newcomer'");
-                nickname.GetComponentInChildren<TMPro.TMP_Text>(true).text = "Newcomer";
+                _nicknameTyped = true;
                 nickname.OnEndEdit("Newcomer");
                 return true;
             }
+            _nicknameTyped = nickname != null && _nicknameTyped;
             var chest = Active<OpenChestPanel>();
             if (chest != null && ((GameObject)Get(chest, "_okButton")).activeSelf)
             {
