@@ -38,12 +38,14 @@ public class ScreensTests
         return component;
     }
 
-    static T Child<T>(GameObject parent, string name, bool active = true) where T : Component
+    static T Child<T>(GameObject parent, string name, bool active = true) where T : Component => Node(parent, name, active).AddComponent<T>();
+
+    static GameObject Node(GameObject parent, string name, bool active = true)
     {
         var go = new GameObject(name);
         go.transform.SetParent(parent.transform, false);
         go.SetActive(active);
-        return go.AddComponent<T>();
+        return go;
     }
 
     static object Field(object target, string name) =>
@@ -146,5 +148,28 @@ public class ScreensTests
         Assert.Equal("900", ((TMPro.TMP_Text)Field(tiles[8], "_currentOffer")).text);
         Assert.Equal(-2 * row, tiles[8].GetComponent<RectTransform>().offsetMax.y - tiles[3].GetComponent<RectTransform>().offsetMax.y, 3); // offer 8 two rows below offer 3
         Assert.False(example.gameObject.activeSelf);
+    }
+
+    [Fact]
+    public void CampaignMapMarksTheCurrentChapterAndFillsItsProgress()
+    {
+        EngineLoop.Reset();
+        PlayerProfile.SetDefault();
+        PlayerProfile.Instance.profileData.campaignsProgress = new[] { 1 };
+        CampaignController.campaignsData = Resources.Load<CampaignsData>("Configs/CampaignsData");
+        var root = new GameObject("Campaign");
+        var screen = new CampaignScreen { Self = Node(root, "Screen"), Chapters = 3 };
+        screen.ProgressFiller = Child<UnityEngine.UI.Image>(screen.Self, "Progress");
+        var chapters = Enumerable.Range(0, 3).Select(i => Node(screen.Self, "Chapter" + i).transform).ToArray();
+        var startButton = Child<CampaignChapterButton>(root, "StartChapterButton", false).gameObject;
+        var map = Wire(Child<OpenedCampaign>(root, "Map"), ("_campaignScreens", new[] { screen }), ("_chaptersBaseObjects", chapters),
+            ("_startChapterButtonPrefab", startButton));
+
+        map.Initialize(() => true);
+
+        Assert.Null(chapters[0].GetComponentInChildren<CampaignChapterButton>(true)); // done
+        Assert.Equal(1, chapters[1].GetComponentInChildren<CampaignChapterButton>(true).buttonId); // the current one starts
+        Assert.Null(chapters[2].GetComponentInChildren<CampaignChapterButton>(true));
+        Assert.Equal(0.45f, screen.ProgressFiller.fillAmount, 3); // one of three chapters: 0.9 / 2 * 1
     }
 }
