@@ -10,6 +10,7 @@ using Cards.UI;
 using Cards.Visualization;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using static Player.SceneObjects;
 
 namespace Player
@@ -70,6 +71,7 @@ namespace Player
 
         private static bool Act()
         {
+            Report();
             var dialog = Active<TutorialDialogPanel>();
             if (dialog != null)
             {
@@ -136,6 +138,26 @@ namespace Player
             }
             input.command.Value = command;
             return true;
+        }
+
+        private static string _reported = string.Empty;
+
+        /// <summary>
+        /// What the player sees of the battle: who the opponent is (its logic) and how the battle ended.
+        /// </summary>
+        private static void Report()
+        {
+            var game = GameController.Instance;
+            var bot = game != null && SceneManager.GetActiveScene().name == "Battle" ? Get(game, "_botLogic") : null;
+            var filler = UnityEngine.Object.FindObjectOfType<ResultCanvasFiller>();
+            var result = filler != null ? ((TMPro.TMP_Text)Get(filler, "_result")).text : null;
+            string line = bot != null ? "Player: the battle starts against " + bot.GetType().Name + " (" + BattleConfig.specialBattle + ")"
+                : !string.IsNullOrEmpty(result) ? "Player: the battle is over: " + result : null;
+            if (line != null && line != _reported)
+            {
+                Console.WriteLine(line);
+                _reported = line;
+            }
         }
 
         private static T Active<T>() where T : Component
