@@ -54,6 +54,7 @@ public sealed class ControllersSession : IDisposable
         // The next start in this process begins with no account, as a fresh install does.
         NetworkManagerBestHttp.Instance.Reset();
         PlayerAccount.Instance.gClientId = PlayerAccount.Instance.gClientSecret = PlayerAccount.Instance.unicorn = string.Empty;
+        PlayerProfile.Instance.humanId = -1;
         PlayerPrefs.DeleteAll();
         _server.Dispose();
         EngineLoop.Pace = 0;
