@@ -35,6 +35,7 @@ namespace Player
             Program.Targets["campaign"] = FromMenu(() => Click("Campaign"), CampaignShown);
             Program.Targets["lobby"] = FromMenu(() => Click("Fight"), LobbyShown);
             Program.Targets["settings"] = FromMenu(() => Click("Settings"), SettingsShown);
+            Program.Targets["nickname"] = FromMenu(() => Click("Name"), NicknameChanged);
         }
 
         // ---- Main: the menu's buttons ----
@@ -57,6 +58,14 @@ namespace Player
             MenuButtons["Campaign"] = MenuButton(menu, "Campaign", () => UIManager.Instance.OpenCampaignsMenu());
             MenuButtons["Settings"] = MenuButton(menu, "Settings", settings.Toggle);
             MenuButtons["Fight"] = (Button)Get(menu.GetComponent<MainMenuCanvasFiller>(), "_fightButton");
+
+            // The player's name in the header opens the nickname window, which writes the new name back into it.
+            var nickname = windows.GetComponentInChildren<NicknamePanel>(true);
+            if (nickname != null)
+            {
+                Set(nickname, "_nickNameUI", Get(menu.GetComponent<MainMenuCanvasFiller>(), "_name"));
+                MenuButtons["Name"] = MenuButton(menu, "Name", () => WindowsManager.Instance.ShowWindow<NicknamePanel>());
+            }
         }
 
         private static Button MenuButton(GameObject root, string name, UnityEngine.Events.UnityAction action)
@@ -424,18 +433,52 @@ namespace Player
             if (settings == null)
                 return false;
             var music = (ToggleButton)Get(settings, "_music");
+            var sounds = (ToggleButton)Get(settings, "_sounds");
             music.Button.onClick.Invoke();
+            sounds.Button.onClick.Invoke();
             var languages = (List<Button>)Get(settings, "_languageButtons");
             ((Button)Get(settings, "_language")).onClick.Invoke();
             languages[2].onClick.Invoke();
-            Console.WriteLine("Player: settings: music " + (music.IsActive ? "on" : "off") + ", sounds " + (((ToggleButton)Get(settings, "_sounds")).IsActive ? "on" : "off") +
+            Console.WriteLine("Player: settings: music " + (music.IsActive ? "on" : "off") + ", sounds " + (sounds.IsActive ? "on" : "off") + " (audio sources: " + string.Join("/", AudioManager.Instance.GetSources()) + ")" +
                               ", language " + Lean.Localization.LeanLocalization.CurrentLanguage + " ('Fight': '" + Lean.Localization.LeanLocalization.GetTranslationText("Fight") + "'), " +
                               ((TMPro.TMP_Text)Get(settings, "_versionText")).text);
-            // Back as it was: music toggled again, English picked.
+            // Back as it was: music and sounds toggled again, English picked.
             music.Button.onClick.Invoke();
+            sounds.Button.onClick.Invoke();
             ((Button)Get(settings, "_language")).onClick.Invoke();
             languages[1].onClick.Invoke();
-            Console.WriteLine("Player: settings: music " + (music.IsActive ? "on" : "off") + ", language " + Lean.Localization.LeanLocalization.CurrentLanguage);
+            Console.WriteLine("Player: settings: music " + (music.IsActive ? "on" : "off") + ", sounds " + (sounds.IsActive ? "on" : "off") + ", language " + Lean.Localization.LeanLocalization.CurrentLanguage);
+            return true;
+        }
+
+        // ---- Nickname (main menu) ----
+
+        private static string _newName;
+
+        /// <summary>
+        /// The nickname window, once shown: a too short name (refused with an alert), then a new one; done when the
+        /// server's answer has put it in the profile and the menu's header.
+        /// </summary>
+        private static bool NicknameChanged()
+        {
+            var panel = UnityEngine.Object.FindObjectOfType<NicknamePanel>();
+            if (_newName == null)
+            {
+                if (panel == null)
+                    return false;
+                panel.OnEndEdit("Ann");
+                var alert = UnityEngine.Object.FindObjectOfType<Alert>();
+                Console.WriteLine("Player: nickname: 'Ann' -> " + (alert != null ? "alert '" + ((TMPro.TMP_Text)Get(alert, "_messageText")).text + "'" : "no alert"));
+                WindowsManager.Instance.HideWindow<Alert>();
+                _newName = "Player" + (DateTime.Now.Ticks % 10000);
+                panel.OnEndEdit(_newName);
+                return false;
+            }
+            if (panel != null || PlayerProfile.Instance.profileData.name != _newName)
+                return false;
+            var filler = UnityEngine.Object.FindObjectOfType<MainMenuCanvasFiller>();
+            Console.WriteLine("Player: nickname: '" + _newName + "' -> profile '" + PlayerProfile.Instance.profileData.name + "', menu header '" +
+                              ((TMPro.TMP_Text)Get(filler, "_name")).text + "'");
             return true;
         }
 
