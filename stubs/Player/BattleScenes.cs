@@ -55,7 +55,12 @@ namespace Player
             Set(controller, "battleMenu", battleMenu);
             controller.BattleCardInfo = cardInfo;
 
-            foreach (var root in new[] { camera, eventSystem, input, canvas, game })
+            // The tutorial's hints and dialogs are windows of the scene's WindowsManager.
+            var windows = Root("WindowsCanvas");
+            Tutorial.AddWindows(windows);
+            windows.AddComponent<WindowsManager>();
+
+            foreach (var root in new[] { camera, eventSystem, input, canvas, windows, game })
             {
                 root.SetActive(true);
             }
@@ -74,6 +79,12 @@ namespace Player
                 Set(filler, hidden, Child(canvas, hidden, false));
             }
             Set(filler, "_stars", new[] { Child(canvas, "Star1"), Child(canvas, "Star2"), Child(canvas, "Star3") });
+            // The tutorial's chest shows its content in the OpenChestPanel, which ResultCanvasFiller waits on.
+            var windows = Root("WindowsCanvas");
+            ChestsObjects.AddOpenChestPanel(windows);
+            Tutorial.AddWindows(windows);
+            windows.AddComponent<WindowsManager>();
+            windows.SetActive(true);
             canvas.SetActive(true);
         }
 

@@ -33,18 +33,7 @@ namespace Player
             Set(panel, "_battleChestControllers", slots);
             Set(panel, "_winnerChestController", Add<WinnerChestController>(panel.gameObject, "WinnerChest"));
 
-            // OpenChestPanel shows (and credits) a chest's content, a card view for each card, gold and crystals.
-            var openChest = Add<OpenChestPanel>(windows, "OpenChestPanel", false);
-            var cards = new CardViewItem[10];
-            var cardTransforms = new Transform[cards.Length];
-            for (int i = 0; i < cards.Length; i++)
-            {
-                cards[i] = Add<CardViewItem>(openChest.gameObject, "Card" + i);
-                cardTransforms[i] = cards[i].transform;
-            }
-            Set(openChest, "_cards", cards);
-            Set(openChest, "_cardsTransforms", cardTransforms);
-            Set(openChest, "_chestSkinChooser", SkinChooser(openChest.gameObject));
+            AddOpenChestPanel(windows);
 
             if (windows.GetComponentInChildren<NicknamePanel>(true) == null)
             {
@@ -64,6 +53,25 @@ namespace Player
             Root("GoogleMobileAdsHelper").AddComponent<GoogleMobileAdsHelper>().gameObject.SetActive(true);
             Root("LocalNotificationsController").AddComponent<LocalNotificationsController>().gameObject.SetActive(true);
             Object.Instantiate(Resources.Load<GameObject>("HelperPrefabs/Purchaser"));
+        }
+
+        /// <summary>
+        /// OpenChestPanel shows (and credits) a chest's content, a card view for each card, gold and crystals.
+        /// </summary>
+        public static OpenChestPanel AddOpenChestPanel(GameObject windows)
+        {
+            var openChest = Add<OpenChestPanel>(windows, "OpenChestPanel", false);
+            var cards = new CardViewItem[10];
+            var cardTransforms = new Transform[cards.Length];
+            for (int i = 0; i < cards.Length; i++)
+            {
+                cards[i] = Add<CardViewItem>(openChest.gameObject, "Card" + i);
+                cardTransforms[i] = cards[i].transform;
+            }
+            Set(openChest, "_cards", cards);
+            Set(openChest, "_cardsTransforms", cardTransforms);
+            Set(openChest, "_chestSkinChooser", SkinChooser(openChest.gameObject));
+            return openChest;
         }
 
         static ChestSkinChooser SkinChooser(GameObject parent)
