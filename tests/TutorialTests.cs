@@ -40,6 +40,33 @@ public class TutorialTests
         Assert.Equal(3, profile.currentTutorialStep);
     }
 
+    /// <summary>
+    /// The graph's battle node starts the scripted battle: the tutorial battle config with its fight name, which
+    /// GameController and TutorialBotLogic read, then the Battle scene.
+    /// </summary>
+    [Fact]
+    public void BattleNodeStartsTheScriptedTutorialBattle()
+    {
+        EngineLoop.Reset();
+        PlayerProfile.SetDefault();
+        string loaded = null;
+        SceneManager.SceneBuilder = name => loaded = name;
+        SceneManager.LoadScene("Main");
+        EngineLoop.RunFrame();
+        new GameObject("TutorialLogic").AddComponent<TutorialLogic>();
+        EngineLoop.RunFrame();
+        PlayerProfile.Instance.profileData.currentTutorialStep = 1;
+        TutorialLogic.SetCachedStep(1); // the server holds step 1 already (a resumed tutorial): no save request
+
+        Assert.True(TutorialLogic.CheckCondition(NodeType.Battle));
+        EngineLoop.RunFrame();
+        Assert.True(BattleConfig.tutroialBattle);
+        Assert.Equal("Step0", BattleConfig.specialBattle);
+        Assert.True(((TutorialBattleData)TutorialLogic.GetCurrentData()).specialBotLogic);
+        Assert.Equal("Battle", loaded);
+        BattleConfig.ChooseConfig(false);
+    }
+
     private static void Turn(GameController game, int turn, bool player1Turn)
     {
         const BindingFlags flags = BindingFlags.Instance | BindingFlags.NonPublic;
