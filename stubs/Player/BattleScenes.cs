@@ -205,7 +205,7 @@ namespace Player
         static CardVisualizationController[] HandCards()
         {
             return Array.FindAll(FindObjectsOfType<CardVisualizationController>(),
-                c => c.transform.parent != null && c.transform.parent.name == "HandObjectsBase" && c.gameObject.activeInHierarchy);
+                c => c.transform.parent != null && c.transform.parent.name == "HandObjectsBase" && c.gameObject.activeInHierarchy && !(bool)Get(c, "_fadingOut"));
         }
 
         /// <summary>

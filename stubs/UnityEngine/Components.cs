@@ -1,5 +1,6 @@
 // Stands in for Unity's engine (UnityEngine): the built-in components the code uses (renderers, camera, audio, animator,
 // particles, canvas, 2D physics) as plain holders of their values; nothing is drawn or heard.
+using System;
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -88,7 +89,27 @@ namespace UnityEngine
         {
             unchecked { int h = 23; foreach (var ch in name ?? "") h = h * 31 + ch; return h; }
         }
-        public void SetTrigger(string name) => m_Params[StringToHash(name)] = true;
+        // A trigger plays its state ("AttackTrigger" plays "Attack") for ClipLength simulated seconds, then the
+        // animator goes back to Idle; the controller's behaviours hear the enter and the exit, as Unity's would.
+        public const float ClipLength = 0.5f;
+        public void SetTrigger(string name)
+        {
+            m_Params[StringToHash(name)] = true;
+            var state = new AnimatorStateInfo { m_Hash = StringToHash(name.EndsWith("Trigger") ? name.Substring(0, name.Length - 7) : name) };
+            m_State = state.m_Hash;
+            foreach (var b in m_Behaviours.ToArray()) b.OnStateEnter(this, state, 0);
+            double end = Time.time + ClipLength / (speed > 0f ? speed : 1f);
+            Action tick = null;
+            tick = () =>
+            {
+                if (!IsAlive(this)) { EngineLoop.OnFrame -= tick; return; }
+                if (Time.time < end || m_State != state.m_Hash) { if (m_State != state.m_Hash) EngineLoop.OnFrame -= tick; return; }
+                EngineLoop.OnFrame -= tick;
+                m_State = StringToHash("Idle");
+                foreach (var b in m_Behaviours.ToArray()) b.OnStateExit(this, state, 0);
+            };
+            EngineLoop.OnFrame += tick;
+        }
         public void ResetTrigger(string name) => m_Params[StringToHash(name)] = false;
         public void SetBool(string name, bool value) => m_Params[StringToHash(name)] = value;
         public bool GetBool(string name) => m_Params.TryGetValue(StringToHash(name), out var v) && v is bool b && b;
