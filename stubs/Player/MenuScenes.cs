@@ -157,53 +157,72 @@ namespace Player
             return item;
         }
 
+        private static int _collectionStep;
+        private static CardViewItem _tapped;
         private static Card _upgrading;
         private static int _upgradeFrom, _upgradeWait;
 
         /// <summary>
-        /// The collection, once filled: the tabs, a card's upgrade panel and its level-up button; then, when the upgrade is
-        /// answered (or after three seconds), the next hero and the saved decks.
+        /// The collection, once filled: the tabs; a tap on a spell's tile (press, touch, release: the panel's own input)
+        /// opens its upgrade panel, whose level-up button is pressed; then, when the upgrade is answered (or after three
+        /// seconds), the next hero and the saved decks.
         /// </summary>
         private static bool CollectionShown()
         {
             var panel = UnityEngine.Object.FindObjectOfType<CollectionCardsPanel>();
             if (panel == null || Get(Get(panel, "_tabsController"), "_window") == null)
                 return false;
-            if (_upgrading != null)
-                return CollectionUpgraded(panel);
             var tiles = (CardsTileView)Get(panel, "_cardsTileView");
-            var tabs = (TabsController)Get(panel, "_tabsController");
-            int deckUnits = ((CardViewItem[])Get(panel, "_unitSlots")).Count(s => s.gameObject.activeSelf && s.Card != null);
-            int deckSpells = ((CardViewItem[])Get(panel, "_spellSlots")).Count(s => s.gameObject.activeSelf && s.Card != null);
-            Console.WriteLine("Player: collection: hero '" + ((TMPro.TMP_Text)Get(panel, "_nameText")).text + "', " + tiles.DataSource.Count +
-                              " cards, deck " + deckUnits + " units + " + deckSpells + " spells");
-            // The tabs as pressed one after another: each press toggles its filter; the last two turn them off again.
-            foreach (var tab in new[] { Filters.Spells, Filters.Spells, Filters.Ranged, Filters.Melee, Filters.EpicAndLegend, Filters.Ranged, Filters.Melee, Filters.EpicAndLegend })
+            switch (_collectionStep++)
             {
-                tabs.ChangeTab((int)Math.Log((int)tab, 2));
-                Console.WriteLine("Player: collection: tab " + tab + " pressed, filters " + Get(tabs, "_filters") + ": " + tiles.DataSource.Count + " cards" +
-                                  (((GameObject)Get(panel, "_noSuchCardsText")).activeSelf ? ", empty-state text shown" : ""));
-            }
-
-            Card spell = PlayerProfile.Instance.profileData.cardPool.SpellCards.FirstOrDefault();
-            if (spell != null)
-            {
-                WindowsManager.Instance.ShowWindow<UpgradeCardPanel>(spell);
-                var upgrade = UnityEngine.Object.FindObjectOfType<UpgradeCardPanel>();
-                var levelUp = (Button)Get(upgrade, "_levelUpButton");
-                Console.WriteLine("Player: collection: upgrade panel for '" + ((TMPro.TMP_Text)Get(upgrade, "_nameText")).text + "' level " + spell.level + ": " +
-                                  ((TMPro.TMP_Text)Get(upgrade, "_countText")).text + " cards, price " + ((TMPro.TMP_Text)Get(upgrade, "_priceText")).text +
-                                  ", level-up button " + (((GameObject)Get(upgrade, "_levelUpGroup")).activeSelf && levelUp.enabled ? "on: pressed" : "off"));
-                if (((GameObject)Get(upgrade, "_levelUpGroup")).activeSelf && levelUp.enabled)
-                {
-                    _upgrading = spell;
-                    _upgradeFrom = spell.level;
-                    _upgradeWait = 0;
-                    levelUp.onClick.Invoke();
+                case 0:
+                    var tabs = (TabsController)Get(panel, "_tabsController");
+                    int deckUnits = ((CardViewItem[])Get(panel, "_unitSlots")).Count(s => s.gameObject.activeSelf && s.Card != null);
+                    int deckSpells = ((CardViewItem[])Get(panel, "_spellSlots")).Count(s => s.gameObject.activeSelf && s.Card != null);
+                    Console.WriteLine("Player: collection: hero '" + ((TMPro.TMP_Text)Get(panel, "_nameText")).text + "', " + tiles.DataSource.Count +
+                                      " cards, deck " + deckUnits + " units + " + deckSpells + " spells");
+                    // The tabs as pressed one after another: each press toggles its filter; the last two turn them off again.
+                    foreach (var tab in new[] { Filters.Spells, Filters.Spells, Filters.Ranged, Filters.Melee, Filters.EpicAndLegend, Filters.Ranged, Filters.Melee, Filters.EpicAndLegend })
+                    {
+                        tabs.ChangeTab((int)Math.Log((int)tab, 2));
+                        Console.WriteLine("Player: collection: tab " + tab + " pressed, filters " + Get(tabs, "_filters") + ": " + tiles.DataSource.Count + " cards" +
+                                          (((GameObject)Get(panel, "_noSuchCardsText")).activeSelf ? ", empty-state text shown" : ""));
+                    }
+                    _tapped = tiles.GetComponentsInChildren<CardViewItem>().FirstOrDefault(i => i.Card != null && i.Card.cardType == CardType.Spell);
+                    if (_tapped == null)
+                        return CollectionUpgraded(panel);
+                    var at = new Vector2(100f, 100f);
+                    _tapped.OnPointerDown(new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current) { position = at });
+                    Input.touches = new[] { new Touch { position = at, phase = TouchPhase.Began } };
                     return false;
-                }
+                case 1:
+                    Input.touches = new[] { new Touch { position = new Vector2(100f, 100f), phase = TouchPhase.Ended } };
+                    return false;
+                case 2:
+                    Input.touches = new Touch[0];
+                    var upgrade = UnityEngine.Object.FindObjectOfType<UpgradeCardPanel>();
+                    if (upgrade == null)
+                    {
+                        Console.WriteLine("Player: collection: the tap on '" + _tapped.Card.name + "' opened no upgrade panel");
+                        return CollectionUpgraded(panel);
+                    }
+                    Card card = _tapped.Card;
+                    var levelUp = (Button)Get(upgrade, "_levelUpButton");
+                    bool canLevelUp = ((GameObject)Get(upgrade, "_levelUpGroup")).activeSelf && levelUp.enabled;
+                    Console.WriteLine("Player: collection: tap on '" + card.name + "': upgrade panel for '" + ((TMPro.TMP_Text)Get(upgrade, "_nameText")).text + "' level " + card.level + ": " +
+                                      ((TMPro.TMP_Text)Get(upgrade, "_countText")).text + " cards, price " + ((TMPro.TMP_Text)Get(upgrade, "_priceText")).text +
+                                      ", level-up button " + (canLevelUp ? "on: pressed" : "off"));
+                    if (canLevelUp)
+                    {
+                        _upgrading = card;
+                        _upgradeFrom = card.level;
+                        _upgradeWait = 0;
+                        levelUp.onClick.Invoke();
+                    }
+                    return CollectionUpgraded(panel);
+                default:
+                    return CollectionUpgraded(panel);
             }
-            return CollectionUpgraded(panel);
         }
 
         private static bool CollectionUpgraded(CollectionCardsPanel panel)
