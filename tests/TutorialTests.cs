@@ -1,3 +1,4 @@
+using System.IO;
 using System.Reflection;
 using Cards;
 using Cards.Metagame;
@@ -65,6 +66,65 @@ public class TutorialTests
         Assert.True(((TutorialBattleData)TutorialLogic.GetCurrentData()).specialBotLogic);
         Assert.Equal("Battle", loaded);
         BattleConfig.ChooseConfig(false);
+    }
+
+    /// <summary>
+    /// A new player's scripted battle through the Player: the battle step's hint points at a card and a cell, and the
+    /// player's finger drags that card there through BattleInput, whose tutorial checks take no other.
+    /// </summary>
+    [Fact]
+    public void FingerPlaysTheHintedCardOnTheHintedCell()
+    {
+        var profilePath = Path.Combine(Path.GetTempPath(), "tutorial-tests-" + System.Guid.NewGuid().ToString("N") + ".json");
+        using (StartServer(profilePath))
+        {
+            FreshInstall();
+            Player.Program.Start();
+            EngineLoop.Pace = 0;
+            var cell = new FieldPosition(2, 0); // the graph's battle step: card 14 at row 2, column 0
+            UnitInfo placed = null;
+            try
+            {
+                Assert.True(EngineLoop.RunUntil(() =>
+                {
+                    Player.Tutorial.Follow();
+                    var model = GameController.Instance != null ? (GameModel)Player.SceneObjects.Get(GameController.Instance, "_gameModel") : null;
+                    placed = model != null && model.player1Hero != null ? GameModel.GetUnit(model, true, cell) : null;
+                    return placed != null;
+                }, 20000));
+                Assert.Equal(14, placed.id);
+                Assert.Equal(3, PlayerProfile.Instance.profileData.currentTutorialStep);
+            }
+            finally
+            {
+                BattleConfig.ChooseConfig(false);
+                FreshInstall();
+            }
+        }
+        File.Delete(profilePath);
+    }
+
+    /// <summary>
+    /// No account, profile or touch left from an earlier start in this process.
+    /// </summary>
+    private static void FreshInstall()
+    {
+        Cards.Networking.NetworkManagerBestHttp.Instance.Reset();
+        PlayerAccount.Instance.gClientId = PlayerAccount.Instance.gClientSecret = PlayerAccount.Instance.unicorn = string.Empty;
+        PlayerProfile.SetDefault();
+        PlayerPrefs.DeleteAll();
+        Input.touches = new Touch[0];
+        EngineLoop.Pace = 0;
+        EngineLoop.Reset();
+    }
+
+    private static GameServer.GameServerHost StartServer(string profilePath)
+    {
+        for (int i = 0; ; i++)
+        {
+            try { return GameServer.GameServerHost.Start(8000, profilePath, null, Player.Program.HmacKey); }
+            catch (System.Net.HttpListenerException) when (i < 120) { System.Threading.Thread.Sleep(500); }
+        }
     }
 
     private static void Turn(GameController game, int turn, bool player1Turn)

@@ -138,7 +138,8 @@ namespace Player
 
     /// <summary>
     /// The player's finger: while BattleInput waits for the player, it touches a card of the hand, drags it onto a cell
-    /// that lights up for it and lets go; when no card finds a cell, it presses skip turn. Touches are set after the
+    /// that lights up for it and lets go; when no card finds a cell, it presses skip turn. A tutorial hint's cards come
+    /// first, and its cell is the one (Tutorial.HintedFirst, HintedCell). Touches are set after the
     /// frame's Updates, so BattleInput reads each one on the next frame as a device's would be.
     /// </summary>
     public class Finger : MonoBehaviour
@@ -166,7 +167,7 @@ namespace Player
             {
                 case 0:
                     if (state != "Active") return;
-                    var cards = HandCards();
+                    var cards = Tutorial.HintedFirst(HandCards());
                     if (_card >= cards.Length)
                     {
                         _card = 0;
@@ -239,7 +240,7 @@ namespace Player
             bool ally = t == SpellTargetingType.Ally || t == SpellTargetingType.AnyPlaceAllySide || t == SpellTargetingType.FreePlaceAllySide;
             foreach (var target in FindObjectsOfType<TargetVisualizationController>())
             {
-                if (!target.activeTarget) continue;
+                if (!target.activeTarget || !Tutorial.HintedCell(target.position)) continue;
                 bool fits = data.cardType == CardType.Unit
                     ? target.CompareTag("Target") && target.firstPlayerSide && !target.occupied
                     : target.CompareTag("SpellTarget") && (t == SpellTargetingType.AllyOrEnemy || target.firstPlayerSide == ally) &&

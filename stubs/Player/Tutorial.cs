@@ -1,8 +1,9 @@
 // Stands in for the tutorial's part of the scenes (its windows under a scene's WindowsCanvas) and for the new player who
-// follows it (`--until tutorial`): taps through the dialogs, plays the card a hint points at (else any card that fits),
-// takes the chest, types a nickname; done when the tutorial is over and the main menu shows.
+// follows it (`--until tutorial`): taps through the dialogs, plays the card a hint points at onto its cell (with the
+// battle's finger, BattleScenes.Finger), takes the chest, types a nickname; done when the tutorial is over and the main menu shows.
 using System;
 using System.IO;
+using System.Linq;
 using Cards;
 using Cards.Metagame;
 using Cards.Model;
@@ -95,49 +96,38 @@ namespace Player
                 chest.Hide();
                 return true;
             }
-            return Play();
+            return false;
         }
 
         /// <summary>
-        /// On the player's turn: the card and cell a battle-step hint shows, else the first unit card that fits a cell, else skip.
+        /// The hand as the player looks at it during a tutorial hint: the cards that the hint points at first (a battle step's
+        /// finger starts on its card, arrows stand over theirs), then the others; the finger (BattleScenes.Finger) takes
+        /// them in this order.
         /// </summary>
-        private static bool Play()
+        public static CardVisualizationController[] HintedFirst(CardVisualizationController[] cards)
         {
-            var game = GameController.Instance;
-            var input = BattleInput.Instance;
-            if (game == null || input == null || (BattleState)Get(game, "_gameState") != BattleState.WaitingForPlayerCommands ||
-                Get(input, "_currentState").ToString() != "Active" || input.command.Value != null)
+            var data = Active<TutorialHintPanel>() != null ? TutorialLogic.GetCurrentData() : null;
+            var points = data is StepData step ? new[] { BattleVisualizationHelper.GetCardPosition(step.cardId < 10000, step.card) }
+                : data is int[] arrows ? Array.ConvertAll(arrows, i => BattleVisualizationHelper.GetCardPosition(true, i)) : new Vector3[0];
+            var hinted = points.Select(p => cards.OrderBy(c => Vector2.Distance(c.transform.position, p)).FirstOrDefault()).Where(c => c != null).Distinct().ToArray();
+            if (hinted.Length > 0 && hinted[0] != _hintedCard)
             {
-                return false;
+                _hintedCard = hinted[0];
+                Console.WriteLine("Player: the hint points at " + string.Join(", ", hinted.Select(c => "card " + c.internalObjectId)) +
+                                  (data is StepData cell ? ", to go at row " + cell.row + ", column " + cell.column : ""));
             }
-            var model = (GameModel)Get(game, "_gameModel");
-            PlayerCommand command = null;
-            if (Active<TutorialHintPanel>() != null && TutorialLogic.GetCurrentData() is StepData step)
-            {
-                command = new PlayerCommand(true, CardType.Unit, new FieldPosition(step.row, step.column), step.card, true);
-                Console.WriteLine("Player: plays card " + step.card + " where the hint shows (row " + step.row + ", column " + step.column + ")");
-            }
-            var units = model.player1Hero.hand.UnitCards;
-            for (int i = 0; command == null && i < units.Length; i++)
-            {
-                for (int cell = 0; cell < 12 && command == null; cell++)
-                {
-                    var position = new FieldPosition(cell / 3, cell % 3);
-                    if (GameModel.CanUnitBePlaced(model, units[i].unitInfo.combatType, position, true))
-                    {
-                        command = new PlayerCommand(true, CardType.Unit, position, i, true);
-                        Console.WriteLine("Player: plays " + units[i].unitInfo.unitName + " at row " + position.row + ", column " + position.column);
-                    }
-                }
-            }
-            if (command == null)
-            {
-                Console.WriteLine("Player: skips the turn");
-                input.SkipTurn();
-                return true;
-            }
-            input.command.Value = command;
-            return true;
+            return hinted.Concat(cards.Except(hinted)).ToArray();
+        }
+
+        private static CardVisualizationController _hintedCard;
+
+        /// <summary>
+        /// Whether a cell is where the battle step's hint drags its card (any cell while no such hint shows).
+        /// </summary>
+        public static bool HintedCell(FieldPosition cell)
+        {
+            return Active<TutorialHintPanel>() == null || !(TutorialLogic.GetCurrentData() is StepData step) ||
+                   (cell.row == step.row && cell.column == step.column);
         }
 
         private static string _reported = string.Empty;
