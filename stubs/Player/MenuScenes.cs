@@ -134,22 +134,6 @@ namespace Player
             heroes.gameObject.SetActive(true);
         }
 
-        /// <summary>
-        /// The chest-opening window (ChestController and the tutorial's chest show it), inactive under a scene's windows
-        /// canvas before it wakes: a slot per card it can lay out, each with its CardViewItem.
-        /// </summary>
-        public static OpenChestPanel OpenChestPanel(GameObject windows)
-        {
-            var panel = Add<OpenChestPanel>(windows, "OpenChestPanel", false);
-            var cardsParent = Child(panel.gameObject, "Cards");
-            var slots = Enumerable.Range(0, 10).Select(i => Child(cardsParent, "Card" + i).transform).ToArray();
-            Set(panel, "_cardsParent", cardsParent.transform);
-            Set(panel, "_cardsTransforms", slots);
-            Set(panel, "_cards", slots.Select(slot => Texts(slot.gameObject.AddComponent<CardViewItem>())).ToArray());
-            Set(panel, "_chestSkinChooser", Add<ChestSkinChooser>(panel.gameObject, "Chest"));
-            return panel;
-        }
-
         private static CardViewItem CardItem(GameObject parent, string name, CollectionCardsPanel panel, bool active = true)
         {
             var item = Texts(Add<CardViewItem>(parent, name, active));
