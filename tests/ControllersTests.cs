@@ -151,7 +151,10 @@ public class ControllersTests : IClassFixture<ControllersSession>
         Assert.True(Wait(() => Data.activeChests.All(c => c.chestId != chest.chestId)));
         EngineLoop.RunFrames(5);
         var stored = Stored;
-        Assert.InRange((crystals - (int)stored["crystals"]) + (Data.crystals - clientCrystals), shown - 1, shown);
+        // The client's gems follow the server's at once: both fall by the price the slot showed, less the chest's own gems.
+        var settings = BalanceInfo.chestsBalanceData.GetChestSettings(chest.settingsId);
+        Assert.Equal((int)stored["crystals"] - crystals, Data.crystals - clientCrystals);
+        Assert.InRange(crystals - (int)stored["crystals"], shown - 1 - settings.crystalMax, shown - settings.crystalMin);
         Assert.Equal((int)stored["gold"] - gold, Data.gold - clientGold);
         Assert.True(Data.gold > clientGold);
     }

@@ -529,10 +529,12 @@ namespace GameServer
             if ((!instantly && (price > 0 || (double)chest["startOpeningTime"] <= 0)) || price > (int)PD["crystals"])
                 return Refuse(new JObject { ["chestContent"] = new JObject() });
 
-            PD["crystals"] = (int)PD["crystals"] - price;
+            // ChestController reads only the content, and OpenChestPanel credits its gems: the price goes into them.
+            var content = Content((int)chest["settingsId"]);
+            content["crystals"] = (int)content["crystals"] - price;
             if (fromLast) _state["openedLastChest"] = chestId;
             else chest.Remove();
-            return Ok(new JObject { ["chestContent"] = Credit(Content((int)chest["settingsId"])), ["crystals"] = -price });
+            return Ok(new JObject { ["chestContent"] = Credit(content) });
         }
 
         /// <summary>After WinsToUnlock wins, and once its reset time has passed, the winner chest opens; it then waits ReloadWinnerChest ms.</summary>

@@ -1,5 +1,6 @@
-// Stands in for the Main scene's chest and profile-action objects: the chests panel with its battle chest slots and winner
-// chest, the open-chest and nickname windows, rate-the-game, the cheats panel, ads, the store and local notifications.
+// Stands in for the chest and profile-action objects of the Main and Lobby scenes: the chests panel with its battle chest
+// slots and winner chest, the chest window, the open-chest and nickname windows, rate-the-game, the cheats panel, ads, the
+// store and local notifications.
 using Cards;
 using Cards.Metagame;
 using Cards.Networking;
@@ -16,31 +17,47 @@ namespace Player
         public const int BattleChestSlots = 4;
 
         /// <summary>
-        /// Adds the objects under the Main scene's windows canvas and main menu (still inactive, so they wake with them),
-        /// and the roots of the services.
+        /// Main's part, under its windows canvas (still inactive, so they wake with it): the open-chest and nickname
+        /// windows; and the roots of the services.
         /// </summary>
-        public static void Build(GameObject windows, GameObject menu)
+        public static void Build(GameObject windows)
         {
-            var panel = Add<ChestsPanel>(menu, "ChestsPanel");
+            AddOpenChestPanel(windows);
+            AddNicknamePanel(windows);
+
+            Root("GoogleMobileAdsHelper").AddComponent<GoogleMobileAdsHelper>().gameObject.SetActive(true);
+            Root("LocalNotificationsController").AddComponent<LocalNotificationsController>().gameObject.SetActive(true);
+            Object.Instantiate(Resources.Load<GameObject>("HelperPrefabs/Purchaser"));
+        }
+
+        /// <summary>
+        /// The Lobby's part, under its canvas before it wakes (the slots show the balance's chests, which the Main scene
+        /// has loaded by then): the chests panel with its battle chest slots and winner chest, each a button as a tap
+        /// reaches it; the chest window (ChestSettingsPanel), the open-chest and nickname windows; rate-the-game, which
+        /// the chest window asks; the cheats panel.
+        /// </summary>
+        public static void Lobby(GameObject canvas)
+        {
+            var panel = Add<ChestsPanel>(canvas, "ChestsPanel");
             var slots = new BattleChestController[BattleChestSlots];
             for (int i = 0; i < slots.Length; i++)
             {
-                slots[i] = Add<BattleChestController>(panel.gameObject, "BattleChest" + i);
+                slots[i] = Texts(Add<BattleChestController>(panel.gameObject, "BattleChest" + i));
                 Set(slots[i], "_chestsPanel", panel);
                 Set(slots[i], "_circles", new[] { Resources.Load<Sprite>("Chests/CircleBusy"), Resources.Load<Sprite>("Chests/CircleFree") });
                 Set(slots[i], "_skinChooser", SkinChooser(slots[i].gameObject));
+                slots[i].gameObject.AddComponent<Button>().onClick.AddListener(slots[i].OnClick);
             }
             Set(panel, "_battleChestControllers", slots);
-            Set(panel, "_winnerChestController", Add<WinnerChestController>(panel.gameObject, "WinnerChest"));
+            var winner = Texts(Add<WinnerChestController>(panel.gameObject, "WinnerChest"));
+            Set(winner, "_button", Button(winner.gameObject, "OpenButton", winner.OpenChest).gameObject);
+            Set(panel, "_winnerChestController", winner);
 
-            AddOpenChestPanel(windows);
+            AddChestSettingsPanel(canvas);
+            AddOpenChestPanel(canvas);
+            AddNicknamePanel(canvas);
 
-            if (windows.GetComponentInChildren<NicknamePanel>(true) == null)
-            {
-                Add<NicknamePanel>(windows, "NicknamePanel", false);
-            }
-
-            var rate = Add<RateTheGamePanel>(menu, "RateTheGamePanel");
+            var rate = Add<RateTheGamePanel>(canvas, "RateTheGamePanel");
             var stars = new RectTransform[5];
             for (int i = 0; i < stars.Length; i++)
             {
@@ -48,11 +65,50 @@ namespace Player
             }
             Set(rate, "_starTransforms", stars);
 
-            Add<CheatsController>(menu, "CheatsPanel");
+            Add<CheatsController>(canvas, "CheatsPanel");
+        }
 
-            Root("GoogleMobileAdsHelper").AddComponent<GoogleMobileAdsHelper>().gameObject.SetActive(true);
-            Root("LocalNotificationsController").AddComponent<LocalNotificationsController>().gameObject.SetActive(true);
-            Object.Instantiate(Resources.Load<GameObject>("HelperPrefabs/Purchaser"));
+        /// <summary>
+        /// The chest window: its three buttons (start opening or open, open for gems, a video ad for time) and the five
+        /// rows of the chest's content, each keeping its title as first child; the rows' lot and text prefabs carry the
+        /// Image and text that ChestSlotController reads from them.
+        /// </summary>
+        static ChestSettingsPanel AddChestSettingsPanel(GameObject windows)
+        {
+            var window = Texts(Add<ChestSettingsPanel>(windows, "ChestSettingsPanel", false));
+            Set(window, "_openButton", Button(window.gameObject, "OpenButton", window.StartOpen).gameObject);
+            Set(window, "_openButton2", Button(window.gameObject, "OpenButton2", window.ForceInstantOpen).gameObject);
+            Set(window, "_videoButton", Button(window.gameObject, "VideoButton", window.DecreaseTimeByVideo).gameObject);
+            var lot = Resources.Load<GameObject>("UI/ChestSlots/Lot");
+            var text = Resources.Load<GameObject>("UI/ChestSlots/Text");
+            var rows = new ChestSlotController[5];
+            for (int i = 0; i < rows.Length; i++)
+            {
+                rows[i] = Add<ChestSlotController>(window.gameObject, "Row" + i);
+                Child(rows[i].gameObject, "Title");
+                foreach (var prefab in new[] { "_cardPrefab", "_commonPrefab", "_rarePrefab", "_epicPrefab", "_legendPrefab", "_crystalPrefab", "_goldPrefab" })
+                {
+                    Set(rows[i], prefab, lot);
+                }
+                Set(rows[i], "_textPrefab", text);
+            }
+            Set(window, "_slots", rows);
+            return window;
+        }
+
+        static void AddNicknamePanel(GameObject windows)
+        {
+            if (windows.GetComponentInChildren<NicknamePanel>(true) == null)
+            {
+                Add<NicknamePanel>(windows, "NicknamePanel", false);
+            }
+        }
+
+        static Button Button(GameObject parent, string name, UnityEngine.Events.UnityAction onClick)
+        {
+            var button = Add<Button>(parent, name);
+            button.onClick.AddListener(onClick);
+            return button;
         }
 
         /// <summary>

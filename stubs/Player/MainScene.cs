@@ -59,7 +59,7 @@ namespace Player
             Set(globalController, "_mainMenuCanvasFiller", menuFiller);
             Set(globalController, "basicBalanceData", basicBalanceData);
 
-            ChestsObjects.Build(windows, menu);
+            ChestsObjects.Build(windows);
 
             var faderSpawner = Root("ScreenFaderSpawner");
             faderSpawner.AddComponent<ScreenFaderSpawner>();

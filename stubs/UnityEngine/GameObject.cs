@@ -129,7 +129,11 @@ namespace UnityEngine
         public Component GetComponentInChildren(Type type) => GetComponentInChildren(type, false);
         public Component GetComponentInChildren(Type type, bool includeInactive)
         {
-            foreach (var g in SelfAndDescendants(includeInactive || m_IsAsset)) { var c = g.GetComponent(type); if (!ReferenceEquals(c, null)) return c; }
+            // The object it is called on is searched whatever its state; its children only while active (or asked for).
+            var own = GetComponent(type);
+            if (!ReferenceEquals(own, null)) return own;
+            foreach (var child in m_Transform.m_Children.ToArray())
+                foreach (var g in child.gameObject.SelfAndDescendants(includeInactive || m_IsAsset)) { var c = g.GetComponent(type); if (!ReferenceEquals(c, null)) return c; }
             return null;
         }
         public T[] GetComponentsInChildren<T>() => GetComponentsInChildren<T>(false);
