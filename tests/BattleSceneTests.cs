@@ -26,10 +26,11 @@ public class BattleSceneTests
 
     /// <summary>
     /// A ladder fight as FightMenu's Fight button opens it: the opponent from the server's stand-in, each command sent
-    /// to it, and the player leaving mid-battle (the settings menu's leave) is a defeat the server accepts.
+    /// to it; after two, the finger presses the battle settings menu's auto-win, a win the server accepts with a battle
+    /// chest in a free slot, which the result screen shows.
     /// </summary>
     [Fact]
-    public void LadderFightTalksToTheServerAndLeavingLoses()
+    public void LadderFightTalksToTheServerAndItsWinGivesABattleChest()
     {
         var requests = new System.Collections.Generic.List<string>();
         var log = GameServer.GameServerHost.Log;
@@ -39,11 +40,15 @@ public class BattleSceneTests
             RunBattle("ladder", () =>
             {
                 var filler = UnityEngine.Object.FindObjectOfType<ResultCanvasFiller>();
-                Assert.Equal("DEFEAT!", ((TMPro.TMP_Text)Player.SceneObjects.Get(filler, "_result")).text);
+                Assert.Equal("VICTORY!", ((TMPro.TMP_Text)Player.SceneObjects.Get(filler, "_result")).text);
+                var data = Cards.Metagame.PlayerProfile.Instance.profileData;
+                Assert.Equal(Cards.Metagame.Chests.ChestType.Battle, data.lastChest.chestType);
+                Assert.Contains(data.activeChests, c => c.chestId == data.lastChest.chestId);
+                Assert.True(((ChestSkinChooser)Player.SceneObjects.Get(filler, "_chestImage")).gameObject.activeSelf);
                 lock (requests)
                 {
                     Assert.Contains(requests, r => r.Contains("profileAct.getTestOpponent"));
-                    Assert.Contains(requests, r => r.Contains("profileAct.surrenderTest") || r.Contains("surrender"));
+                    Assert.Contains(requests, r => r.Contains("profileAct.surrenderTest"));
                 }
             }, () => { lock (requests) return requests.FindAll(r => r.Contains("profileAct.sendTestCommand")).Count >= 2; } );
         }
@@ -62,7 +67,7 @@ public class BattleSceneTests
         RunBattle("campaign:0:0", ShowsTheResult);
     }
 
-    private static void RunBattle(string battle, Action check, Func<bool> leaveWhen = null)
+    private static void RunBattle(string battle, Action check, Func<bool> winWhen = null)
     {
         var profilePath = Path.Combine(Path.GetTempPath(), "battle-tests-" + Guid.NewGuid().ToString("N") + ".json");
         using (StartServer(profilePath))
@@ -78,13 +83,11 @@ public class BattleSceneTests
             GlobalController.Instance.StartBattle();
             try
             {
-                if (leaveWhen != null)
+                if (winWhen != null)
                 {
-                    // On the player's turn the hand leaves the cards for the settings menu's leave button.
-                    Assert.True(EngineLoop.RunUntil(() => GameController.Instance != null && leaveWhen() &&
-                        Player.SceneObjects.Get(GameController.Instance, "_gameState").ToString() == "WaitingForPlayerCommands", 60000));
-                    UnityEngine.Object.FindObjectOfType<Player.Finger>().enabled = false;
-                    GameController.Instance.LeaveGame();
+                    // On its next turn the finger opens the settings menu and presses auto-win.
+                    Assert.True(EngineLoop.RunUntil(winWhen, 60000));
+                    Player.Finger.AutoWin = true;
                 }
                 Assert.True(EngineLoop.RunUntil(Player.BattleScenes.ResultShown, 60000));
                 Assert.Equal("", BattleConfig.battleErrorMessage);
@@ -92,6 +95,7 @@ public class BattleSceneTests
             }
             finally
             {
+                Player.Finger.AutoWin = false;
                 BattleConfig.ChooseConfig(false);
                 FreshInstall();
             }

@@ -38,6 +38,7 @@ public sealed class ControllersSession : IDisposable
         PlayerPrefs.DeleteAll();
         Cards.Metagame.PlayerProfile.SetDefault();
         Console.SetOut(Log);
+        Player.MenuScenes.Register();
         Player.Program.Start();
         if (!EngineLoop.RunUntil(() => GlobalController.Instance != null && GlobalController.Instance.loadingFinished, 900))
         {
@@ -46,6 +47,14 @@ public sealed class ControllersSession : IDisposable
         }
         // The tests play past the tutorial: its end is saved on the server as the last step.
         TutorialLogic.TerminateTutorial();
+        EngineLoop.RunFrames(10);
+        // The chests, their window and the cheats are the Lobby's, which the menu's Fight button opens.
+        ((UnityEngine.UI.Button)Get(UnityEngine.Object.FindObjectOfType<Cards.UI.MainMenuCanvasFiller>(), "_fightButton")).onClick.Invoke();
+        if (!EngineLoop.RunUntil(() => UnityEngine.Object.FindObjectOfType<ChestsPanel>() != null, 900))
+        {
+            Dispose();
+            throw new TimeoutException("The Lobby did not open");
+        }
         EngineLoop.RunFrames(10);
     }
 
@@ -112,8 +121,13 @@ public class ControllersTests : IClassFixture<ControllersSession>
         return Data.activeChests.Last();
     }
 
+    /// <summary>A tap on the chest's slot opens the chest window; its buttons as a tap presses them.</summary>
+    static void Tap(Chest chest) => Slot(chest).GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+
+    static void Press(string button) => ((GameObject)Get(Window<ChestSettingsPanel>(), button)).GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+
     /// <summary>
-    /// A battle chest from the cheat, started; the ad that would shorten it never loads; the ad's
+    /// A battle chest from the cheat, started from its window; the ad that would shorten it never loads; the ad's
     /// reward moves its start AdsTimeDecr earlier on both sides and its price (a gem per MilisecondsForGem left, plus one)
     /// falls with it; opened at once, the server takes the gems the slot showed and the open-chest window credits the content.
     /// </summary>
@@ -123,13 +137,15 @@ public class ControllersTests : IClassFixture<ControllersSession>
         var chest = GenerateBattleChest();
         Assert.Equal(State.Closed, Slot(chest).CurrentState);
 
-        ChestController.Instance.StartOpeningBattleChest(chest.chestId);
+        Tap(chest);
+        Press("_openButton");
         Assert.True(Wait(() => Data.activeChests.Single(c => c.chestId == chest.chestId).startOpeningTime > 0));
         chest = Data.activeChests.Single(c => c.chestId == chest.chestId);
         Assert.Equal(State.Opening, Slot(chest).CurrentState);
 
         double started = chest.startOpeningTime;
-        GoogleMobileAdsHelper.Instance.ShowAdVideo(() => throw new InvalidOperationException("no ad loads"));
+        Assert.True(Window<ChestSettingsPanel>().gameObject.activeSelf);
+        Press("_videoButton");
         EngineLoop.RunFrames(10);
         Assert.False(GoogleMobileAds.Api.RewardBasedVideoAd.Instance.IsLoaded());
         Assert.Equal(started, chest.startOpeningTime);
@@ -147,7 +163,8 @@ public class ControllersTests : IClassFixture<ControllersSession>
 
         int shown = Price(chest), crystals = (int)Stored["crystals"], gold = (int)Stored["gold"];
         int clientCrystals = Data.crystals, clientGold = Data.gold;
-        ChestController.Instance.OpenBattleChestInstantly(NetworkManager.Instance.OpenBattleChestInstantly(chest.chestId, false), chest);
+        Tap(chest);
+        Press("_openButton");
         Assert.True(Wait(() => Data.activeChests.All(c => c.chestId != chest.chestId)));
         EngineLoop.RunFrames(5);
         var stored = Stored;

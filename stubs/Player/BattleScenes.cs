@@ -42,6 +42,7 @@ namespace Player
             var battleMenu = Add<BattleMenu>(canvas, "BattleMenu");
             var turnVisualizer = Add<TurnVisualizer>(canvas, "TurnVisualizer");
             turnVisualizer.TurnText = Add<TextFader>(turnVisualizer.gameObject, "TurnText");
+            BattleSettings(canvas);
             var cardInfo = Texts(Add<BattleCardInfo>(canvas, "BattleCardInfo", false));
             Set(cardInfo, "_basicBalanceData", Resources.Load<BasicBalanceData>(MainScene.BasicBalancePath));
 
@@ -64,6 +65,27 @@ namespace Player
             {
                 root.SetActive(true);
             }
+        }
+
+        /// <summary>
+        /// The battle's settings menu, hidden until its button toggles it: besides music, sounds and language, its battle
+        /// panel (faster animations, skip turn, surrender and auto-win, the debug button hidden on the production server).
+        /// </summary>
+        static SettingsMenu BattleSettings(GameObject canvas)
+        {
+            var settings = Texts(Add<SettingsMenu>(canvas, "Settings", false));
+            Set(settings, "_music", new ToggleButton { Button = Add<UnityEngine.UI.Button>(settings.gameObject, "Music") });
+            Set(settings, "_sounds", new ToggleButton { Button = Add<UnityEngine.UI.Button>(settings.gameObject, "Sounds") });
+            var names = (System.Collections.Generic.List<string>)Get(settings, "_languageNames");
+            Set(settings, "_languageButtons", names.ConvertAll(n => Add<UnityEngine.UI.Button>(settings.gameObject, n)));
+            var panel = Child(settings.gameObject, "BattlePanel");
+            Set(settings, "_battlePanel", panel);
+            foreach (var button in new[] { "_incrSpeed", "_skipTurn", "_surrender", "_autoWin" })
+            {
+                Set(settings, button, Add<UnityEngine.UI.Button>(panel, button.TrimStart('_')));
+            }
+            ((UnityEngine.UI.Button)Get(settings, "_autoWin")).gameObject.AddComponent<DisableIfProd>();
+            return settings;
         }
 
         public static void BuildResultScreen()
@@ -94,6 +116,7 @@ namespace Player
         /// </summary>
         public static int Run(string battle, int frames)
         {
+            PastTutorial();
             Choose(battle);
             // A battle's waits (search delay, animations, the bot) need no real time.
             EngineLoop.Pace = 0;
@@ -101,6 +124,20 @@ namespace Player
             bool done = EngineLoop.RunUntil(ResultShown, frames * 20);
             Console.WriteLine(done ? "Player: result screen: " + ResultText() : "Player: no result screen in " + frames * 20 + " frames");
             return done ? 0 : 1;
+        }
+
+        /// <summary>
+        /// A battle from the menu is a player's past the tutorial: a profile still in it skips it, as the settings menu's
+        /// skip button does (its end saved on the server).
+        /// </summary>
+        public static void PastTutorial()
+        {
+            if (TutorialLogic.IsTutorial)
+            {
+                Console.WriteLine("Player: skips the tutorial (settings: skip tutorial)");
+                TutorialLogic.TerminateTutorial();
+                EngineLoop.RunFrames(10);
+            }
         }
 
         public static void Choose(string battle)
@@ -143,6 +180,12 @@ namespace Player
     /// </summary>
     public class Finger : MonoBehaviour
     {
+        /// <summary>
+        /// On the player's first turn, open the settings menu and press its auto-win button (when the build shows it).
+        /// </summary>
+        public static bool AutoWin;
+
+
         const float CardPickOffset = 0.45f;   // BattleInput picks cards this far above the finger
         const float DropOffset = 0.5f;        // and looks for cells this far above it
         const float LiftHeight = 1.5f;
@@ -160,6 +203,10 @@ namespace Player
                 Input.touches = new Touch[0];
                 _card = 0;
                 _step = 0;
+                return;
+            }
+            if (AutoWin && _step == 0 && state == "Active" && PressAutoWin())
+            {
                 return;
             }
             switch (_step)
@@ -206,6 +253,30 @@ namespace Player
                     _step = 0;
                     break;
             }
+        }
+
+        bool _settingsOpened;
+
+        /// <summary>
+        /// The settings button toggles the menu open; a frame later (its Start has given the buttons their listeners)
+        /// the finger presses auto-win. False when the menu shows no auto-win button.
+        /// </summary>
+        bool PressAutoWin()
+        {
+            var settings = FindObjectOfType<SettingsMenu>(true);
+            if (settings == null) return false;
+            if (!_settingsOpened)
+            {
+                _settingsOpened = true;
+                settings.Toggle();
+                return true;
+            }
+            var button = (UnityEngine.UI.Button)Get(settings, "_autoWin");
+            if (!settings.gameObject.activeSelf || !button.gameObject.activeInHierarchy) return false;
+            Console.WriteLine("Player: battle settings: auto-win");
+            AutoWin = false;
+            button.onClick.Invoke();
+            return true;
         }
 
         static void Touch(TouchPhase phase, Vector3 world)

@@ -1,6 +1,9 @@
 // Stands in for the chest and profile-action objects of the Main and Lobby scenes: the chests panel with its battle chest
 // slots and winner chest, the chest window, the open-chest and nickname windows, rate-the-game, the cheats panel, ads, the
 // store and local notifications.
+using System;
+using Object = UnityEngine.Object;
+using System.Linq;
 using Cards;
 using Cards.Metagame;
 using Cards.Networking;
@@ -128,6 +131,85 @@ namespace Player
             Set(openChest, "_cardsTransforms", cardTransforms);
             Set(openChest, "_chestSkinChooser", SkinChooser(openChest.gameObject));
             return openChest;
+        }
+
+        /// <summary>
+        /// `--until chest`: from the menu (past the tutorial) a ladder battle won by the battle menu's auto-win, the result
+        /// screen with its chest, Continue to the Lobby; a tap on the slot holding the won chest opens the chest window,
+        /// whose buttons start it, ask an ad for time (none loads) and open it for the gems it shows; done when the
+        /// open-chest window has credited the content.
+        /// </summary>
+        public static Func<bool> Follow()
+        {
+            int step = 0, crystals = 0, gold = 0, chestId = 0;
+            ChestSettingsPanel window = null;
+            return () =>
+            {
+                var data = PlayerProfile.Instance.profileData;
+                switch (step)
+                {
+                    case 0:
+                        if (!Program.Targets["menu"]()) return false;
+                        BattleScenes.PastTutorial();
+                        BattleScenes.Choose("ladder");
+                        Finger.AutoWin = true;
+                        EngineLoop.Pace = 0;
+                        GlobalController.Instance.StartBattle();
+                        break;
+                    case 1:
+                        if (!BattleScenes.ResultShown()) return false;
+                        Console.WriteLine("Player: result screen: " + BattleScenes.ResultText());
+                        chestId = data.lastChest.chestId;
+                        ((Button)Get(Object.FindObjectOfType<ResultCanvasFiller>(), "_continueButton")).onClick.Invoke();
+                        break;
+                    case 2:
+                        var slots = ChestsPanel.Instance == null ? null : (BattleChestController[])Get(ChestsPanel.Instance, "_battleChestControllers");
+                        var slot = slots == null ? null : slots.FirstOrDefault(c => c != null && c.Id == chestId);
+                        if (slot == null) return false;
+                        Console.WriteLine("Player: lobby: chest slots " + string.Join(", ", slots.Select(c => c.CurrentState + (c.Id >= 0 ? " #" + c.Id : ""))) + "; taps #" + chestId);
+                        slot.GetComponent<Button>().onClick.Invoke();
+                        break;
+                    case 3:
+                        window = Object.FindObjectOfType<ChestSettingsPanel>();
+                        if (window == null) return false;
+                        Console.WriteLine("Player: chest window: " + WindowText(window) + "; presses start");
+                        Press(window, "_openButton");
+                        break;
+                    case 4:
+                        if (!data.activeChests.Any(c => c.chestId == chestId && c.startOpeningTime > 0) || !window.gameObject.activeSelf) return false;
+                        Console.WriteLine("Player: chest window: " + WindowText(window) + "; presses the video button");
+                        Press(window, "_videoButton");
+                        Console.WriteLine("Player: ad: " + (GoogleMobileAds.Api.RewardBasedVideoAd.Instance.IsLoaded() ? "shown" : "none loaded, the time stays") + "; presses open for " + ((TMPro.TMP_Text)Get(window, "_openButtonText")).text + " gems");
+                        crystals = data.crystals;
+                        gold = data.gold;
+                        Press(window, "_openButton");
+                        break;
+                    case 5:
+                        var opened = Object.FindObjectOfType<OpenChestPanel>();
+                        if (opened == null || !((GameObject)Get(opened, "_okButton")).activeSelf) return false;
+                        Console.WriteLine("Player: open-chest window: chest #" + chestId + " opened, gold " + gold + " -> " + data.gold + ", crystals " + crystals + " -> " + data.crystals +
+                                          "; battle chests left: " + data.activeChests.Count(c => c.chestType == Cards.Metagame.Chests.ChestType.Battle || c.chestType == Cards.Metagame.Chests.ChestType.BattleSuper));
+                        return true;
+                }
+                step++;
+                return false;
+            };
+        }
+
+        static void Press(ChestSettingsPanel window, string button)
+        {
+            ((GameObject)Get(window, button)).GetComponent<Button>().onClick.Invoke();
+        }
+
+        static string WindowText(ChestSettingsPanel window)
+        {
+            string Text(string field) => ((TMPro.TMP_Text)Get(window, field)).text;
+            bool Shown(string field) => ((GameObject)Get(window, field)).activeSelf;
+            var rows = ((ChestSlotController[])Get(window, "_slots")).Where(r => r.gameObject.activeSelf)
+                .Select(r => string.Join(" ", r.GetComponentsInChildren<TMP_Text>(true).Select(t => t.text)));
+            return "'" + Text("_name") + "'" + (Shown("_timer") ? ", time left " + Text("_time") : "") +
+                   (Shown("_openButton") ? ", open: " + Text("_openButtonText") : "") + (Shown("_openButton2") ? ", gems: " + Text("_openButtonText2") : "") +
+                   (Shown("_videoButton") ? ", video: " + Text("_videoButtonText") : "") + ", content: " + string.Join(" | ", rows);
         }
 
         static ChestSkinChooser SkinChooser(GameObject parent)

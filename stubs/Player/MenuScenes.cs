@@ -413,6 +413,7 @@ namespace Player
             Settings(canvas, true);
             Texts(Add<Alert>(canvas, "Alert", false));
             Tutorial.AddWindows(canvas);
+            ChestsObjects.Lobby(canvas);
             canvas.AddComponent<WindowsManager>();
             canvas.SetActive(true);
         }

@@ -19,6 +19,7 @@ namespace Player
             { "loading", () => GlobalController.Instance != null && GlobalController.Instance.loadingFinished },
             { "menu", MenuFilled },
             { "tutorial", Tutorial.Follow },
+            { "chest", ChestsObjects.Follow() },
         };
 
         public static int Main(string[] args)
@@ -37,8 +38,9 @@ namespace Player
                     case "--new-account": PlayerPrefs.DeleteAll(); PlayerPrefs.Save(); break;
                     case "--no-server": server = false; break;
                     case "--battle": battle = args[++i]; break;
+                    case "--win": Finger.AutoWin = true; break;
                     default:
-                        Console.WriteLine("usage: Player [--until " + string.Join("|", Targets.Keys) + "] [--frames N] [--new-account] [--no-server] [--battle " + BattleScenes.Usage + "]");
+                        Console.WriteLine("usage: Player [--until " + string.Join("|", Targets.Keys) + "] [--frames N] [--new-account] [--no-server] [--battle " + BattleScenes.Usage + " [--win]]");
                         return 2;
                 }
             }
