@@ -1,5 +1,9 @@
-// Stands in for the Main scene's chest and profile-action objects: the chests panel with its battle chest slots and winner
-// chest, the open-chest and nickname windows, rate-the-game, the cheats panel, ads, the store and local notifications.
+// Stands in for the chest and profile-action objects of the Main and Lobby scenes: the chests panel with its battle chest
+// slots and winner chest, the chest window, the open-chest and nickname windows, rate-the-game, the cheats panel, ads, the
+// store and local notifications.
+using System;
+using Object = UnityEngine.Object;
+using System.Linq;
 using Cards;
 using Cards.Metagame;
 using Cards.Networking;
@@ -16,31 +20,47 @@ namespace Player
         public const int BattleChestSlots = 4;
 
         /// <summary>
-        /// Adds the objects under the Main scene's windows canvas and main menu (still inactive, so they wake with them),
-        /// and the roots of the services.
+        /// Main's part, under its windows canvas (still inactive, so they wake with it): the open-chest and nickname
+        /// windows; and the roots of the services.
         /// </summary>
-        public static void Build(GameObject windows, GameObject menu)
+        public static void Build(GameObject windows)
         {
-            var panel = Add<ChestsPanel>(menu, "ChestsPanel");
+            AddOpenChestPanel(windows);
+            AddNicknamePanel(windows);
+
+            Root("GoogleMobileAdsHelper").AddComponent<GoogleMobileAdsHelper>().gameObject.SetActive(true);
+            Root("LocalNotificationsController").AddComponent<LocalNotificationsController>().gameObject.SetActive(true);
+            Object.Instantiate(Resources.Load<GameObject>("HelperPrefabs/Purchaser"));
+        }
+
+        /// <summary>
+        /// The Lobby's part, under its canvas before it wakes (the slots show the balance's chests, which the Main scene
+        /// has loaded by then): the chests panel with its battle chest slots and winner chest, each a button as a tap
+        /// reaches it; the chest window (ChestSettingsPanel), the open-chest and nickname windows; rate-the-game, which
+        /// the chest window asks; the cheats panel.
+        /// </summary>
+        public static void Lobby(GameObject canvas)
+        {
+            var panel = Add<ChestsPanel>(canvas, "ChestsPanel");
             var slots = new BattleChestController[BattleChestSlots];
             for (int i = 0; i < slots.Length; i++)
             {
-                slots[i] = Add<BattleChestController>(panel.gameObject, "BattleChest" + i);
+                slots[i] = Texts(Add<BattleChestController>(panel.gameObject, "BattleChest" + i));
                 Set(slots[i], "_chestsPanel", panel);
                 Set(slots[i], "_circles", new[] { Resources.Load<Sprite>("Chests/CircleBusy"), Resources.Load<Sprite>("Chests/CircleFree") });
                 Set(slots[i], "_skinChooser", SkinChooser(slots[i].gameObject));
+                slots[i].gameObject.AddComponent<Button>().onClick.AddListener(slots[i].OnClick);
             }
             Set(panel, "_battleChestControllers", slots);
-            Set(panel, "_winnerChestController", Add<WinnerChestController>(panel.gameObject, "WinnerChest"));
+            var winner = Texts(Add<WinnerChestController>(panel.gameObject, "WinnerChest"));
+            Set(winner, "_button", Button(winner.gameObject, "OpenButton", winner.OpenChest).gameObject);
+            Set(panel, "_winnerChestController", winner);
 
-            AddOpenChestPanel(windows);
+            AddChestSettingsPanel(canvas);
+            AddOpenChestPanel(canvas);
+            AddNicknamePanel(canvas);
 
-            if (windows.GetComponentInChildren<NicknamePanel>(true) == null)
-            {
-                Add<NicknamePanel>(windows, "NicknamePanel", false);
-            }
-
-            var rate = Add<RateTheGamePanel>(menu, "RateTheGamePanel");
+            var rate = Add<RateTheGamePanel>(canvas, "RateTheGamePanel");
             var stars = new RectTransform[5];
             for (int i = 0; i < stars.Length; i++)
             {
@@ -48,11 +68,50 @@ namespace Player
             }
             Set(rate, "_starTransforms", stars);
 
-            Add<CheatsController>(menu, "CheatsPanel");
+            Add<CheatsController>(canvas, "CheatsPanel");
+        }
 
-            Root("GoogleMobileAdsHelper").AddComponent<GoogleMobileAdsHelper>().gameObject.SetActive(true);
-            Root("LocalNotificationsController").AddComponent<LocalNotificationsController>().gameObject.SetActive(true);
-            Object.Instantiate(Resources.Load<GameObject>("HelperPrefabs/Purchaser"));
+        /// <summary>
+        /// The chest window: its three buttons (start opening or open, open for gems, a video ad for time) and the five
+        /// rows of the chest's content, each keeping its title as first child; the rows' lot and text prefabs carry the
+        /// Image and text that ChestSlotController reads from them.
+        /// </summary>
+        static ChestSettingsPanel AddChestSettingsPanel(GameObject windows)
+        {
+            var window = Texts(Add<ChestSettingsPanel>(windows, "ChestSettingsPanel", false));
+            Set(window, "_openButton", Button(window.gameObject, "OpenButton", window.StartOpen).gameObject);
+            Set(window, "_openButton2", Button(window.gameObject, "OpenButton2", window.ForceInstantOpen).gameObject);
+            Set(window, "_videoButton", Button(window.gameObject, "VideoButton", window.DecreaseTimeByVideo).gameObject);
+            var lot = Resources.Load<GameObject>("UI/ChestSlots/Lot");
+            var text = Resources.Load<GameObject>("UI/ChestSlots/Text");
+            var rows = new ChestSlotController[5];
+            for (int i = 0; i < rows.Length; i++)
+            {
+                rows[i] = Add<ChestSlotController>(window.gameObject, "Row" + i);
+                Child(rows[i].gameObject, "Title");
+                foreach (var prefab in new[] { "_cardPrefab", "_commonPrefab", "_rarePrefab", "_epicPrefab", "_legendPrefab", "_crystalPrefab", "_goldPrefab" })
+                {
+                    Set(rows[i], prefab, lot);
+                }
+                Set(rows[i], "_textPrefab", text);
+            }
+            Set(window, "_slots", rows);
+            return window;
+        }
+
+        static void AddNicknamePanel(GameObject windows)
+        {
+            if (windows.GetComponentInChildren<NicknamePanel>(true) == null)
+            {
+                Add<NicknamePanel>(windows, "NicknamePanel", false);
+            }
+        }
+
+        static Button Button(GameObject parent, string name, UnityEngine.Events.UnityAction onClick)
+        {
+            var button = Add<Button>(parent, name);
+            button.onClick.AddListener(onClick);
+            return button;
         }
 
         /// <summary>
@@ -72,6 +131,85 @@ namespace Player
             Set(openChest, "_cardsTransforms", cardTransforms);
             Set(openChest, "_chestSkinChooser", SkinChooser(openChest.gameObject));
             return openChest;
+        }
+
+        /// <summary>
+        /// `--until chest`: from the menu (past the tutorial) a ladder battle won by the battle menu's auto-win, the result
+        /// screen with its chest, Continue to the Lobby; a tap on the slot holding the won chest opens the chest window,
+        /// whose buttons start it, ask an ad for time (none loads) and open it for the gems it shows; done when the
+        /// open-chest window has credited the content.
+        /// </summary>
+        public static Func<bool> Follow()
+        {
+            int step = 0, crystals = 0, gold = 0, chestId = 0;
+            ChestSettingsPanel window = null;
+            return () =>
+            {
+                var data = PlayerProfile.Instance.profileData;
+                switch (step)
+                {
+                    case 0:
+                        if (!Program.Targets["menu"]()) return false;
+                        BattleScenes.PastTutorial();
+                        BattleScenes.Choose("ladder");
+                        Finger.AutoWin = true;
+                        EngineLoop.Pace = 0;
+                        GlobalController.Instance.StartBattle();
+                        break;
+                    case 1:
+                        if (!BattleScenes.ResultShown()) return false;
+                        Console.WriteLine("Player: result screen: " + BattleScenes.ResultText());
+                        chestId = data.lastChest.chestId;
+                        ((Button)Get(Object.FindObjectOfType<ResultCanvasFiller>(), "_continueButton")).onClick.Invoke();
+                        break;
+                    case 2:
+                        var slots = ChestsPanel.Instance == null ? null : (BattleChestController[])Get(ChestsPanel.Instance, "_battleChestControllers");
+                        var slot = slots == null ? null : slots.FirstOrDefault(c => c != null && c.Id == chestId);
+                        if (slot == null) return false;
+                        Console.WriteLine("Player: lobby: chest slots " + string.Join(", ", slots.Select(c => c.CurrentState + (c.Id >= 0 ? " #" + c.Id : ""))) + "; taps #" + chestId);
+                        slot.GetComponent<Button>().onClick.Invoke();
+                        break;
+                    case 3:
+                        window = Object.FindObjectOfType<ChestSettingsPanel>();
+                        if (window == null) return false;
+                        Console.WriteLine("Player: chest window: " + WindowText(window) + "; presses start");
+                        Press(window, "_openButton");
+                        break;
+                    case 4:
+                        if (!data.activeChests.Any(c => c.chestId == chestId && c.startOpeningTime > 0) || !window.gameObject.activeSelf) return false;
+                        Console.WriteLine("Player: chest window: " + WindowText(window) + "; presses the video button");
+                        Press(window, "_videoButton");
+                        Console.WriteLine("Player: ad: " + (GoogleMobileAds.Api.RewardBasedVideoAd.Instance.IsLoaded() ? "shown" : "none loaded, the time stays") + "; presses open for " + ((TMPro.TMP_Text)Get(window, "_openButtonText")).text + " gems");
+                        crystals = data.crystals;
+                        gold = data.gold;
+                        Press(window, "_openButton");
+                        break;
+                    case 5:
+                        var opened = Object.FindObjectOfType<OpenChestPanel>();
+                        if (opened == null || !((GameObject)Get(opened, "_okButton")).activeSelf) return false;
+                        Console.WriteLine("Player: open-chest window: chest #" + chestId + " opened, gold " + gold + " -> " + data.gold + ", crystals " + crystals + " -> " + data.crystals +
+                                          "; battle chests left: " + data.activeChests.Count(c => c.chestType == Cards.Metagame.Chests.ChestType.Battle || c.chestType == Cards.Metagame.Chests.ChestType.BattleSuper));
+                        return true;
+                }
+                step++;
+                return false;
+            };
+        }
+
+        static void Press(ChestSettingsPanel window, string button)
+        {
+            ((GameObject)Get(window, button)).GetComponent<Button>().onClick.Invoke();
+        }
+
+        static string WindowText(ChestSettingsPanel window)
+        {
+            string Text(string field) => ((TMPro.TMP_Text)Get(window, field)).text;
+            bool Shown(string field) => ((GameObject)Get(window, field)).activeSelf;
+            var rows = ((ChestSlotController[])Get(window, "_slots")).Where(r => r.gameObject.activeSelf)
+                .Select(r => string.Join(" ", r.GetComponentsInChildren<TMP_Text>(true).Select(t => t.text)));
+            return "'" + Text("_name") + "'" + (Shown("_timer") ? ", time left " + Text("_time") : "") +
+                   (Shown("_openButton") ? ", open: " + Text("_openButtonText") : "") + (Shown("_openButton2") ? ", gems: " + Text("_openButtonText2") : "") +
+                   (Shown("_videoButton") ? ", video: " + Text("_videoButtonText") : "") + ", content: " + string.Join(" | ", rows);
         }
 
         static ChestSkinChooser SkinChooser(GameObject parent)
