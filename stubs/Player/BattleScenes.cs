@@ -123,6 +123,14 @@ namespace Player
             GlobalController.Instance.StartBattle();
             bool done = EngineLoop.RunUntil(ResultShown, frames * 20);
             Console.WriteLine(done ? "Player: result screen: " + ResultText() : "Player: no result screen in " + frames * 20 + " frames");
+            // A campaign win's chest comes from the server into the open-chest window.
+            if (done && BattleConfig.campaignBattle && GameController.Instance.Victory)
+            {
+                int gold = PlayerProfile.Instance.profileData.gold;
+                bool shown = EngineLoop.RunUntil(() => UnityEngine.Object.FindObjectOfType<OpenChestPanel>() != null, 300);
+                EngineLoop.RunFrames(5);
+                Console.WriteLine("Player: campaign chest: " + (shown ? "open-chest window, gold " + gold + " -> " + PlayerProfile.Instance.profileData.gold : "none"));
+            }
             return done ? 0 : 1;
         }
 
