@@ -31,7 +31,7 @@ public class TutorialTests
 
         profile.currentTutorialStep = 2; // the battle step: turn 0, the player's side
         var game = new GameObject("GameController").AddComponent<GameController>();
-        Turn(game, 2, true);
+        Turn(game, 1, true);
         Assert.False(TutorialLogic.CheckCondition(NodeType.Arrows)); // the arrows' turn, not their step
         Assert.False(TutorialLogic.CheckCondition(NodeType.BattleStep));
         Turn(game, 0, false);
@@ -39,6 +39,10 @@ public class TutorialTests
         Turn(game, 0, true);
         Assert.True(TutorialLogic.CheckCondition(NodeType.BattleStep));
         Assert.Equal(3, profile.currentTutorialStep);
+        Assert.False(TutorialLogic.CheckCardId(18)); // while the battle step is current, only its card (14) may be played
+        Turn(game, 1, true); // the player's next turn: its node takes over, or the step's card and (now occupied) cell bind
+        Assert.True(TutorialLogic.CheckCondition(NodeType.Arrows));
+        Assert.True(TutorialLogic.CheckCardId(18) && TutorialLogic.CheckCardPosition(new FieldPosition(0, 1)));
     }
 
     /// <summary>
