@@ -194,6 +194,11 @@ namespace Player
         /// </summary>
         public static bool AutoWin;
 
+        /// <summary>
+        /// On the player's first turn, open the settings menu and press its surrender button instead (GameController.LeaveGame).
+        /// </summary>
+        public static bool Surrender;
+
 
         const float CardPickOffset = 0.45f;   // BattleInput picks cards this far above the finger
         const float DropOffset = 0.5f;        // and looks for cells this far above it
@@ -214,7 +219,7 @@ namespace Player
                 _step = 0;
                 return;
             }
-            if (AutoWin && _step == 0 && state == "Active" && PressAutoWin())
+            if ((AutoWin || Surrender) && _step == 0 && state == "Active" && PressMenuButton())
             {
                 return;
             }
@@ -268,9 +273,9 @@ namespace Player
 
         /// <summary>
         /// The settings button toggles the menu open; a frame later (its Start has given the buttons their listeners)
-        /// the finger presses auto-win. False when the menu shows no auto-win button.
+        /// the finger presses auto-win (or surrender). False when the menu shows no such button.
         /// </summary>
-        bool PressAutoWin()
+        bool PressMenuButton()
         {
             var settings = FindObjectOfType<SettingsMenu>(true);
             if (settings == null) return false;
@@ -280,10 +285,10 @@ namespace Player
                 settings.Toggle();
                 return true;
             }
-            var button = (UnityEngine.UI.Button)Get(settings, "_autoWin");
+            var button = (UnityEngine.UI.Button)Get(settings, Surrender ? "_surrender" : "_autoWin");
             if (!settings.gameObject.activeSelf || !button.gameObject.activeInHierarchy) return false;
-            Console.WriteLine("Player: battle settings: auto-win");
-            AutoWin = false;
+            Console.WriteLine("Player: battle settings: " + (Surrender ? "surrender" : "auto-win"));
+            AutoWin = Surrender = false;
             button.onClick.Invoke();
             return true;
         }

@@ -39,8 +39,9 @@ namespace Player
                     case "--no-server": server = false; break;
                     case "--battle": battle = args[++i]; break;
                     case "--win": Finger.AutoWin = true; break;
+                    case "--surrender": Finger.Surrender = true; break;
                     default:
-                        Console.WriteLine("usage: Player [--until " + string.Join("|", Targets.Keys) + "] [--frames N] [--new-account] [--no-server] [--battle " + BattleScenes.Usage + " [--win]]");
+                        Console.WriteLine("usage: Player [--until " + string.Join("|", Targets.Keys) + "] [--frames N] [--new-account] [--no-server] [--battle " + BattleScenes.Usage + " [--win|--surrender]]");
                         return 2;
                 }
             }
