@@ -4,6 +4,9 @@ using Cards.Metagame;
 using UnityEngine;
 using Xunit;
 
+// The engine stand-in is one static world (frame loop, objects, scene): tests must not run side by side.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 public class StartupTests
 {
     /// <summary>
