@@ -4,6 +4,9 @@ using System.Text;
 
 namespace Cards
 {
+    /// <summary>The area a log line comes from (GoogleMobileAdsHelper logs its ad events as Ad).</summary>
+    public enum DebugLogType { Gameplay, Ad }
+
     /// <summary>
     /// Collects a full text log and a single pending ShortLog error report. GetShortLog hands over
     /// the report and starts a new one.
@@ -20,6 +23,11 @@ namespace Cards
             // The timestamp holds only minutes and seconds.
             var date = " " + string.Format("Time - {0}:{1}", DateTime.Now.Minute, DateTime.Now.Second);
             _logs.AppendLine(log + date);
+        }
+
+        public static void Log(string log, DebugLogType type)
+        {
+            Log(log, (int)type);
         }
 
         public static void LogError(string logError, int importanceLevel = 0)

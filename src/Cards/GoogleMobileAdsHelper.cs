@@ -80,12 +80,12 @@ namespace Cards
 		}
 		public void HandleRewardBasedVideoLoaded(object sender, EventArgs args)
 		{
-			DebugLogger.Log("HandleRewardBasedVideoLoaded event received");
+			DebugLogger.Log("HandleRewardBasedVideoLoaded event received", DebugLogType.Ad);
 		}
 
 		public void HandleRewardBasedVideoFailedToLoad(object sender, AdFailedToLoadEventArgs args)
 		{
-			DebugLogger.Log( "HandleRewardBasedVideoFailedToLoad event received with message: " + args.Message);
+			DebugLogger.Log( "HandleRewardBasedVideoFailedToLoad event received with message: " + args.Message, DebugLogType.Ad);
 			// Retries the load after 20 seconds; AddTo stops the timer if this object is
 			// destroyed.
 			Observable.Timer(new TimeSpan(0, 0, 20))
@@ -99,12 +99,12 @@ namespace Cards
 
 		public void HandleRewardBasedVideoOpened(object sender, EventArgs args)
 		{
-			DebugLogger.Log("HandleRewardBasedVideoOpened event received");
+			DebugLogger.Log("HandleRewardBasedVideoOpened event received", DebugLogType.Ad);
 		}
 
 		public void HandleRewardBasedVideoStarted(object sender, EventArgs args)
 		{
-			DebugLogger.Log("HandleRewardBasedVideoStarted event received");
+			DebugLogger.Log("HandleRewardBasedVideoStarted event received", DebugLogType.Ad);
 		}
 
 		public void HandleRewardBasedVideoClosed(object sender, EventArgs args)
@@ -112,14 +112,14 @@ namespace Cards
 			// Each loaded video plays once, so the next one is requested as soon as this one
 			// closes.
 			RequestRewardBasedVideo();
-			DebugLogger.Log("HandleRewardBasedVideoClosed event received");
+			DebugLogger.Log("HandleRewardBasedVideoClosed event received", DebugLogType.Ad);
 		}
 
 		public void HandleRewardBasedVideoRewarded(object sender, Reward args)
 		{
 			string type = args.Type;
 			double amount = args.Amount;
-			DebugLogger.Log( "HandleRewardBasedVideoRewarded event received for " + amount.ToString() + " " + type);
+			DebugLogger.Log( "HandleRewardBasedVideoRewarded event received for " + amount.ToString() + " " + type, DebugLogType.Ad);
 			// The callback stays stored after use and its bool result is ignored.
 			if(_rewardCallback != null)
 				_rewardCallback();
@@ -129,7 +129,7 @@ namespace Cards
 
 		public void HandleRewardBasedVideoLeftApplication(object sender, EventArgs args)
 		{
-			DebugLogger.Log("HandleRewardBasedVideoLeftApplication event received");
+			DebugLogger.Log("HandleRewardBasedVideoLeftApplication event received", DebugLogType.Ad);
 		}
 
 		public void ShowAdVideo(Func<bool> rewardCallback)
