@@ -67,6 +67,7 @@ namespace Cards.UI
             }
 
             ChestController.Instance.UpdateChests(_simpleChestController);
+            ChestController.Instance.GetSeasonChestTime();
         }
 
         public void ShowChestContent(ChestContent chestContent)
