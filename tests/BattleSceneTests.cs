@@ -70,9 +70,9 @@ public class BattleSceneTests
     private static void RunBattle(string battle, Action check, Func<bool> winWhen = null)
     {
         var profilePath = Path.Combine(Path.GetTempPath(), "battle-tests-" + Guid.NewGuid().ToString("N") + ".json");
-        using (StartServer(profilePath))
+        using (TestHost.StartServer(profilePath))
         {
-            FreshInstall();
+            TestHost.FreshInstall();
             Player.Program.Start();
             EngineLoop.Pace = 0;
             Assert.True(EngineLoop.RunUntil(() => GlobalController.Instance != null && GlobalController.Instance.loadingFinished, 3000));
@@ -97,32 +97,12 @@ public class BattleSceneTests
             {
                 Player.Finger.AutoWin = false;
                 BattleConfig.ChooseConfig(false);
-                FreshInstall();
+                TestHost.FreshInstall();
             }
         }
         File.Delete(profilePath);
     }
 
-    /// <summary>
-    /// A start in this process begins with no account, as a fresh install does.
-    /// </summary>
-    private static void FreshInstall()
-    {
-        Cards.Networking.NetworkManagerBestHttp.Instance.Reset();
-        PlayerAccount.Instance.gClientId = PlayerAccount.Instance.gClientSecret = PlayerAccount.Instance.unicorn = string.Empty;
-        Cards.Metagame.PlayerProfile.SetDefault();
-        PlayerPrefs.DeleteAll();
-        Input.touches = new Touch[0];
-        EngineLoop.Pace = 0;
-        EngineLoop.Reset();
-    }
 
-    private static GameServer.GameServerHost StartServer(string profilePath)
-    {
-        for (int i = 0; ; i++)
-        {
-            try { return GameServer.GameServerHost.Start(8000, profilePath, null, Player.Program.HmacKey); }
-            catch (System.Net.HttpListenerException) when (i < 120) { System.Threading.Thread.Sleep(500); }
-        }
-    }
+
 }

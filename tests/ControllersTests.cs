@@ -28,12 +28,7 @@ public sealed class ControllersSession : IDisposable
 
     public ControllersSession()
     {
-        // Another program on this machine may hold the code's port (127.0.0.1:8000) for a while.
-        for (int i = 0; _server == null; i++)
-        {
-            try { _server = GameServer.GameServerHost.Start(8000, ProfilePath, null, Player.Program.HmacKey); }
-            catch (System.Net.HttpListenerException) when (i < 120) { System.Threading.Thread.Sleep(500); }
-        }
+        _server = TestHost.StartServer(ProfilePath);
         EngineLoop.Reset();
         PlayerPrefs.DeleteAll();
         Cards.Metagame.PlayerProfile.SetDefault();

@@ -18,12 +18,9 @@ public class StartupTests
     public void FreshStartCreatesAccountAndProfileUpToLoadingFinished()
     {
         var profilePath = Path.Combine(Path.GetTempPath(), "startup-tests-" + System.Guid.NewGuid().ToString("N") + ".json");
-        using (StartServer(profilePath))
+        using (TestHost.StartServer(profilePath))
         {
-            EngineLoop.Reset();
-            PlayerPrefs.DeleteAll();
-            // No profile from an earlier start in this process, as on a fresh install.
-            PlayerProfile.SetDefault();
+            TestHost.FreshInstall();
             Player.Program.Start();
 
             Assert.True(EngineLoop.RunUntil(() => GlobalController.Instance != null && GlobalController.Instance.loadingFinished, 900));
@@ -31,26 +28,7 @@ public class StartupTests
             Assert.Equal(PlayerAccount.Instance.gClientId, PlayerPrefs.GetString("LocalServer.PlayerAccount.gClientId"));
             Assert.NotEqual("", PlayerAccount.Instance.unicorn);
         }
-        EngineLoop.Pace = 0;
-        EngineLoop.Reset();
+        TestHost.FreshInstall();
         File.Delete(profilePath);
-    }
-
-    /// <summary>
-    /// The code's Servers.Local is 127.0.0.1:8000; another program on this machine may hold the port for a while.
-    /// </summary>
-    private static GameServer.GameServerHost StartServer(string profilePath)
-    {
-        for (int i = 0; ; i++)
-        {
-            try
-            {
-                return GameServer.GameServerHost.Start(8000, profilePath, null, Player.Program.HmacKey);
-            }
-            catch (System.Net.HttpListenerException) when (i < 120)
-            {
-                System.Threading.Thread.Sleep(500);
-            }
-        }
     }
 }

@@ -80,9 +80,9 @@ public class TutorialTests
     public void FingerPlaysTheHintedCardOnTheHintedCell()
     {
         var profilePath = Path.Combine(Path.GetTempPath(), "tutorial-tests-" + System.Guid.NewGuid().ToString("N") + ".json");
-        using (StartServer(profilePath))
+        using (TestHost.StartServer(profilePath))
         {
-            FreshInstall();
+            TestHost.FreshInstall();
             Player.Program.Start();
             EngineLoop.Pace = 0;
             var cell = new FieldPosition(2, 0); // the graph's battle step: card 14 at row 2, column 0
@@ -102,34 +102,14 @@ public class TutorialTests
             finally
             {
                 BattleConfig.ChooseConfig(false);
-                FreshInstall();
+                TestHost.FreshInstall();
             }
         }
         File.Delete(profilePath);
     }
 
-    /// <summary>
-    /// No account, profile or touch left from an earlier start in this process.
-    /// </summary>
-    private static void FreshInstall()
-    {
-        Cards.Networking.NetworkManagerBestHttp.Instance.Reset();
-        PlayerAccount.Instance.gClientId = PlayerAccount.Instance.gClientSecret = PlayerAccount.Instance.unicorn = string.Empty;
-        PlayerProfile.SetDefault();
-        PlayerPrefs.DeleteAll();
-        Input.touches = new Touch[0];
-        EngineLoop.Pace = 0;
-        EngineLoop.Reset();
-    }
 
-    private static GameServer.GameServerHost StartServer(string profilePath)
-    {
-        for (int i = 0; ; i++)
-        {
-            try { return GameServer.GameServerHost.Start(8000, profilePath, null, Player.Program.HmacKey); }
-            catch (System.Net.HttpListenerException) when (i < 120) { System.Threading.Thread.Sleep(500); }
-        }
-    }
+
 
     private static void Turn(GameController game, int turn, bool player1Turn)
     {

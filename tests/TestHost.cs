@@ -1,0 +1,32 @@
+using UnityEngine;
+
+/// <summary>What the tests that start the Player against the server stand-in in this process share.</summary>
+static class TestHost
+{
+    /// <summary>
+    /// The server stand-in on the code's Servers.Local (127.0.0.1:8000); another program on this machine may hold the
+    /// port for a while.
+    /// </summary>
+    public static GameServer.GameServerHost StartServer(string profilePath)
+    {
+        for (int i = 0; ; i++)
+        {
+            try { return GameServer.GameServerHost.Start(8000, profilePath, null, Player.Program.HmacKey); }
+            catch (System.Net.HttpListenerException) when (i < 120) { System.Threading.Thread.Sleep(500); }
+        }
+    }
+
+    /// <summary>
+    /// No account, profile or touch left from an earlier start in this process, as on a fresh install.
+    /// </summary>
+    public static void FreshInstall()
+    {
+        Cards.Networking.NetworkManagerBestHttp.Instance.Reset();
+        Cards.PlayerAccount.Instance.gClientId = Cards.PlayerAccount.Instance.gClientSecret = Cards.PlayerAccount.Instance.unicorn = string.Empty;
+        Cards.Metagame.PlayerProfile.SetDefault();
+        PlayerPrefs.DeleteAll();
+        Input.touches = new Touch[0];
+        EngineLoop.Pace = 0;
+        EngineLoop.Reset();
+    }
+}
