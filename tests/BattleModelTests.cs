@@ -14,10 +14,7 @@ public class BattleModelTests
 {
     static BattleModelTests()
     {
-        BasicBalanceData basic = Resources.Load<BasicBalanceData>("Configs/BasicBalanceData");
-        basic.ConvertScriptables();
-        BalanceInfo.basicBalanceData = basic;
-        Assert.True(BalanceInfo.FromJson(Resources.Load<TextAsset>("Configs/Balance").text));
+        TestHost.LoadBalance();
     }
 
     static Card Unit(int id, int level = 1) => new Card("", id, Race.Order, CardRarity.Common, level, 1, CardType.Unit);

@@ -15,10 +15,7 @@ public class ScreensTests
 {
     static ScreensTests()
     {
-        BasicBalanceData basic = Resources.Load<BasicBalanceData>("Configs/BasicBalanceData");
-        basic.ConvertScriptables();
-        BalanceInfo.basicBalanceData = basic;
-        Assert.True(BalanceInfo.FromJson(Resources.Load<TextAsset>("Configs/Balance").text));
+        TestHost.LoadBalance();
     }
 
     /// <summary>

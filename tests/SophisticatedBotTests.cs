@@ -64,10 +64,7 @@ public class SophisticatedBotTests
     [Fact]
     public void SophisticatedBotPlacesUnitsAndPlaysSpellsThroughAWholeBattle()
     {
-        BasicBalanceData basic = Resources.Load<BasicBalanceData>("Configs/BasicBalanceData");
-        basic.ConvertScriptables();
-        BalanceInfo.basicBalanceData = basic;
-        Assert.True(BalanceInfo.FromJson(Resources.Load<TextAsset>("Configs/Balance").text));
+        TestHost.LoadBalance();
         var log = new BattleLogging();
         var model = new GameModel(4, PlayerProfile.DefaultHeroTutorialOrder, PlayerProfile.DefaultHeroTutorialChaos, log, 25);
         IBotLogic sophisticated = new SophisticatedBotLogic();

@@ -3,6 +3,15 @@ using UnityEngine;
 /// <summary>What the tests that start the Player against the server stand-in in this process share.</summary>
 static class TestHost
 {
+    /// <summary>The balance as the start loads it: the BasicBalanceData asset and the server's Configs/Balance.</summary>
+    public static void LoadBalance()
+    {
+        Cards.Model.BasicBalanceData basic = Resources.Load<Cards.Model.BasicBalanceData>("Configs/BasicBalanceData");
+        basic.ConvertScriptables();
+        Cards.Model.BalanceInfo.basicBalanceData = basic;
+        Xunit.Assert.True(Cards.Model.BalanceInfo.FromJson(Resources.Load<TextAsset>("Configs/Balance").text));
+    }
+
     /// <summary>
     /// The server stand-in on the code's Servers.Local (127.0.0.1:8000); another program on this machine may hold the
     /// port for a while.
