@@ -1,6 +1,10 @@
+using System;
 using System.IO;
+using System.Linq;
 using Cards;
 using Cards.Metagame;
+using Cards.Metagame.Chests;
+using Cards.Model;
 using UnityEngine;
 using Xunit;
 
@@ -27,6 +31,36 @@ public class StartupTests
             Assert.True(PlayerProfile.Instance.humanId >= 0);
             Assert.Equal(PlayerAccount.Instance.gClientId, PlayerPrefs.GetString("LocalServer.PlayerAccount.gClientId"));
             Assert.NotEqual("", PlayerAccount.Instance.unicorn);
+        }
+        TestHost.FreshInstall();
+        File.Delete(profilePath);
+    }
+
+    /// <summary>
+    /// The app leaving the screen after the start schedules the inactive-player notification a day later; back on the
+    /// screen it is cancelled; with a battle chest opening, the next pause adds the chest-ready one at its remaining time.
+    /// </summary>
+    [Fact]
+    public void PauseSchedulesTheInactivePlayerAndChestReadyNotifications()
+    {
+        var profilePath = Path.Combine(Path.GetTempPath(), "startup-tests-" + Guid.NewGuid().ToString("N") + ".json");
+        using (TestHost.StartServer(profilePath))
+        {
+            TestHost.FreshInstall();
+            Player.Program.Start();
+            Assert.True(EngineLoop.RunUntil(Player.Program.Targets["loading"], 900));
+
+            EngineLoop.ApplicationPause(true);
+            Assert.Equal(new[] { TimeSpan.FromHours(24) }, LocalNotification.Pending.Values.Select(n => n.delay));
+            EngineLoop.ApplicationPause(false);
+            Assert.Empty(LocalNotification.Pending);
+
+            var started = ServerTime.Instance.Now().AddHours(-1);
+            PlayerProfile.Instance.profileData.activeChests = new[] { new Chest { chestType = ChestType.Battle, settingsId = 21, startOpeningTime = (started - GameHelper.Epoch).TotalMilliseconds } };
+            EngineLoop.ApplicationPause(true);
+            var remaining = started.AddMilliseconds(BalanceInfo.chestsBalanceData.GetChestSettings(21).openTime) - ServerTime.Instance.Now();
+            Assert.Equal(2, LocalNotification.Pending.Count);
+            Assert.InRange(LocalNotification.Pending.Values.Min(n => n.delay), remaining, remaining + TimeSpan.FromSeconds(1));
         }
         TestHost.FreshInstall();
         File.Delete(profilePath);

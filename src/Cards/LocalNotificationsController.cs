@@ -128,7 +128,8 @@ namespace Cards
             {
 #if UNITY_ANDROID || UNITY_IOS
                 LocalNotification.CancelNotification(_playerInactiveNotificationId);
-                _playerInactiveNotificationId++;
+                // Counts down while the chest's id counts up, so the two notifications never share an id.
+                _playerInactiveNotificationId--;
 #endif
 #if UNITY_ANDROID || UNITY_IOS
                 _playerInactiveNotificationId = LocalNotification.SendNotification(_playerInactiveNotificationId, TimeSpan.FromHours(HOURS_BEFORE_INACTIVE), title, message, _notificationColor);

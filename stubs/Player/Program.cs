@@ -55,7 +55,21 @@ namespace Player
             using (var host = server ? StartServer() : null)
             {
                 int code = Run(until, frames);
-                return code == 0 && battle != null ? BattleScenes.Run(battle, frames) : code;
+                code = code == 0 && battle != null ? BattleScenes.Run(battle, frames) : code;
+                Stop();
+                return code;
+            }
+        }
+
+        /// <summary>
+        /// As a device does when the player leaves the game: the app is paused; prints the local notifications left pending.
+        /// </summary>
+        private static void Stop()
+        {
+            EngineLoop.ApplicationPause(true);
+            foreach (var n in LocalNotification.Pending.Values)
+            {
+                Console.WriteLine("Player: notification #" + n.id + " pending in " + n.delay + ": '" + n.title + "': '" + n.message + "'");
             }
         }
 

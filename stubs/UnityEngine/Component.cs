@@ -171,11 +171,11 @@ namespace UnityEngine
 
         internal static bool Has(Object target, string name) => Find(target.GetType(), name, 0) != null;
 
-        internal static void Call(Object target, string name)
+        internal static void Call(Object target, string name, params object[] args)
         {
-            var m = Find(target.GetType(), name, 0);
+            var m = Find(target.GetType(), name, args.Length);
             if (m == null) return;
-            Invoke(target, m, null);
+            Invoke(target, m, args);
         }
 
         internal static object Invoke(Object target, MethodInfo m, object[] args)

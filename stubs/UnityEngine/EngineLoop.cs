@@ -103,6 +103,13 @@ namespace UnityEngine
             SceneManager.ProcessPendingLoad();
         }
 
+        /// <summary>Sends OnApplicationPause to the live behaviours, as when the app leaves (true) or comes back to (false) the screen.</summary>
+        public static void ApplicationPause(bool paused)
+        {
+            foreach (var b in s_Behaviours.ToArray())
+                if (Object.IsAlive(b) && b.m_InEnabledState && b.gameObject.activeInHierarchy) Messages.Call(b, "OnApplicationPause", paused);
+        }
+
         static void Safe(Action a)
         {
             try { a(); }
