@@ -161,6 +161,7 @@ namespace Cards
                         if (PlayerAccount.FromJson(x.response))
                         {
                             splashScreenController.ChangeProgress(40);
+                            ServerTime.Instance.GetServerTime();
                             // A profile is fetched or created only while humanId is negative;
                             // otherwise the chain stops here.
                             if (PlayerProfile.Instance.humanId < 0)

@@ -65,6 +65,7 @@ namespace Player
             faderSpawner.AddComponent<ScreenFaderSpawner>();
             var audioSpawner = Root("AudioManagerSpawner");
             audioSpawner.AddComponent<AudioManagerSpawner>();
+            Root("GoogleAnalytics").AddComponent<GoogleAnalyticsDummy>().gameObject.SetActive(true);
 
             MenuScenes.MainMenu(windows, menu);
 

@@ -62,11 +62,13 @@ namespace Player
         }
 
         /// <summary>
-        /// As a device does when the player leaves the game: the app is paused; prints the local notifications left pending.
+        /// As a device does when the player leaves the game: the app is paused; prints what analytics holds and the local
+        /// notifications left pending.
         /// </summary>
         private static void Stop()
         {
             EngineLoop.ApplicationPause(true);
+            Console.WriteLine("Player: Google Analytics: session started " + GoogleAnalyticsV3.getInstance().SessionStarted + ", screens " + string.Join(", ", GoogleAnalyticsV3.getInstance().LoggedScreens));
             foreach (var n in LocalNotification.Pending.Values)
             {
                 Console.WriteLine("Player: notification #" + n.id + " pending in " + n.delay + ": '" + n.title + "': '" + n.message + "'");
