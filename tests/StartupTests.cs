@@ -5,6 +5,7 @@ using Cards;
 using Cards.Metagame;
 using Cards.Metagame.Chests;
 using Cards.Model;
+using Cards.UI;
 using UnityEngine;
 using Xunit;
 
@@ -31,6 +32,28 @@ public class StartupTests
             Assert.True(PlayerProfile.Instance.humanId >= 0);
             Assert.Equal(PlayerAccount.Instance.gClientId, PlayerPrefs.GetString("LocalServer.PlayerAccount.gClientId"));
             Assert.NotEqual("", PlayerAccount.Instance.unicorn);
+        }
+        TestHost.FreshInstall();
+        File.Delete(profilePath);
+    }
+
+    /// <summary>
+    /// The start with nothing listening: the request that gets no answer shows the scene's alert; with the server up,
+    /// its button runs the start-up again, up to the filled main menu.
+    /// </summary>
+    [Fact]
+    public void NoServerShowsTheAlertWhoseButtonRestartsTheStart()
+    {
+        var profilePath = Path.Combine(Path.GetTempPath(), "startup-tests-" + Guid.NewGuid().ToString("N") + ".json");
+        TestHost.FreshInstall();
+        Player.Program.Start();
+        Assert.True(EngineLoop.RunUntil(() => UnityEngine.Object.FindObjectOfType<Alert>() != null, 300));
+        var alert = UnityEngine.Object.FindObjectOfType<Alert>();
+        Assert.Equal("No connection", ((TMPro.TMP_Text)Player.SceneObjects.Get(alert, "_messageText")).text);
+        using (TestHost.StartServer(profilePath))
+        {
+            alert.OnClick();
+            Assert.True(EngineLoop.RunUntil(Player.Program.Targets["menu"], 900));
         }
         TestHost.FreshInstall();
         File.Delete(profilePath);

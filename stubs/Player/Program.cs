@@ -28,6 +28,7 @@ namespace Player
             string until = "menu";
             int frames = 30 * 60;
             bool server = true;
+            bool serverAfterAlert = false;
             string battle = null;
             for (int i = 0; i < args.Length; i++)
             {
@@ -37,11 +38,12 @@ namespace Player
                     case "--frames": frames = int.Parse(args[++i]); break;
                     case "--new-account": PlayerPrefs.DeleteAll(); PlayerPrefs.Save(); break;
                     case "--no-server": server = false; break;
+                    case "--server-after-alert": server = false; serverAfterAlert = true; break;
                     case "--battle": battle = args[++i]; break;
                     case "--win": Finger.AutoWin = true; break;
                     case "--surrender": Finger.Surrender = true; break;
                     default:
-                        Console.WriteLine("usage: Player [--until " + string.Join("|", Targets.Keys) + "] [--frames N] [--new-account] [--no-server] [--battle " + BattleScenes.Usage + " [--win|--surrender]]");
+                        Console.WriteLine("usage: Player [--until " + string.Join("|", Targets.Keys) + "] [--frames N] [--new-account] [--no-server|--server-after-alert] [--battle " + BattleScenes.Usage + " [--win|--surrender]]");
                         return 2;
                 }
             }
@@ -51,13 +53,41 @@ namespace Player
                 return 2;
             }
 
+            if (!server)
+            {
+                EngineLoop.OnFrame += () => StartServerOnAlert(serverAfterAlert);
+            }
             // The game server's stand-in on 127.0.0.1:8000, in this process (--no-server when it runs on its own).
             using (var host = server ? StartServer() : null)
             {
                 int code = Run(until, frames);
                 code = code == 0 && battle != null ? BattleScenes.Run(battle, frames) : code;
                 Stop();
+                s_LateServer?.Dispose();
                 return code;
+            }
+        }
+
+        private static GameServer.GameServerHost s_LateServer;
+        private static bool s_AlertSeen;
+
+        /// <summary>
+        /// Without the server: prints the game's alert once it shows; with --server-after-alert, then starts the server
+        /// stand-in in this process and presses the alert's button.
+        /// </summary>
+        private static void StartServerOnAlert(bool start)
+        {
+            var alert = UnityEngine.Object.FindObjectOfType<Alert>();
+            if (s_AlertSeen || alert == null)
+            {
+                return;
+            }
+            s_AlertSeen = true;
+            Console.WriteLine("Player: alert: '" + ((TMPro.TMP_Text)SceneObjects.Get(alert, "_messageText")).text + "'" + (start ? "; starts the server and presses its button" : ""));
+            if (start)
+            {
+                s_LateServer = StartServer();
+                alert.OnClick();
             }
         }
 

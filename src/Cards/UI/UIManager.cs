@@ -39,6 +39,24 @@ namespace Cards.UI
             Input.multiTouchEnabled = false;
         }
 
+        void OnEnable()
+        {
+            NetworkManagerBestHttp.OnServerError += ShowNoConnection;
+        }
+
+        void OnDisable()
+        {
+            NetworkManagerBestHttp.OnServerError -= ShowNoConnection;
+        }
+
+        /// <summary>
+        /// A request the server never answered (or answered 500 or 401): the alert's button runs the start-up again.
+        /// </summary>
+        private void ShowNoConnection(string data, int statusCode, int errorCode)
+        {
+            _alert.ShowWithCallback("No connection", () => NetworkManager.Instance.RestartGame());
+        }
+
         void Start()
         {
             // Balance data is published only when assigned; BalanceInfo.basicBalanceData otherwise
