@@ -80,10 +80,12 @@ namespace UnityEngine
         public TouchPhase phase { get; set; }
     }
 
-    // No device: nothing is touched unless a test sets the touches or the mouse position.
+    // No device: nothing is touched unless a test sets the touches or the mouse position; as on a device, the mouse
+    // position follows the first touch.
     public static class Input
     {
-        public static Touch[] touches { get; set; } = new Touch[0];
+        static Touch[] s_Touches = new Touch[0];
+        public static Touch[] touches { get => s_Touches; set { s_Touches = value; if (value.Length > 0) mousePosition = value[0].position; } }
         public static int touchCount => touches.Length;
         public static bool multiTouchEnabled { get; set; } = true;
         public static Vector3 mousePosition { get; set; }
