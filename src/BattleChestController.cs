@@ -89,7 +89,8 @@ public class BattleChestController : MonoBehaviour
             }
             else
             {
-                _circle.sprite = _circles[1];
+                _chest = null;
+                SetFree();
                 return;
             }
             _skinChooser.Initialize(chest.chestType, chest.settingsId);

@@ -9,7 +9,8 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// The menu screens' own rules over the project's balance: the collection's filter tabs, the shop's tabs and ShopMenu's offer grid.
+/// The menu screens' own rules over the project's balance: the collection's filter tabs, the shop's tabs, ShopMenu's offer
+/// grid, the Lobby's battle chest slots.
 /// </summary>
 public class ScreensTests
 {
@@ -168,5 +169,36 @@ public class ScreensTests
         Assert.Equal(1, chapters[1].GetComponentInChildren<CampaignChapterButton>(true).buttonId); // the current one starts
         Assert.Null(chapters[2].GetComponentInChildren<CampaignChapterButton>(true));
         Assert.Equal(0.45f, screen.ProgressFiller.fillAmount, 3); // one of three chapters: 0.9 / 2 * 1
+    }
+
+    /// <summary>
+    /// When the chest of the first of two battle chest slots leaves the profile, the chests move up a slot; a tap on the
+    /// slot left empty opens no chest window.
+    /// </summary>
+    [Fact]
+    public void ATapOnAnEmptiedBattleChestSlotOpensNothing()
+    {
+        TestHost.FreshInstall();
+        var data = PlayerProfile.Instance.profileData;
+        data.activeChests = new[] { 4, 5 }.Select(id => new Chest { chestId = id, chestType = ChestType.Battle }).ToArray();
+        var root = new GameObject("Lobby");
+        root.SetActive(false);
+        var panel = Child<ChestsPanel>(root, "ChestsPanel");
+        var skin = Child<ChestSkinChooser>(root, "ChestSkin");
+        skin.gameObject.AddComponent<UnityEngine.UI.Image>();
+        var slots = Enumerable.Range(0, 2).Select(i => Wire(Child<BattleChestController>(root, "BattleChest" + i),
+            ("_chestsPanel", panel), ("_circles", new Sprite[2]), ("_skinChooser", skin))).ToArray();
+        Wire(panel, ("_battleChestControllers", slots));
+        var window = Wire(Child<ChestSettingsPanel>(root, "ChestSettingsPanel", false));
+        root.AddComponent<WindowsManager>();
+        root.SetActive(true);
+        EngineLoop.RunFrame();
+
+        data.activeChests = data.activeChests.Skip(1).ToArray();
+        panel.RefreshOpenChestButtons();
+        slots[1].OnClick();
+
+        Assert.Equal(5, slots[0].Id);
+        Assert.False(window.gameObject.activeSelf);
     }
 }
