@@ -110,7 +110,7 @@ public class ControllersTests : IClassFixture<ControllersSession>
     Chest GenerateBattleChest()
     {
         int count = Data.activeChests.Length;
-        UnityEngine.Object.FindObjectOfType<CheatsController>().GenerateBattleChest();
+        UnityEngine.Object.FindObjectOfType<CheatsController>(true).GenerateBattleChest();
         Assert.True(Wait(() => Data.activeChests.Length == count + 1));
         ChestsPanel.Instance.RefreshOpenChestButtons();
         return Data.activeChests.Last();
@@ -190,7 +190,7 @@ public class ControllersTests : IClassFixture<ControllersSession>
         Assert.True(Wait(() => Data.gold > gold));
         Assert.Contains(Data.activeChests, c => c.chestType == ChestType.Simple && c.startOpeningTime > 0);
 
-        UnityEngine.Object.FindObjectOfType<CheatsController>().WinBattles();
+        UnityEngine.Object.FindObjectOfType<CheatsController>(true).WinBattles();
         Assert.True(Wait(() => Data.winsCount >= BalanceInfo.chestsBalanceData.ChestsConfig.winsToUnlock));
         ChestController.Instance.OpenChest(NetworkManager.Instance.OpenWinnerChest(), ChestType.Winner);
         Assert.True(Wait(() => Data.winsCount == 0 && Data.winnerChestResetTimestamp > 0));
@@ -293,7 +293,7 @@ public class ControllersTests : IClassFixture<ControllersSession>
         Assert.True(Wait(() => Data.dontShowRateTheGameFrame));
 
         int gold = Data.gold, crystals = Data.crystals;
-        UnityEngine.Object.FindObjectOfType<CheatsController>().GetGemsAndGold();
+        UnityEngine.Object.FindObjectOfType<CheatsController>(true).GetGemsAndGold();
         Assert.True(Wait(() => Data.gold > gold));
         Assert.Equal((int)Stored["gold"], Data.gold);
         Assert.Equal((int)Stored["crystals"], Data.crystals);

@@ -9,8 +9,8 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// The menu screens' own rules over the project's balance: the collection's filter tabs, the shop's tabs, ShopMenu's offer
-/// grid, the Lobby's battle chest slots.
+/// The menu screens' own rules over the project's balance: the collection's filter tabs and its deck by touch, the shop's
+/// tabs, ShopMenu's offer grid, the Lobby's battle chest slots.
 /// </summary>
 public class ScreensTests
 {
@@ -169,6 +169,45 @@ public class ScreensTests
         Assert.Equal(1, chapters[1].GetComponentInChildren<CampaignChapterButton>(true).buttonId); // the current one starts
         Assert.Null(chapters[2].GetComponentInChildren<CampaignChapterButton>(true));
         Assert.Equal(0.45f, screen.ProgressFiller.fillAmount, 3); // one of three chapters: 0.9 / 2 * 1
+    }
+
+    /// <summary>
+    /// In the collection as the scene lays it out, a card of the tile view that a finger presses, moves sideways and
+    /// releases over deck slot N takes that slot: the slot's card leaves the deck and the dragged one shows there.
+    /// </summary>
+    [Fact]
+    public void ACardDraggedByTouchOntoDeckSlotNReplacesThatSlotsCard()
+    {
+        TestHost.FreshInstall();
+        PlayerProfile.Instance.profileData.currentTutorialStep = 1000; // past the tutorial
+        new GameObject("TutorialLogic").AddComponent<TutorialLogic>().assetName = "Configs/Tutorial";
+        new GameObject("AudioManagerSpawner").AddComponent<AudioManagerSpawner>();
+        new GameObject("BuildVersionsConfig").AddComponent<BuildVersionsConfig>();
+        new Cards.Networking.CardsController();
+        var deck = PlayerProfile.Instance.CurrentHero.deck;
+        CardCollection.RemoveUnitCard(deck, 0); // a card of the pool out of the deck
+        Player.MenuScenes.CardsCollection();
+        EngineLoop.RunFrame();
+        var panel = Object.FindObjectOfType<CollectionCardsPanel>();
+        var slot = ((CardViewItem[])Field(panel, "_unitSlots"))[5];
+        int replaced = slot.Id;
+        var tile = ((CardsTileView)Field(panel, "_cardsTileView")).GetComponentsInChildren<CardViewItem>()
+            .First(t => t.Card.cardType == CardType.Unit && !CardCollection.Contain(deck, t.Id));
+        int dragged = tile.Id;
+        Vector2 from = Camera.main.WorldToScreenPoint(tile.transform.position), to = Camera.main.WorldToScreenPoint(slot.transform.position);
+
+        tile.OnPointerDown(new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current) { position = from });
+        foreach (var (at, phase) in new[] { (from, TouchPhase.Began), (from + new Vector2(60f, 0f), TouchPhase.Moved), (to, TouchPhase.Moved), (to, TouchPhase.Ended) })
+        {
+            Input.touches = new[] { new Touch { position = at, phase = phase } };
+            EngineLoop.RunFrame();
+        }
+        Input.touches = new Touch[0];
+        EngineLoop.RunFrames(10); // the card's move into the slot
+
+        Assert.Equal(dragged, slot.Id);
+        Assert.True(CardCollection.Contain(deck, dragged));
+        Assert.False(CardCollection.Contain(deck, replaced));
     }
 
     /// <summary>

@@ -37,7 +37,7 @@ namespace Player
         /// The Lobby's part, under its canvas before it wakes (the slots show the balance's chests, which the Main scene
         /// has loaded by then): the chests panel with its battle chest slots and winner chest, each a button as a tap
         /// reaches it; the chest window (ChestSettingsPanel), the open-chest and nickname windows; rate-the-game, which
-        /// the chest window asks; the cheats panel.
+        /// the chest window asks, with its star and send buttons; the cheats panel and the button that opens it.
         /// </summary>
         public static void Lobby(GameObject canvas)
         {
@@ -64,11 +64,21 @@ namespace Player
             var stars = new RectTransform[5];
             for (int i = 0; i < stars.Length; i++)
             {
-                stars[i] = (RectTransform)Child(rate.gameObject, "Star" + i).transform;
+                int star = i + 1;
+                stars[i] = (RectTransform)Button(rate.gameObject, "Star" + i, () => rate.StarChoosen(star)).transform;
             }
             Set(rate, "_starTransforms", stars);
+            Button((GameObject)Get(rate, "_comment"), "SendButton", rate.SendComment);
 
-            Add<CheatsController>(canvas, "CheatsPanel");
+            // The cheats panel, a button per cheat, hidden until the Lobby's UIManager opens it.
+            var cheats = Add<CheatsController>(canvas, "CheatsPanel", false);
+            foreach (var cheat in new UnityEngine.Events.UnityAction[] { cheats.GenerateBattleChest, cheats.GenerateSuperBattleChest, cheats.WinSeasonCheast, cheats.WinBattles, cheats.GetGemsAndGold })
+            {
+                Button(cheats.gameObject, cheat.Method.Name, cheat);
+            }
+            var uiManager = Add<UIManager>(canvas, "UIManager");
+            Set(uiManager, "_cheatsPanel", cheats.gameObject);
+            Button(canvas, "CheatsButton", uiManager.OpenCheatsPanel);
         }
 
         /// <summary>

@@ -5,6 +5,7 @@ using Cards.Metagame.Chests;
 using Cards.UI;
 using UnityEngine;
 using UnityEngine.EventSystems;
+using UnityEngine.UI;
 using static Player.SceneObjects;
 
 namespace Player
@@ -35,6 +36,9 @@ namespace Player
             var uiRoot = Root("UIManager");
             var uiManager = uiRoot.AddComponent<UIManager>();
             var simpleChest = Texts(Add<SimpleChestController>(uiRoot, "SimpleChest"));
+            // Its two chest icons, and its button, which opens a ready chest.
+            Set(simpleChest, "_chests", new[] { Add<Image>(simpleChest.gameObject, "Chest0"), Add<Image>(simpleChest.gameObject, "Chest1") });
+            ((Button)Get(simpleChest, "_button")).onClick.AddListener(simpleChest.OpenChest);
             Set(uiManager, "_basicBalanceData", basicBalanceData);
             Set(uiManager, "_alert", alert);
             Set(uiManager, "_simpleChestController", simpleChest);

@@ -94,18 +94,30 @@ namespace Player
         public static void CardsCollection()
         {
             var canvas = Root("CollectionCanvas");
+            // A canvas in the camera's space: a unit of its rects is a screen pixel, its origin the screen's centre.
+            canvas.transform.localScale = Vector3.one * 2f * Camera.main.orthographicSize / Screen.height;
             EventSystemRoot();
             var panel = Texts(Add<CollectionCardsPanel>(canvas, "CollectionCardsPanel"));
-            var tiles = Add<CardsTileView>(panel.gameObject, "CardsTileView");
+            var tiles = Add<CardsTileView>(((ScrollRect)Get(panel, "_tileViewScrollrect")).gameObject, "CardsTileView");
             tiles.DefaultItem = CardItem(tiles.gameObject, "CardTemplate", panel, false);
             var tabs = Add<TabsController>(panel.gameObject, "Tabs");
             // One tab per filter flag up to the one Initialization toggles (11).
             Set(tabs, "_tabs", Enumerable.Range(0, 12).Select(i => Add<Image>(tabs.gameObject, "Tab" + i)).ToArray());
             Set(panel, "_cardsTileView", tiles);
             Set(panel, "_tabsController", tabs);
-            Set(panel, "_spellSlots", Enumerable.Range(0, 4).Select(i => CardItem(panel.gameObject, "SpellSlot" + i, panel)).ToArray());
-            Set(panel, "_unitSlots", Enumerable.Range(0, CardCollection.FULL_DECK_SIZE).Select(i => CardItem(panel.gameObject, "UnitSlot" + i, panel)).ToArray());
-            Set(panel, "_movedCard", CardItem(panel.gameObject, "MovedCard", null, false));
+            var units = Enumerable.Range(0, CardCollection.FULL_DECK_SIZE).Select(i => CardItem(panel.gameObject, "UnitSlot" + i, panel)).ToArray();
+            var spells = Enumerable.Range(0, 4).Select(i => CardItem(panel.gameObject, "SpellSlot" + i, panel)).ToArray();
+            Set(panel, "_spellSlots", spells);
+            Set(panel, "_unitSlots", units);
+            Set(panel, "_movedCard", Place(CardItem(panel.gameObject, "MovedCard", null, false), 0f, 0f));
+            // The deck across the top, its slots in a row inside it (units, then spells); the tile view's scroll area below.
+            Place((RectTransform)Get(panel, "_deck"), 0f, 700f, 1080f, 200f);
+            for (int i = 0; i < units.Length + spells.Length; i++)
+            {
+                Place(i < units.Length ? units[i] : spells[i - units.Length], 90f * i - 495f, 700f);
+            }
+            Place((ScrollRect)Get(panel, "_tileViewScrollrect"), 0f, -300f, 1080f, 1200f);
+            MenuButton(panel.gameObject, "SaveDeck", panel.SaveDeck);
 
             var heroes = Add<HerosPanel>(panel.gameObject, "Heroes", false);
             Set(heroes, "_herosImages", PlayerProfile.Instance.profileData.heroes.Select((h, i) => Add<Image>(heroes.gameObject, "Hero" + i)).ToArray());
@@ -132,6 +144,17 @@ namespace Player
 
             canvas.SetActive(true);
             heroes.gameObject.SetActive(true);
+        }
+
+        /// <summary>
+        /// Sets a rect of the collection: its centre and size in the canvas's pixels (a card's size unless given).
+        /// </summary>
+        private static T Place<T>(T item, float x, float y, float width = 80f, float height = 120f) where T : Component
+        {
+            var rect = (RectTransform)item.transform;
+            rect.localPosition = new Vector3(x, y);
+            rect.sizeDelta = new Vector2(width, height);
+            return item;
         }
 
         private static CardViewItem CardItem(GameObject parent, string name, CollectionCardsPanel panel, bool active = true)
