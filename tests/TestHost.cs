@@ -26,10 +26,13 @@ static class TestHost
     }
 
     /// <summary>
-    /// No account, profile or touch left from an earlier start in this process, as on a fresh install.
+    /// No account, profile or touch left from an earlier start in this process, as on a fresh install; requests go to
+    /// this machine (Servers.Local), as the Player sets it.
     /// </summary>
     public static void FreshInstall()
     {
+        Cards.GeneralGonfig.CurrentServer = Cards.Servers.Local;
+        Cards.GeneralGonfig.UseHttp = true;
         Cards.Networking.NetworkManagerBestHttp.Instance.Reset();
         Cards.PlayerAccount.Instance.gClientId = Cards.PlayerAccount.Instance.gClientSecret = Cards.PlayerAccount.Instance.unicorn = string.Empty;
         Cards.Metagame.PlayerProfile.SetDefault();
