@@ -78,6 +78,7 @@ namespace Player
             }
             var uiManager = Add<UIManager>(canvas, "UIManager");
             Set(uiManager, "_cheatsPanel", cheats.gameObject);
+            Set(uiManager, "_alert", canvas.GetComponentInChildren<Alert>(true));
             Button(canvas, "CheatsButton", uiManager.OpenCheatsPanel);
         }
 
