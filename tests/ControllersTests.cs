@@ -199,18 +199,36 @@ public class ControllersTests : IClassFixture<ControllersSession>
         Assert.True(Wait(() => (double)Stored["lastOpenedSeasonChest"] > 0));
         Assert.True(ChestController.Instance.SeasonChestTime > 0);
 
-        // The shop's gem chest: the server takes its price, the open-chest window credits the content.
+        // The shop's gem chest: the server takes its price, the open-chest window credits the content less it, so client
+        // and server change by the same amount.
         var donate = BalanceInfo.chestsBalanceData.GetChestData(ChestType.Donate, Data.currentLeague);
         int stored = (int)Stored["crystals"], client = Data.crystals;
         ChestController.Instance.OpenChest(NetworkManager.Instance.OpenDonateChest(ChestType.Donate, donate.chestID), ChestType.Donate);
-        Assert.True(Wait(() => (int)Stored["crystals"] != stored || Data.gold != gold));
-        EngineLoop.RunFrames(5);
-        Assert.Equal(donate.crystalPrice, (stored - (int)Stored["crystals"]) - (client - Data.crystals));
+        Assert.True(Wait(() => Data.crystals != client));
+        Assert.Equal(stored - (int)Stored["crystals"], client - Data.crystals);
 
         gold = Data.gold;
         ChestController.Instance.OpenChest(NetworkManager.Instance.GetCampaignChest(), ChestType.Campaign);
         EngineLoop.RunFrames(30);
         Assert.Equal(gold, Data.gold);
+    }
+
+    /// <summary>
+    /// Gold for gems in the shop's chest window (as a tap on a shop item shows it), bought by its button: the client's
+    /// gems end where the server's do.
+    /// </summary>
+    [Fact]
+    public void ShopChestWindowBuysForGemsAsTheServerDoes()
+    {
+        int crystals = Data.crystals;
+        UnityEngine.Object.FindObjectOfType<CheatsController>().GetGemsAndGold();
+        Assert.True(Wait(() => Data.crystals > crystals));
+
+        crystals = Data.crystals;
+        WindowsManager.Instance.ShowWindow<ChestSettingsPanel>(BalanceInfo.chestsBalanceData.GetChestData(ChestType.SimplyGold, Data.currentLeague));
+        Press("_openButton");
+        Assert.True(Wait(() => Data.crystals < crystals));
+        Assert.Equal((int)Stored["crystals"], Data.crystals);
     }
 
     /// <summary>

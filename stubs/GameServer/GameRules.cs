@@ -1,6 +1,7 @@
 // Part of the game server's stand-in: the account, the one stored profile (PlayerProfile's JSON shape,
 // enums as numbers as JsonUtility writes them) and every action, each answered with the fields its
-// caller in src/ reads. A refused action answers 200 with the same shape plus "error".
+// caller in src/ reads. A refused action answers 400 with the same shape plus "error" (its callers act on 200 only),
+// but a refused name: NicknamePanel reads a 200 without "name" as the refusal.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -173,7 +174,7 @@ namespace GameServer
         static (int, string) Refuse(JObject shape, string why = Invalid)
         {
             shape["error"] = why;
-            return Ok(shape);
+            return (400, shape.ToString(Formatting.None));
         }
 
         #region profile
@@ -257,7 +258,7 @@ namespace GameServer
         (int, string) SetNewName(string name)
         {
             name = name?.Trim();
-            if (string.IsNullOrEmpty(name) || name.Length <= 3 || name.Length > 20) return Refuse(new JObject(), "Wrong name");
+            if (string.IsNullOrEmpty(name) || name.Length <= 3 || name.Length > 20) return Ok(new JObject { ["error"] = "Wrong name" });
             PD["name"] = name;
             // NicknamePanel gives every hero the player's name too.
             foreach (var hero in Heroes) hero["name"] = name;
@@ -573,11 +574,13 @@ namespace GameServer
             int gold = Balance.Num(data, "GoldPrice"), crystals = Balance.Num(data, "CrystalPrice");
             if (data == null || !string.IsNullOrEmpty((string)data["IAPId"]) || gold > (int)PD["gold"] || crystals > (int)PD["crystals"])
                 return Refuse(new JObject { ["chestContent"] = new JObject(), ["firstCrystalsPurchase"] = false });
-            PD["gold"] = (int)PD["gold"] - gold;
-            PD["crystals"] = (int)PD["crystals"] - crystals;
             bool first = Balance.EnumIndex(data["ChestType"], Balance.ChestTypes, 4) == SimplyCrystals && !(bool)PD["firstCrystalsPurchaseBought"];
             if (first) PD["firstCrystalsPurchaseBought"] = true;
-            return Ok(new JObject { ["chestContent"] = Credit(Content(PickSetting(data))), ["firstCrystalsPurchase"] = first });
+            // As for a battle chest opened at once: the client credits only the content, so the price goes into it.
+            var content = Content(PickSetting(data));
+            content["gold"] = (int)content["gold"] - gold;
+            content["crystals"] = (int)content["crystals"] - crystals;
+            return Ok(new JObject { ["chestContent"] = Credit(content), ["firstCrystalsPurchase"] = first });
         }
 
         /// <summary>
