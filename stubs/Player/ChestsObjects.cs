@@ -1,4 +1,4 @@
-// Stands in for the chest and profile-action objects of the Main and Lobby scenes: the chests panel with its battle chest
+// Stands in for the chest and profile-action objects of the Main, Lobby and Shop scenes: the chests panel with its battle chest
 // slots and winner chest, the chest window, the open-chest and nickname windows, rate-the-game, the cheats panel, ads, the
 // store and local notifications.
 using System;
@@ -30,7 +30,28 @@ namespace Player
 
             Root("GoogleMobileAdsHelper").AddComponent<GoogleMobileAdsHelper>().gameObject.SetActive(true);
             Root("LocalNotificationsController").AddComponent<LocalNotificationsController>().gameObject.SetActive(true);
+            AddPurchaser();
+        }
+
+        /// <summary>
+        /// A scene that buys holds its own instance of the Purchaser prefab (Purchaser.Instance is the last that woke;
+        /// the store connection is static).
+        /// </summary>
+        public static void AddPurchaser()
+        {
             Object.Instantiate(Resources.Load<GameObject>("HelperPrefabs/Purchaser"));
+        }
+
+        /// <summary>
+        /// The Shop's part, under its canvas before it wakes: what its items open (the chest window, the open-chest
+        /// window, the special offers' initializer, a root of its own as it outlives the scene) and the Purchaser.
+        /// </summary>
+        public static void Shop(GameObject canvas)
+        {
+            AddChestSettingsPanel(canvas);
+            AddOpenChestPanel(canvas);
+            Root("SpecialOffersInitializer").AddComponent<SpecialOffersInitializer>().gameObject.SetActive(true);
+            AddPurchaser();
         }
 
         /// <summary>
@@ -196,12 +217,12 @@ namespace Player
             };
         }
 
-        static void Press(ChestSettingsPanel window, string button)
+        public static void Press(ChestSettingsPanel window, string button)
         {
             ((GameObject)Get(window, button)).GetComponent<Button>().onClick.Invoke();
         }
 
-        static string WindowText(ChestSettingsPanel window)
+        public static string WindowText(ChestSettingsPanel window)
         {
             string Text(string field) => ((TMPro.TMP_Text)Get(window, field)).text;
             bool Shown(string field) => ((GameObject)Get(window, field)).activeSelf;

@@ -30,7 +30,7 @@ namespace Player
             Scenes.Builders["Lobby"] = Lobby;
 
             Program.Targets["collection"] = FromMenu(() => Click("Collection"), CollectionShown);
-            Program.Targets["shop"] = FromMenu(() => Click("Shop"), ShopShown);
+            Program.Targets["shop"] = FromMenu(() => { BattleScenes.PastTutorial(); Click("Shop"); }, ShopShown);
             Program.Targets["offer"] = FromMenu(ClickOffer, OfferShown);
             Program.Targets["campaign"] = FromMenu(() => Click("Campaign"), CampaignShown);
             Program.Targets["lobby"] = FromMenu(() => Click("Fight"), LobbyShown);
@@ -257,6 +257,7 @@ namespace Player
             Set(filler, "_shopPanel", shop);
             Texts(Add<Alert>(canvas, "Alert", false));
             Tutorial.AddWindows(canvas);
+            ChestsObjects.Shop(canvas);
             canvas.AddComponent<WindowsManager>();
             canvas.SetActive(true);
         }
@@ -268,35 +269,101 @@ namespace Player
             return offer;
         }
 
-        private static bool _shopClosed;
+        private static int _shopStep;
+        private static string _wallet;
+        private static ChestData _chest;
 
         /// <summary>
-        /// The shop, once shown: each tab pressed in turn, then its close button; done when the main menu is back.
+        /// The shop, once shown: each tab pressed in turn; then a tap on an item and its chest window's buy button, each
+        /// once the last has ended: a chest for gems, gold for gems, an in-app pack of gems (the store answers unpaid), the
+        /// chest again (a new player has fewer gems left than its price); then its close button; done when the main menu
+        /// is back, some frames later for the answers of its start.
         /// </summary>
         private static bool ShopShown()
         {
-            if (_shopClosed)
+            if (_shopStep == 5)
             {
                 var filler = UnityEngine.Object.FindObjectOfType<MainMenuCanvasFiller>();
                 if (filler == null || string.IsNullOrEmpty(((TMPro.TMP_Text)Get(filler, "_name")).text))
                     return false;
-                Console.WriteLine("Player: shop: closed, back in the " + SceneManager.GetActiveScene().name + " menu");
+                EngineLoop.RunFrames(60);
+                Console.WriteLine("Player: shop: closed, back in the " + SceneManager.GetActiveScene().name + " menu, open-chest window " +
+                                  (UnityEngine.Object.FindObjectOfType<OpenChestPanel>() != null ? "shown" : "not shown"));
                 return true;
             }
             var shop = UnityEngine.Object.FindObjectOfType<ShopPanel>();
             if (shop == null)
                 return false;
-            var tiles = (ShopTileView)Get(shop, "_shopTileView");
-            var tabs = (Tab[])Get(Get(shop, "_tabsController"), "_tabs");
-            foreach (var tab in tabs)
+            if (_shopStep == 0)
             {
-                tab.Press();
-                Console.WriteLine("Player: shop: tab " + tab.name + ": " + tiles.DataSource.Count + " items" +
-                                  string.Concat(tiles.DataSource.Select(d => ", " + d.chestType + " #" + d.chestID + (d.crystalPrice > 0 ? " " + d.crystalPrice + " gems" : d.goldPrice > 0 ? " " + d.goldPrice + " gold" : " " + d.iapId))));
+                var tiles = (ShopTileView)Get(shop, "_shopTileView");
+                foreach (var tab in (Tab[])Get(Get(shop, "_tabsController"), "_tabs"))
+                {
+                    tab.Press();
+                    Console.WriteLine("Player: shop: tab " + tab.name + ": " + tiles.DataSource.Count + " items" +
+                                      string.Concat(tiles.DataSource.Select(d => ", " + d.chestType + " #" + d.chestID + (d.crystalPrice > 0 ? " " + d.crystalPrice + " gems" : d.goldPrice > 0 ? " " + d.goldPrice + " gold" : " " + d.iapId))));
+                }
             }
-            _shopClosed = true;
-            ((Button)Get(shop, "_closeButton")).onClick.Invoke();
+            else
+            {
+                string bought = Bought();
+                if (bought == null)
+                    return false;
+                Console.WriteLine("Player: shop: " + bought + ", " + _wallet + " -> " + Wallet());
+            }
+            switch (_shopStep++)
+            {
+                case 0: _chest = Buy(shop, ShopFilters.Chests, d => d.crystalPrice > 0); break;
+                case 1: Buy(shop, ShopFilters.Gold, d => d.crystalPrice > 0); break;
+                case 2: Buy(shop, ShopFilters.Crystals, d => !string.IsNullOrEmpty(d.iapId)); break;
+                case 3: Buy(shop, ShopFilters.Chests, d => d == _chest); break;
+                case 4: ((Button)Get(shop, "_closeButton")).onClick.Invoke(); break;
+            }
             return false;
+        }
+
+        /// <summary>A tab pressed, a tap on the first of its items that `which` picks, and the chest window's buy button.</summary>
+        private static ChestData Buy(ShopPanel shop, ShopFilters tab, Func<ChestData, bool> which)
+        {
+            ((Tab[])Get(Get(shop, "_tabsController"), "_tabs"))[(int)tab].Press();
+            var item = ((ShopTileView)Get(shop, "_shopTileView")).GetComponentsInChildren<ShopViewItem>().First(i => which((ChestData)Get(i, "_data")));
+            item.OnClick();
+            var window = UnityEngine.Object.FindObjectOfType<ChestSettingsPanel>();
+            Console.WriteLine("Player: shop: tab " + tab + ", taps " + item.name + ": chest window " + (window == null ? "not shown" : ChestsObjects.WindowText(window) + "; presses buy"));
+            _wallet = Wallet();
+            if (window != null)
+                ChestsObjects.Press(window, "_openButton");
+            return (ChestData)Get(item, "_data");
+        }
+
+        /// <summary>The gems and gold on the client and on the server.</summary>
+        private static string Wallet()
+        {
+            var data = PlayerProfile.Instance.profileData;
+            return "gems " + data.crystals + " (server " + Program.OnServer("profile.profileData.crystals") + "), gold " + data.gold + " (server " + Program.OnServer("profile.profileData.gold") + ")";
+        }
+
+        /// <summary>
+        /// What a buy ended in: the open-chest window once it has credited the content, or the alert; closed then. Null
+        /// until then.
+        /// </summary>
+        private static string Bought()
+        {
+            var opened = UnityEngine.Object.FindObjectOfType<OpenChestPanel>();
+            if (opened != null && ((GameObject)Get(opened, "_okButton")).activeSelf)
+            {
+                WindowsManager.Instance.HideWindow<OpenChestPanel>();
+                return "open-chest window";
+            }
+            return UnityEngine.Object.FindObjectOfType<Alert>() != null ? TakeAlert() : null;
+        }
+
+        /// <summary>The alert shown (closed then), or none.</summary>
+        private static string TakeAlert()
+        {
+            var alert = UnityEngine.Object.FindObjectOfType<Alert>();
+            WindowsManager.Instance.HideWindow<Alert>();
+            return alert != null ? "alert '" + ((TMPro.TMP_Text)Get(alert, "_messageText")).text + "'" : "no alert";
         }
 
         // ---- SpecialOffer ----
@@ -307,6 +374,8 @@ namespace Player
             EventSystemRoot();
             var controller = Texts(root.AddComponent<SpecialOffersController>());
             Set(controller, "_specialOfferItems", Enumerable.Range(0, 5).Select(i => OfferItem(root, "Item" + i)).ToArray());
+            ChestsObjects.AddOpenChestPanel(root);
+            ChestsObjects.AddPurchaser();
             Texts(Add<Alert>(root, "Alert", false));
             Tutorial.AddWindows(root);
             root.AddComponent<WindowsManager>();
@@ -334,17 +403,28 @@ namespace Player
             }
         }
 
+        /// <summary>
+        /// The offer, once started and showing the store's price: its lots; then its buy button, which the store answers
+        /// unpaid; done at the alert.
+        /// </summary>
         private static bool OfferShown()
         {
+            if (_wallet != null)
+            {
+                if (UnityEngine.Object.FindObjectOfType<Alert>() == null)
+                    return false;
+                Console.WriteLine("Player: special offer: " + TakeAlert() + ", " + _wallet + " -> " + Wallet());
+                return true;
+            }
             var controller = UnityEngine.Object.FindObjectOfType<SpecialOffersController>();
-            // Started, and the store's price in once the purchaser has initialized.
-            if (controller == null || Get(controller, "_iappId") == null ||
-                (Purchaser.Instance != null && string.IsNullOrEmpty(((TMPro.TMP_Text)Get(controller, "_price")).text)))
+            if (controller == null || Get(controller, "_iappId") == null || string.IsNullOrEmpty(((TMPro.TMP_Text)Get(controller, "_price")).text))
                 return false;
             var items = ((SpecialOfferItem[])Get(controller, "_specialOfferItems")).Where(i => i.initialized).ToArray();
             Console.WriteLine("Player: special offer: " + items.Length + " lots:" + string.Concat(items.Select(i => " " + i.offerItemType + " " + ((TMPro.TMP_Text)Get(i, "_countText")).text)) +
-                              ", price '" + ((TMPro.TMP_Text)Get(controller, "_price")).text + "'");
-            return true;
+                              ", price '" + ((TMPro.TMP_Text)Get(controller, "_price")).text + "'; presses buy");
+            _wallet = Wallet();
+            ((Button)Get(controller, "_buyButton")).onClick.Invoke();
+            return false;
         }
 
         // ---- Campaign ----
@@ -471,9 +551,7 @@ namespace Player
                 if (panel == null)
                     return false;
                 panel.OnEndEdit("Ann");
-                var alert = UnityEngine.Object.FindObjectOfType<Alert>();
-                Console.WriteLine("Player: nickname: 'Ann' -> " + (alert != null ? "alert '" + ((TMPro.TMP_Text)Get(alert, "_messageText")).text + "'" : "no alert"));
-                WindowsManager.Instance.HideWindow<Alert>();
+                Console.WriteLine("Player: nickname: 'Ann' -> " + TakeAlert());
                 _newName = "Player" + (DateTime.Now.Ticks % 10000);
                 panel.OnEndEdit(_newName);
                 return false;

@@ -2,8 +2,10 @@
 // prints the log — and stops after the work its command line names.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using Cards;
 using Cards.UI;
+using Newtonsoft.Json.Linq;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 
@@ -115,6 +117,15 @@ namespace Player
         private static string MenuText(MainMenuCanvasFiller filler, string field)
         {
             return ((TMPro.TMP_Text)SceneObjects.Get(filler, field)).text;
+        }
+
+        /// <summary>
+        /// A value of the server's stored profile (a JSON path), "?" when the file is not at hand.
+        /// </summary>
+        public static string OnServer(string path)
+        {
+            var file = Environment.GetEnvironmentVariable("GAMESERVER_PROFILE") ?? "server-profile.json";
+            return File.Exists(file) ? (string)JObject.Parse(File.ReadAllText(file)).SelectToken(path) : "?";
         }
 
         private static void PrintMenu()

@@ -2,14 +2,12 @@
 // follows it (`--until tutorial`): taps through the dialogs, plays the card a hint points at onto its cell (with the
 // battle's finger, BattleScenes.Finger), takes the chest, types a nickname; done when the tutorial is over and the main menu shows.
 using System;
-using System.IO;
 using System.Linq;
 using Cards;
 using Cards.Metagame;
 using Cards.Model;
 using Cards.UI;
 using Cards.Visualization;
-using Newtonsoft.Json.Linq;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using static Player.SceneObjects;
@@ -66,7 +64,7 @@ namespace Player
             {
                 return false;
             }
-            Console.WriteLine("Player: tutorial over, step " + PlayerProfile.Instance.profileData.currentTutorialStep + "; on the server: " + ServerStep());
+            Console.WriteLine("Player: tutorial over, step " + PlayerProfile.Instance.profileData.currentTutorialStep + "; on the server: " + Program.OnServer("..currentTutorialStep"));
             return true;
         }
 
@@ -154,12 +152,6 @@ namespace Player
         {
             var found = UnityEngine.Object.FindObjectOfType<T>();
             return found != null && found.gameObject.activeInHierarchy ? found : null;
-        }
-
-        private static string ServerStep()
-        {
-            var path = Environment.GetEnvironmentVariable("GAMESERVER_PROFILE") ?? "server-profile.json";
-            return File.Exists(path) ? (string)JObject.Parse(File.ReadAllText(path)).SelectToken("..currentTutorialStep") : "?";
         }
     }
 }
