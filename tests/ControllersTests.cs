@@ -221,7 +221,7 @@ public class ControllersTests : IClassFixture<ControllersSession>
     public void ShopChestWindowBuysForGemsAsTheServerDoes()
     {
         int crystals = Data.crystals;
-        UnityEngine.Object.FindObjectOfType<CheatsController>().GetGemsAndGold();
+        UnityEngine.Object.FindObjectOfType<CheatsController>(true).GetGemsAndGold();
         Assert.True(Wait(() => Data.crystals > crystals));
 
         crystals = Data.crystals;
