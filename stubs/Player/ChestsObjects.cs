@@ -169,9 +169,9 @@ namespace Player
         /// `--until chest`: from the menu (past the tutorial) a ladder battle won by the battle menu's auto-win, the result
         /// screen with its chest, Continue to the Lobby; a tap on the slot holding the won chest opens the chest window,
         /// whose buttons start it, ask an ad for time (none loads) and open it for the gems it shows; done when the
-        /// open-chest window has credited the content.
+        /// open-chest window has credited the content (`--until chest-started`: done once the chest is opening).
         /// </summary>
-        public static Func<bool> Follow()
+        public static Func<bool> Follow(bool untilStarted = false)
         {
             int step = 0, crystals = 0, gold = 0, chestId = 0;
             ChestSettingsPanel window = null;
@@ -209,6 +209,7 @@ namespace Player
                         break;
                     case 4:
                         if (!data.activeChests.Any(c => c.chestId == chestId && c.startOpeningTime > 0) || !window.gameObject.activeSelf) return false;
+                        if (untilStarted) return true;
                         Console.WriteLine("Player: chest window: " + WindowText(window) + "; presses the video button");
                         Press(window, "_videoButton");
                         Console.WriteLine("Player: ad: " + (GoogleMobileAds.Api.RewardBasedVideoAd.Instance.IsLoaded() ? "shown" : "none loaded, the time stays") + "; presses open for " + ((TMPro.TMP_Text)Get(window, "_openButtonText")).text + " gems");

@@ -22,6 +22,7 @@ namespace Player
             { "menu", MenuFilled },
             { "tutorial", Tutorial.Follow },
             { "chest", ChestsObjects.Follow() },
+            { "chest-started", ChestsObjects.Follow(true) },
         };
 
         public static int Main(string[] args)
