@@ -125,7 +125,13 @@ namespace Player
             Set(heroes, "_tabsController", tabs);
 
             var decks = Texts(Add<DecksPanel>(canvas, "Decks", false));
-            Set(decks, "_decksListView", Add<DecksListView>(decks.gameObject, "DecksList"));
+            var decksList = Add<DecksListView>(decks.gameObject, "DecksList");
+            // A saved deck's row: a card view for each of the deck's spells and units.
+            decksList.DefaultItem = Texts(Add<DeckItem>(decksList.gameObject, "DeckTemplate", false));
+            Set(decksList.DefaultItem, "_cards", Enumerable.Range(0, CardCollection.FULL_DECK_SIZE + 4).Select(i => CardItem(decksList.DefaultItem.gameObject, "Card" + i, null)).ToArray());
+            Set(decksList.DefaultItem, "_decksPanel", decks);
+            Set(decksList.DefaultItem, "_collectionCardsPanel", panel);
+            Set(decks, "_decksListView", decksList);
 
             var upgrade = Texts(Add<UpgradeCardPanel>(canvas, "UpgradeCardPanel", false));
             Set(upgrade, "_collectionCardsPanel", panel);
@@ -248,9 +254,11 @@ namespace Player
             Console.WriteLine("Player: collection: next hero '" + ((TMPro.TMP_Text)Get(panel, "_nameText")).text + "' (" + PlayerProfile.Instance.CurrentHero.race + ")");
             heroes.LeftScroll(null);
 
+            panel.transform.Find("SaveDeck").GetComponent<Button>().onClick.Invoke();
             var decks = UnityEngine.Object.FindObjectsOfType<DecksPanel>(true).First();
             decks.gameObject.SetActive(true);
-            Console.WriteLine("Player: collection: saved decks: '" + ((Text)Get(decks, "_text")).text + "'");
+            Console.WriteLine("Player: collection: presses SaveDeck; saved decks: '" + ((Text)Get(decks, "_text")).text + "' " +
+                              string.Join(", ", decks.GetComponentsInChildren<DeckItem>().Select(d => ((TMPro.TMP_Text)Get(d, "_deckText")).text)));
             decks.gameObject.SetActive(false);
             return true;
         }
