@@ -76,8 +76,7 @@ namespace UnityEngine
             RunPendingStarts();
 
             // 4. Update
-            foreach (var b in s_Behaviours.ToArray())
-                if (Object.IsAlive(b) && b.m_Started && b.m_InEnabledState && b.gameObject.activeInHierarchy) Messages.Call(b, "Update");
+            Send("Update", true);
 
             // 5. coroutines
             foreach (var co in s_Coroutines.ToArray())
@@ -88,8 +87,7 @@ namespace UnityEngine
             if (handlers != null) foreach (Action h in handlers.GetInvocationList()) Safe(h);
 
             // 7. LateUpdate, then the coroutines that wait for the end of the frame
-            foreach (var b in s_Behaviours.ToArray())
-                if (Object.IsAlive(b) && b.m_Started && b.m_InEnabledState && b.gameObject.activeInHierarchy) Messages.Call(b, "LateUpdate");
+            Send("LateUpdate", true);
             foreach (var co in s_Coroutines.ToArray())
                 if (!co.m_Done && IsReady(co, true)) Step(co);
             s_Coroutines.RemoveAll(c => c.m_Done);
@@ -104,10 +102,13 @@ namespace UnityEngine
         }
 
         /// <summary>Sends OnApplicationPause to the live behaviours, as when the app leaves (true) or comes back to (false) the screen.</summary>
-        public static void ApplicationPause(bool paused)
+        public static void ApplicationPause(bool paused) => Send("OnApplicationPause", false, paused);
+
+        /// <summary>Sends a message to the live, enabled behaviours of active objects (only those started, if asked).</summary>
+        static void Send(string message, bool startedOnly, params object[] args)
         {
             foreach (var b in s_Behaviours.ToArray())
-                if (Object.IsAlive(b) && b.m_InEnabledState && b.gameObject.activeInHierarchy) Messages.Call(b, "OnApplicationPause", paused);
+                if (Object.IsAlive(b) && (b.m_Started || !startedOnly) && b.m_InEnabledState && b.gameObject.activeInHierarchy) Messages.Call(b, message, args);
         }
 
         static void Safe(Action a)
