@@ -40,7 +40,10 @@ public class AudioManager : MonoBehaviour
     private void Awake()
     {
         if (_instance != null)
+        {
             DestroyImmediate(gameObject);
+            return;
+        }
 
         _instance = this;
         _loopMusicSource.clip = _menuMusic;
