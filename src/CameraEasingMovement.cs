@@ -79,7 +79,7 @@ public class CameraEasingMovement : MonoBehaviour
         _positionOffset = transform.localPosition;
         _positionOffset.y = yOffset;
 
-        transform.localPosition += _positionOffset;
+        transform.localPosition = _positionOffset;
         _easingX = 0;
         // Duration scales with distance: an offset of 6 at speed 2 takes 3 seconds.
         _easingDuration = yOffset / _speed;
