@@ -53,7 +53,8 @@ namespace Cards.Metagame
                 else
                 {
                     SpellInfo spellInfo = BasicBalanceData.GetSpellById(BalanceData.basicBalanceData, opponent.cards[i]);
-                    CardCollection.AddCard(heroDeck, new Card(spellInfo.spellName, spellInfo.id, spellInfo.race, spellInfo.rarity, cardLevelBonus, 0, CardType.Spell, null, null));
+                    if (spellInfo != null)
+                        CardCollection.AddCard(heroDeck, new Card(spellInfo.spellName, spellInfo.id, spellInfo.race, spellInfo.rarity, cardLevelBonus, 0, CardType.Spell, null, null));
                 }
             }
 
