@@ -2,6 +2,7 @@ using Cards;
 using Cards.Metagame;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using UnityEngine;
 
@@ -121,7 +122,7 @@ namespace Cards.Metagame
                     }
                     campaignChapter = new CampaignChapter();
                     campaignChapter.chapterNumber = int.TryParse(parts[(int)CampaignChapterColumns.Number], out intResult) ? intResult : -1;
-                    campaignChapter.autolevelSpeed = float.TryParse(parts[(int)CampaignChapterColumns.AutolevelSpeed], out floatResult) ? floatResult : 0;
+                    campaignChapter.autolevelSpeed = float.TryParse(parts[(int)CampaignChapterColumns.AutolevelSpeed], NumberStyles.Float, CultureInfo.InvariantCulture, out floatResult) ? floatResult : 0;
                     campaignChapter.prizeId = int.TryParse(parts[(int)CampaignChapterColumns.Prize], out intResult) ? intResult : -1;
                     campaignChapter.generateField = parts[(int)CampaignChapterColumns.GenerateStartBonuses] == "yes";
                     campaignChapter.opponent = new OpponentForCampaign();
