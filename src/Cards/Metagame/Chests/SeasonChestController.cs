@@ -23,6 +23,7 @@ namespace Cards.Metagame.Chests
         DateTime _targetTime = DateTime.MaxValue;
         private string _textReady;
         private DateTime _lastSeasonChestTime;
+        private double _seasonChestTime;
         private CompositeDisposable _compositeDisposable;
 
         private void Start()
@@ -39,6 +40,7 @@ namespace Cards.Metagame.Chests
             double time = seasonChestTime / chestConfig.reloadSeasonChest;
             int k = (int)time;
             k--;
+            _seasonChestTime = seasonChestTime;
             _targetTime = GameHelper.ParseDateTime(seasonChestTime);
             _lastSeasonChestTime = GameHelper.ParseDateTime(k * chestConfig.reloadSeasonChest + chestConfig.offsetSeasonChest);
             UpdateChestsTimer();
@@ -63,14 +65,14 @@ namespace Cards.Metagame.Chests
 
         private void StartTimer()
         {
-            // When the timer completes, the availability check runs again.
+            // When the timer completes, the period advances and the availability check runs again.
             Observable.Interval(TimeSpan.FromSeconds(1)).TakeWhile(count => _targetTime.CompareTo(ServerTime.Instance.Now()) > 0).Subscribe(x =>
             {
                 if (_targetText != null)
                 {
                     _targetText.text = StringUtils.GetTimeText(_targetTime.Subtract(ServerTime.Instance.Now()));
                 }
-            }, e => { }, () => UpdateChestsTimer()).AddTo(_compositeDisposable);
+            }, e => { }, () => Initialize(_seasonChestTime + BalanceInfo.chestsBalanceData.ChestsConfig.reloadSeasonChest)).AddTo(_compositeDisposable);
         }
 
         public void OpenChest()
@@ -81,7 +83,23 @@ namespace Cards.Metagame.Chests
             UpdateChestsTimer();
         }
 
+        private void OnEnable()
+        {
+            if (_compositeDisposable != null && _targetTime != DateTime.MaxValue)
+            {
+                UpdateChestsTimer();
+            }
+        }
+
         private void OnDisable()
+        {
+            if (_compositeDisposable != null)
+            {
+                _compositeDisposable.Clear();
+            }
+        }
+
+        private void OnDestroy()
         {
             if (_compositeDisposable != null)
             {
