@@ -144,10 +144,26 @@ namespace Cards.Metagame.Chests
         public delegate void TimerEndedCallback();
 
         /// <summary>
-        /// Disposing here ends the timer; a later UpdateChestsTimer call clears the disposed
-        /// container and adds to it again.
+        /// Clearing here stops the countdown while hidden; OnEnable starts it again once
+        /// UpdateChestsTimer has run, and the container is disposed with the object.
         /// </summary>
+        private void OnEnable()
+        {
+            if (_compositeDisposable != null)
+            {
+                UpdateChestsTimer();
+            }
+        }
+
         private void OnDisable()
+        {
+            if (_compositeDisposable != null)
+            {
+                _compositeDisposable.Clear();
+            }
+        }
+
+        private void OnDestroy()
         {
             if (_compositeDisposable != null)
             {
