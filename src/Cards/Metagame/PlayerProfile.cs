@@ -82,9 +82,9 @@ namespace Cards.Metagame
 				// the new balances. AddGold and AddCrystals keep them in step afterwards.
 				_instance.Gold.Value = _instance.profileData.gold;
 				_instance.Crystals.Value = _instance.profileData.crystals;
-				// The cached tutorial step comes from the JSON value as loaded, before the local
-				// step is merged in below.
-				TutorialLogic.SetCachedStep(_instance.profileData.currentTutorialStep);
+				// The cached tutorial step is the server's, as loaded, before the local step is
+				// merged in below.
+				int loadedTutorialStep = _instance.profileData.currentTutorialStep;
 
 				// Wins from the current session live only in memory on this client. A positive
 				// local count overrides whatever the JSON carried; zero or a missing old profile
@@ -109,9 +109,13 @@ namespace Cards.Metagame
 					_instance = old;
 					return false;
 				}
+
+				// It is cached once the load is accepted.
+				TutorialLogic.SetCachedStep(loadedTutorialStep);
             }
 			catch
 			{
+				_instance = old;
 				return false;
 			}
 			
@@ -425,6 +429,9 @@ namespace Cards.Metagame
 
 			if (OnExpChanged != null)
 				OnExpChanged();
+
+			if (profileData.level > level && OnNewLevel != null)
+				OnNewLevel();
 		}
 
 		private static int ExperienceNeeded(int level)
