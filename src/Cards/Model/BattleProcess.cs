@@ -63,7 +63,6 @@ namespace Cards.Model
             ProcessSpellCommand(model, command, log);
             if (model.isGameOver)
             {
-              ProcessVictory(model, log);
               return;
             }
           }
@@ -133,7 +132,6 @@ namespace Cards.Model
             ProcessSpellCommand(model, command, log);
             if (model.isGameOver)
             {
-              ProcessVictory(model, log);
               return;
             }
           }
@@ -203,11 +201,8 @@ namespace Cards.Model
       // A spell does not end the turn. The side can still summon or pass afterwards.
       if (command != null && command.cardType == CardType.Spell)
       {
+        // ProcessSpellCommand logs victory itself when the spell ends the game.
         ProcessSpellCommand(model, command, log);
-        if (model.isGameOver)
-        {
-          ProcessVictory(model, log);
-        }
         return;
       }
 
@@ -1931,7 +1926,7 @@ namespace Cards.Model
                         ? 6 : (UnitInfo.GetAbility(unitToTransformInto, UnitAbilityType.AdditionalStrike) != null
                           ? 5 : 0))));
               log.AddLog(new BattleLogEvent(BattleEventType.SetUnitAttack, unitToTransformInto.baseAttack, target.belongsToPlayer1,
-                    target.position, FieldPosition.NullObject, hasAdditionalStrikeVampirismOrPoison, 0, eventSequence));
+                    target.position, FieldPosition.NullObject, (int) unitToTransformInto.combatType, hasAdditionalStrikeVampirismOrPoison, eventSequence));
             }
           }
           break;
@@ -2404,7 +2399,7 @@ namespace Cards.Model
             }
             break;
           case TargetTypeFilter.HasSize:
-            if (unitToFilter.size == (UnitSize) typeFilterData)
+            if (unitToFilter.size != (UnitSize) typeFilterData)
             {
               return false;
             }
