@@ -357,11 +357,14 @@ namespace Cards.Model
 		}
 
 		/// <summary>
-		/// The sequence is kept, and only the mode flag is cleared.
+		/// The sequence is kept and the mode flag is cleared. A model built with a sequence has no
+		/// seeded generator yet, so it is created here.
 		/// </summary>
 		public void ResetPseudoRandom()
 		{
 			usePseudoRandom = false;
+			if (random == null)
+				InitRandom(this);
 		}
 		#endregion
 
