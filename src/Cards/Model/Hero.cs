@@ -272,10 +272,9 @@ namespace Cards.Model
 			else if(ability.abilityType != UnitAbilityType.DivineShield && ability.abilityType != UnitAbilityType.AdditionalStrike)
 			{
 				permanentCopy.numericValue += ability.numericValue;
-				// When the merged value reaches zero, the entry removed is the one with the
-				// incoming ability's id.
+				// When the merged value reaches zero, the merged permanent entry is removed.
 				if (permanentCopy.numericValue == 0)
-					RemoveAbility(hero, ability.abilityId);
+					hero.abilities.Remove(permanentCopy);
 			}
 
 			// Hp bonuses raise current hp straight away, so max hp and current hp move together.
