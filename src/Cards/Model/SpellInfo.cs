@@ -149,9 +149,12 @@ namespace Cards.Model
 
             for (int i = 0; i < spell.effects.Count; i++)
             {
+                if (spell.effects[i] == null)
+                    continue;
+
                 for (int j = 0; j < balanceData.Effects.Length; j++)
                 {
-                    // A null entry in spell.effects would throw here.
+                    // Null entries in spell.effects are skipped above.
                     if (balanceData.Effects[j].Name == spell.effects[i].effectName)
                     {
                         spell.effects[i].effectNumericValue = balanceData.Effects[j].Value;
