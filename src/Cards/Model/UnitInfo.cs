@@ -294,10 +294,10 @@ namespace Cards.Model
 			{
 				int oldValue = oldAbility.numericValue;
 				oldAbility.numericValue += ability.numericValue;
-				// A stack that sums to zero is removed, looked up by the incoming ability's id.
+				// A stack that sums to zero is removed, the stacked entry itself.
 				if (oldAbility.numericValue == 0)
 				{
-					RemoveAbility(unit, ability.abilityId);
+					unit.abilities.Remove(oldAbility);
 				}
 				else if (oldAbility.abilityType == UnitAbilityType.AttackBonus && (unit.baseAttack + oldAbility.numericValue) < 0)
 				{
