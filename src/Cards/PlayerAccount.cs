@@ -59,7 +59,7 @@ namespace Cards
         private static string GetString()
         {
             // Colon-separated key/value pairs; FromBytes reads the same layout back.
-            return string.Format("gClientId:{0}:gClientSecret:{1}", _instance.gClientId, _instance.gClientSecret);
+            return string.Format("gClientId:{0}:gClientSecret:{1}", Instance.gClientId, Instance.gClientSecret);
         }
 
         public static byte[] ToBytes()
@@ -70,6 +70,7 @@ namespace Cards
         public static void FromBytes(byte[] data)
         {
             string[] splitData = System.Text.Encoding.Default.GetString(data).Split(':');
+            _instance = Instance;
             // Pairs are read two at a time, and unknown keys are skipped. A value that contains a
             // colon splits into extra parts and breaks the pairing.
             for (int iter = 0; iter < splitData.Length - 1; iter += 2)
