@@ -10,12 +10,12 @@ namespace Cards.UI
         [SerializeField]
         private GameObject topMenuPanel;
 
-        private BattleMenu _instance;
+        private static BattleMenu _instance;
 
         /// <summary>
         /// Set in Awake, so it is null until this object has woken.
         /// </summary>
-        public BattleMenu Instance
+        public static BattleMenu Instance
         {
             get { return _instance; }
         }
