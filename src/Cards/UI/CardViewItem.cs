@@ -425,6 +425,12 @@ namespace Cards.UI
             _frameImage.sprite = SpritesConfig.Instance.GetUnitFrame(CardRarity.Common);
             _maskImage.sprite = SpritesConfig.Instance.GetMask(CardType.Unit);
 
+            _card = null;
+            _cardsCount = 0;
+            SetDarkness(false);
+            if (_alreadyInDeckMark != null)
+                _alreadyInDeckMark.SetActive(false);
+
             _gold = gold;
             _crystals = crystals;
         }
