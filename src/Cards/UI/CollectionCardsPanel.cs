@@ -833,7 +833,8 @@ namespace Cards.UI
                 {
                     //Animation move
                     _movedCard.gameObject.SetActive(true);
-                    _movedCard.transform.DOMove(_unitSlots[i].transform.position, MOVE_TIME_CARD).OnComplete(() => FinishMoveCard(i));
+                    Card cardToAdd = _card;
+                    _movedCard.transform.DOMove(_unitSlots[i].transform.position, MOVE_TIME_CARD).OnComplete(() => { _card = cardToAdd; FinishMoveCard(i); });
                     // Cleared right away so the Update path with no input cannot call
                     // FinishMoveCard(-1) while the tween is still running.
                     _movedCardIsInit = false;
@@ -872,7 +873,8 @@ namespace Cards.UI
                 {
                     //Animation move
                     _movedCard.gameObject.SetActive(true);
-                    _movedCard.transform.DOMove(_spellSlots[i].transform.position, MOVE_TIME_CARD).OnComplete(() => FinishMoveCard(i));
+                    Card cardToAdd = _card;
+                    _movedCard.transform.DOMove(_spellSlots[i].transform.position, MOVE_TIME_CARD).OnComplete(() => { _card = cardToAdd; FinishMoveCard(i); });
                     _movedCardIsInit = false;
 
                     CardsController.Instance.MoveCardToDeck(_movedCard.Id, DELAY_BETWEEN_CARD_MOVES_FOR_SERVER);
