@@ -44,6 +44,11 @@ namespace Cards.UI
 				_cards[i].gameObject.SetActive(true);
 				j++;
 			}
+
+			for(; i < _cards.Length; i++)
+			{
+				_cards[i].gameObject.SetActive(false);
+			}
 		}
 
 		public void OnClick()
