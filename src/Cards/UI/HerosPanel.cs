@@ -136,7 +136,7 @@ namespace Cards.UI
 		{
 			if(_compositeDisposable != null)
 			{
-				_compositeDisposable.Dispose();
+				_compositeDisposable.Clear();
 			}
 		}
 	}
