@@ -64,8 +64,8 @@ namespace Cards.UI
 			// Full bar at level 15, e.g. level 6 fills 6/15 = 0.4.
 			_levelBar.fillAmount = PlayerProfile.Instance.CurrentHero.level / 15f;
 
-			PlayerProfile.Instance.Gold.SubscribeToText(_gold);
-			PlayerProfile.Instance.Crystals.SubscribeToText(_crystals);
+			PlayerProfile.Instance.Gold.SubscribeToText(_gold).AddTo(this);
+			PlayerProfile.Instance.Crystals.SubscribeToText(_crystals).AddTo(this);
 
 			_league.text = PlayerProfile.Instance.League.ToString();
 
