@@ -27,6 +27,8 @@ namespace Cards.UI
 		[SerializeField] private GameObject _availableChestsNotification;
 		[SerializeField] private TMP_Text _availableChestsCountText;
 
+		private readonly CompositeDisposable _subscriptions = new CompositeDisposable();
+
 		private void Start()
 		{
 			if(TutorialLogic.Instance != null)
@@ -46,6 +48,11 @@ namespace Cards.UI
 			}
 		}
 
+		private void OnDestroy()
+		{
+			_subscriptions.Dispose();
+		}
+
 		public void Fill()
 		{
             ProfileData profileData = PlayerProfile.Instance.profileData;
@@ -59,8 +66,9 @@ namespace Cards.UI
 			// Same scale as the lobby: full at level 15.
 			_levelBar.fillAmount = PlayerProfile.Instance.CurrentHero.level / 15f;
 
-			PlayerProfile.Instance.Gold.SubscribeToText(_gold);
-			PlayerProfile.Instance.Crystals.SubscribeToText(_crystals);
+			_subscriptions.Clear();
+			PlayerProfile.Instance.Gold.SubscribeToText(_gold).AddTo(_subscriptions);
+			PlayerProfile.Instance.Crystals.SubscribeToText(_crystals).AddTo(_subscriptions);
 
 			_specialOffersController.Init();
 		}
