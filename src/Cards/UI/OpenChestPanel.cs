@@ -33,6 +33,8 @@ namespace Cards.UI
 
     private int _index1;
     private int _index2;
+    private int _cardsToShow;
+    private Vector3? _cardsParentScale;
 
     private Sequence _sequence;
     private CompositeDisposable _compositeDisposable;
@@ -66,10 +68,11 @@ namespace Cards.UI
 
       ChestContent chestContent = (ChestContent)objs[0];
 
-      // No cards means nothing to animate, so only the OK button is shown; gold and crystals are
-      // not credited on this path.
+      // No cards means nothing to animate, so gold and crystals are credited and only the OK button
+      // is shown.
       if (chestContent.cards == null)
       {
+        AddContentToProflie(chestContent);
         _okButton.SetActive(true);
         return;
       }
@@ -117,7 +120,14 @@ namespace Cards.UI
       }
 
       // Shrinks the row to fit more than five slots; e.g. 8 slots scale it by 5/8 = 0.625. The
-      // scale is multiplied, so it compounds over repeated showings.
+      // scale starts from the row's original scale on every showing.
+      if (_cardsParentScale == null)
+      {
+        _cardsParentScale = _cardsParent.localScale;
+      }
+
+      _cardsParent.localScale = _cardsParentScale.Value;
+      _cardsToShow = cardsToInit;
       if (cardsToInit > 5)
       {
         _cardsParent.localScale *= 5f / cardsToInit;
@@ -224,11 +234,12 @@ namespace Cards.UI
             chestContent.cardsLevels[i], CardType.Spell);
         }
 
-        // An id found in neither the units nor the spells leaves card null. It is logged and still
-        // added, and the null check in the hero loop below skips it.
+        // An id found in neither the units nor the spells leaves card null. It is logged and
+        // skipped.
         if (card == null)
         {
           Debug.LogError("Adding null card with id: " + chestContent.cards[i]);
+          continue;
         }
 
         Card cardOpened = cards.Find(x => x.id == chestContent.cards[i]);
@@ -295,12 +306,12 @@ namespace Cards.UI
     }
 
     /// <summary>
-    /// Called once per opened card; OK is shown when every card that has appeared has been opened.
+    /// Called once per opened card; OK is shown when every card has appeared and has been opened.
     /// </summary>
     public void CardWasOpened()
     {
       _index2--;
-      if (_index2 == 0)
+      if (_index2 == 0 && _index1 >= _cardsToShow)
       {
         _index1 = 0;
         _okButton.SetActive(true);
