@@ -111,7 +111,8 @@ namespace Cards.UI
             for (int i = 0; i < _campaignScreens.Length; i++)
             {
                 if (_chaptersDone > 0 &&
-                    _chaptersDone == PlayerProfile.Instance.profileData.campaignsProgress[_campaignId])
+                    _chaptersDone == PlayerProfile.Instance.profileData.campaignsProgress[_campaignId] &&
+                    PlayerProfile.Instance.profileData.campaignsProgress[_campaignId] >= _chaptersBaseObjects.Length)
                 {
                     _campaignScreens[i].ProgressFiller.fillAmount = 1f;
                 }
