@@ -23,6 +23,8 @@ namespace Cards.UI
 
 		[SerializeField]
 		private ShopPanel _shopPanel;
+
+		private readonly CompositeDisposable _subscriptions = new CompositeDisposable();
 		
 
 		private void Start()
@@ -40,6 +42,7 @@ namespace Cards.UI
 		public void Fill()
 		{
 			ProfileData profileData = PlayerProfile.Instance.profileData;
+			_subscriptions.Clear();
 			
 			// Toggling the object off and on forces the text to refresh after the name changes.
 			_name.gameObject.SetActive(false);
@@ -50,8 +53,13 @@ namespace Cards.UI
 			_level.text = string.Format(LeanLocalization.GetTranslationText("LVL {0}") ?? "LVL {0}", PlayerProfile.Instance.CurrentHero.level + 1);
 			// The bar assumes 15 levels: level 3 fills 0.2.
 			_levelBar.fillAmount = (float)PlayerProfile.Instance.CurrentHero.level / 15;
-			PlayerProfile.Instance.Gold.SubscribeToText(_gold);
-			PlayerProfile.Instance.Crystals.SubscribeToText(_crystals);
+			PlayerProfile.Instance.Gold.SubscribeToText(_gold).AddTo(_subscriptions);
+			PlayerProfile.Instance.Crystals.SubscribeToText(_crystals).AddTo(_subscriptions);
+		}
+
+		private void OnDestroy()
+		{
+			_subscriptions.Dispose();
 		}
 	}
 }
