@@ -60,7 +60,7 @@ namespace Cards.UI {
         /// time, not server time. _data is null until Setup has stored it.
         /// </summary>
         public void PseudoUpdate() {
-            if(_data.HasTimer) {
+            if(_data != null && _data.HasTimer) {
                 if(_data.TimeLeft > 0) {
                     // The countdown stops at the first value at or below zero; the displayed text
                     // is clamped by ReadableTime.
