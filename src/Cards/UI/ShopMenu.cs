@@ -52,6 +52,7 @@ namespace Cards.UI {
                     // Row index: offers 0–3 go in row 0, offers 4–7 in row 1, and so on.
                     int offsetLow =  i/4;
                     offerTransform.offsetMax = new Vector2(offerTransform.offsetMax.x, offerTransform.offsetMax.y - offsetLow * _offersHeight);
+                    offerTransform.offsetMin = new Vector2(offerTransform.offsetMin.x, offerTransform.offsetMin.y - offsetLow * _offersHeight);
                 }
                 _exampleOffer.gameObject.SetActive(false);
                 int lowLinesCount = offers.Length/4;
