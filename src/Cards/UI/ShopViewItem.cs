@@ -57,6 +57,8 @@ namespace Cards.UI
 			_isSpecialOffer = false;
 			// A fresh container per call so timers from a previous SetData are not reused;
 			// OnDisable disposes it, which stops the countdown.
+			if (_compositeDisposable != null)
+				_compositeDisposable.Dispose();
 			_compositeDisposable = new CompositeDisposable();
 			_data = data;
 			// Only the first settings entry drives the timer; data.settings must hold at least one
