@@ -50,6 +50,7 @@ namespace Cards.UI
 
 		private CardType _cardType;
 		private int _cardId;
+		private GameObject _characterIcon;
 
 		private float _itemXSeparation = 4f;
 
@@ -132,7 +133,12 @@ namespace Cards.UI
 				SetAsClickable(CardType.Unit, contentLot.id);
 
 				// The unit prefab is loaded by name from Resources/Units/<name>/<name>Prefab.
+				if (_characterIcon != null)
+				{
+					Destroy(_characterIcon);
+				}
 				GameObject characterIcon = Instantiate((GameObject)Resources.Load(string.Format("Units/{0}/{0}Prefab", contentLot.name)), _characterBase);
+				_characterIcon = characterIcon;
 				characterIcon.transform.localScale = new Vector3(1.235f, 1.235f, 1.235f);
 
 				_rarityCircle.sprite = _rarityCircles[(int)contentLot.cardRarity];
