@@ -70,8 +70,7 @@ namespace Cards.Visualization
                 return;
             }
 
-            // Any touch count other than one cancels a drag in progress and returns the card. A
-            // spell drag is reset here without being reported as failed.
+            // Any touch count other than one cancels a drag in progress and returns the card.
             if (Input.touchCount != 1)
             {
                 if (_currentState == BattleInputState.DraggingCard)
@@ -84,6 +83,15 @@ namespace Cards.Visualization
                     if(_target != null)
                     {
                         _target.TurnOff();
+                        _target = null;
+                    }
+                }
+                else if (_currentState == BattleInputState.DraggingTempSpell)
+                {
+                    CardsVisualizer.Instance.UserInputFails(_player1Input);
+                    if (_target != null)
+                    {
+                        BattleVisualizer.Instance.HideSpellTarget(_player1Input, _target);
                         _target = null;
                     }
                 }
