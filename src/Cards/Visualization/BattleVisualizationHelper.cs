@@ -115,7 +115,7 @@ namespace Cards.Visualization
 
 			for (; w < Mathf.Abs(target.x); column++)
 			{
-				w = w*(column + 1);
+				w = w*(column + 2)/(column + 1);
 			}
 
 			return new FieldPosition(n, column);
