@@ -1208,7 +1208,8 @@ namespace Cards.Visualization
                                     logEvent.sourcePos);
                             // The subscription is added to the composite so that DestroyAll can
                             // stop it.
-                            _compositeDisposable.Add(GetUnit(logEvent.controlledByPlayer1, logEvent.sourcePos)
+                            var dyingUnit = GetUnit(logEvent.controlledByPlayer1, logEvent.sourcePos);
+                            _compositeDisposable.Add(dyingUnit
                                 .StartSpecialAnimationObservable(UnitAnimationState.Death)
                                 .Subscribe(__ =>
                                 {
@@ -1216,7 +1217,14 @@ namespace Cards.Visualization
                                     {
                                         // Deletion errors at this point are swallowed so the
                                         // playback chain keeps running.
-                                        DeleteDeadUnit(logEvent.controlledByPlayer1, logEvent.sourcePos);
+                                        if (GetUnit(logEvent.controlledByPlayer1, logEvent.sourcePos) == dyingUnit)
+                                        {
+                                            DeleteDeadUnit(logEvent.controlledByPlayer1, logEvent.sourcePos);
+                                        }
+                                        else
+                                        {
+                                            UnityEngine.Object.Destroy(dyingUnit.GetGameObject());
+                                        }
                                     }
                                     catch
                                     {
@@ -1289,9 +1297,8 @@ namespace Cards.Visualization
                         });
 
                 case BattleEventType.UnitUsesAbility:
-                    // This line calls Contains on stringValue, so stringValue must not be null
-                    // here.
-                    if (logEvent.stringValue.Contains("Cultist"))
+                    // A null stringValue is skipped before Contains is called.
+                    if (logEvent.stringValue != null && logEvent.stringValue.Contains("Cultist"))
                     {
                         Debug.Log("Using ability: " + logEvent.stringValue);
                     }
