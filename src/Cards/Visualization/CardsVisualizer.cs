@@ -155,7 +155,7 @@ namespace Cards.Visualization
         {
             // The card must be fetched before RemoveAt, because removal shifts the later cards
             // down one index.
-            _chosenCard = GetCard(player1Hand, unitCard, cardNum);
+            var removedCard = GetCard(player1Hand, unitCard, cardNum);
             var cardsToUse = (player1Hand ?
                 (unitCard ? _player1UnitCards : _player1SpellCards) : (unitCard ? _player2UnitCards : _player2SpellCards));
             // A position past the end is ignored; the lookup above already returned null for it.
@@ -163,11 +163,8 @@ namespace Cards.Visualization
                 return;
             cardsToUse.RemoveAt(cardNum);
             if ( player1Hand == _player1TurnFirst || !_visualizeOpponentHand ) 
-                _cardsInHand.Cards.Remove(_chosenCard);
-            _chosenCard.FadeOut();
-            // Only unit cards are slid left to close the gap here.
-            if ( !unitCard )
-                return;
+                _cardsInHand.Cards.Remove(removedCard);
+            removedCard.FadeOut();
             // Removing the last card leaves no later cards to move.
             if ( cardNum == cardsToUse.Count )
                 return;
@@ -177,10 +174,12 @@ namespace Cards.Visualization
                 // moves the old cards 2 and 3 into slots 1 and 2.
                 cardsToUse[i].MoveCard(BattleVisualizationHelper.GetCardPosition (unitCard, i), CARD_MOVE_TIME);
             }
+            // Only unit card slides are kept for MoveCards.
+            if ( !unitCard )
+                return;
             // The player and index are kept so MoveCards can repeat the same slide later.
             _chosenCardBelongsToPlayer1 = player1Hand;
             _chosenCardIndex = cardNum;
-            _chosenCard = null;
         }
 
         public void MoveCards()
@@ -206,11 +205,11 @@ namespace Cards.Visualization
             // removed.
             for ( int i = cardsToUse.Count - 1; i >= 0; i-- )
             {
-                _chosenCard = cardsToUse[i];
+                var removedCard = cardsToUse[i];
                 cardsToUse.RemoveAt(i);
                 if ( player1Hand == _player1TurnFirst || !_visualizeOpponentHand )     
-                    _cardsInHand.Cards.Remove(_chosenCard);
-                _chosenCard.FadeOut();
+                    _cardsInHand.Cards.Remove(removedCard);
+                removedCard.FadeOut();
             }
         }
 
