@@ -273,11 +273,11 @@ namespace Cards.Visualization
 			if(_animator.GetCurrentAnimatorStateInfo(0).shortNameHash == Animator.StringToHash("Idle"))
 				return MoveUnitObservable(moveTarget, time, false);
 			
-			// MoveUnitObservable is called here as an argument, so its start time and source x are
-			// recorded now, not when the state exits.
+			// MoveUnitObservable is called only when the state exits, so its start time and source x
+			// are recorded then.
 			return _animator.GetBehaviour<ObservableStateMachineTrigger>().OnStateExitAsObservable()
 				.First()
-				.ContinueWith((MoveUnitObservable(moveTarget, time, false)));
+				.ContinueWith(_ => MoveUnitObservable(moveTarget, time, false));
 		}
 
 		/// <summary>
