@@ -72,11 +72,12 @@ public class ChestSlotController : MonoBehaviour
                 lots[i].Add(contentLot);
             }
         }
-        // Reads keys 0..Count-1 by position, so a gap left by an entry with no card lots makes
-        // lots[j] throw KeyNotFoundException.
+        // Reads the present keys in ascending order, so an entry with no card lots is skipped.
+        List<int> keys = new List<int>(lots.Keys);
+        keys.Sort();
         for (int j = 0; j < lots.Count; j++)
         {
-            List<ContentLot> contentLotList = lots[j];
+            List<ContentLot> contentLotList = lots[keys[j]];
             for (int i = 0; i < contentLotList.Count; i++)
             {
                 GameObject card = Instantiate(_cardPrefab, transform);
@@ -238,9 +239,11 @@ public class ChestSlotController : MonoBehaviour
             }
         }
         
+        List<int> keys = new List<int>(lots.Keys);
+        keys.Sort();
         for (int j = 0; j < lots.Count; j++)
         {
-            List<ContentLot> contentLotList = lots[j];
+            List<ContentLot> contentLotList = lots[keys[j]];
             for (int i = 0; i < contentLotList.Count; i++)
             {
                 GameObject card;
