@@ -19,7 +19,9 @@ namespace Gameplay.Model.Bot.Sophisticated.Actions
 			// the hero and the units left standing.
 			for (var i = 0; i < 4; i++)
 			{
-				BattleProcessHelper.ProcessAttackForSingleLine(context.Model, false, i, ref playerDamageBlock, ref enemyDamageBlock);
+				var lineDamageBlock = new System.Collections.Generic.List<UnitInfo>();
+				BattleProcessHelper.ProcessAttackForSingleLine(context.Model, false, i, ref lineDamageBlock, ref enemyDamageBlock);
+				playerDamageBlock.AddRange(lineDamageBlock);
 			}
 
 			// Hp left after the simulated attacks, e.g. 12 hp minus 7 incoming leaves 5 for the
