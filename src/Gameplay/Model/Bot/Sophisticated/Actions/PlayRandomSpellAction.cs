@@ -26,10 +26,10 @@ namespace Gameplay.Model.Bot.Sophisticated.Actions
 					foreach (var position in context.Positions)
 					{
 						var enemyUnit = GameModel.GetUnit(context.Model, false, position.Position);
-						if (enemyUnit != null)
+						if (enemyUnit == null)
 						{
 							targetPosition = position.Position;
-							// Each occupied position that is found overwrites the target; every
+							// Each free position that is found overwrites the target; every
 							// draw has a 70% chance to stop there.
 							if (UnityEngine.Random.value > 0.3f)
 							{
