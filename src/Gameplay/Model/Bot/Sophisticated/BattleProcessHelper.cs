@@ -114,17 +114,17 @@ namespace Gameplay.Model.Bot.Sophisticated
                 // Scans forward to the first enemy in the row. For example, with an enemy only in
                 // column 1, the scan reads 0, then 1, leaves the column at 2, and the next line
                 // steps it back to 1.
-                while (enemyUnit == null
-                    && !killedUnits.Contains(enemyUnit)
+                while ((enemyUnit == null
+                    || killedUnits.Contains(enemyUnit))
                     && unitAttackPos.column < 3)
                 {
                     enemyUnit = GameModel.GetUnit(model, !model.player1Turn, unitAttackPos);
                     unitAttackPos.column += 1;
                 }
                 unitAttackPos.column -= 1; // Because we have incremented it for next attack
-                if (enemyUnit == null)
+                if (enemyUnit == null || killedUnits.Contains(enemyUnit))
                 {
-                    // An empty enemy row sends the full strike to the hero.
+                    // A row with no surviving enemy sends the full strike to the hero.
                     damageToHero += damage;
                     continue;
                 }
