@@ -189,9 +189,9 @@ namespace Gameplay.Model.Bot.Sophisticated.Scorers
                 damage = friendlyBlockers * ability.effect.effectNumericValue;
             }
 
-            // Adds damage times scoreForDamage for every unit fetched with false whose current hp
+            // Adds damage times scoreForDamage for every unit fetched with true whose current hp
             // is at or below the damage, so each such unit counts once.
-            BattleProcessHelper.DoForEachUnit(model, false, (un, pos) =>
+            BattleProcessHelper.DoForEachUnit(model, true, (un, pos) =>
             {
                 if (un.currentHp <= damage)
                 {
