@@ -24,6 +24,9 @@ public class SimplePopup : MonoBehaviour {
     }
 
     void OnDisable() {
+        if (_easing) {
+            transform.localScale = _scaleToStop;
+        }
         _easing = false;
     }
 
