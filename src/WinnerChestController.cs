@@ -44,6 +44,7 @@ public class WinnerChestController : MonoBehaviour
             StartTimer();
             return;
         }
+        _mainImage.color = Color.white;
         // Before enough wins the text shows progress, e.g. 3 wins of 10 needed shows "3/10".
         if (winsCount < cfg.winsToUnlock)
         {
