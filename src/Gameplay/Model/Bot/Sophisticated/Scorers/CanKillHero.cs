@@ -28,10 +28,14 @@ namespace Gameplay.Model.Bot.Sophisticated.Scorers
             var damageLines = new List<UnitInfo>();
             var totalDamage = 0;
 
-            // Lines 0 to 3 are checked. damageLines and totalDamage build up across the lines
-            // through ref.
+            // Lines 0 to 3 are checked. totalDamage builds up across the lines through ref; each
+            // line's killed units are added to damageLines.
             for (var lineNumber = 0; lineNumber < 4; lineNumber++)
-                BattleProcessHelper.ProcessAttackForSingleLine(context.Model, !player1Hero, lineNumber, ref damageLines, ref totalDamage);
+            {
+                var lineKills = new List<UnitInfo>();
+                BattleProcessHelper.ProcessAttackForSingleLine(context.Model, !player1Hero, lineNumber, ref lineKills, ref totalDamage);
+                damageLines.AddRange(lineKills);
+            }
             
             // The HP left after all line attacks. For example, 12 HP minus 9 damage leaves 3,
             // which is the least a single extra unit must deal.
