@@ -53,8 +53,8 @@ namespace Cards.UI
             // Bar is full at level 15; the shown level is level + 1.
             _levelBar.fillAmount = PlayerProfile.Instance.CurrentHero.level / 15f;
 
-            PlayerProfile.Instance.Gold.SubscribeToText(goldNum);
-            PlayerProfile.Instance.Crystals.SubscribeToText(gemsNum);
+            PlayerProfile.Instance.Gold.SubscribeToText(goldNum).AddTo(this);
+            PlayerProfile.Instance.Crystals.SubscribeToText(gemsNum).AddTo(this);
 
             GenerateCampaigns();
 
