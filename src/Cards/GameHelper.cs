@@ -3,6 +3,7 @@ using Cards.Model;
 using Cards.Networking;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
@@ -34,7 +35,7 @@ namespace Cards
         public static DateTime ParseDateTime(string value)
         {
             double timestampMs;
-            if (Double.TryParse(value, out timestampMs))
+            if (Double.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out timestampMs))
             {
                 var dateTime = _epoch.AddMilliseconds(timestampMs);
                 return dateTime;
