@@ -223,4 +223,22 @@ public class BattleModelTests
         Assert.Equal(0, hero.spellCount);
         Assert.Equal(player1, model.player1Turn);
     }
+
+    /// <summary>
+    /// A permanent attack bonus that an opposite one cancels to zero leaves the unit and the hero, while a timed bonus of
+    /// the same type and id (as Blessing adds) keeps its turns.
+    /// </summary>
+    [Fact]
+    public void APermanentBonusCancelledToZeroGoesAndATimedOneStays()
+    {
+        UnitInfo unit = UnitInfo.DeepCopyFromBasicBalance(BasicBalanceData.GetUnitById(BalanceInfo.basicBalanceData, 4));
+        Hero hero = new Hero("Hero", 1, 45, Race.Order, 1, new CardCollection(new Card[0], new Card[0])) { abilities = new List<UnitAbility>() };
+        foreach (var (bonus, turns) in new[] { (2, 3), (2, -1), (-2, -1) })
+        {
+            UnitInfo.AddAbility(unit, new UnitAbility("AttackBonus", UnitAbilityType.AttackBonus, 0, bonus, abilityRemainingTurns: turns));
+            Hero.AddAbility(hero, new UnitAbility("AttackBonus", UnitAbilityType.AttackBonus, 0, bonus, abilityRemainingTurns: turns));
+        }
+        Assert.Equal(3, Assert.Single(unit.abilities, a => a.abilityType == UnitAbilityType.AttackBonus).abilityRemainingTurns);
+        Assert.Equal(3, Assert.Single(hero.abilities, a => a.abilityType == UnitAbilityType.AttackBonus).abilityRemainingTurns);
+    }
 }

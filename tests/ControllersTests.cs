@@ -124,7 +124,8 @@ public class ControllersTests : IClassFixture<ControllersSession>
     /// <summary>
     /// A battle chest from the cheat, started from its window; the ad that would shorten it never loads; the ad's
     /// reward moves its start AdsTimeDecr earlier on both sides and its price (a gem per MilisecondsForGem left, plus one)
-    /// falls with it; opened at once, the server takes the gems the slot showed and the open-chest window credits the content.
+    /// falls with it; opened at once, the server takes the gems the slot showed and the open-chest window credits the content
+    /// and shows its cards one by one.
     /// </summary>
     [Fact]
     public void BattleChestStartsShortensByAdAndOpensForTheGemsItShows()
@@ -169,6 +170,14 @@ public class ControllersTests : IClassFixture<ControllersSession>
         Assert.InRange(crystals - (int)stored["crystals"], shown - 1 - settings.crystalMax, shown - settings.crystalMin);
         Assert.Equal((int)stored["gold"] - gold, Data.gold - clientGold);
         Assert.True(Data.gold > clientGold);
+
+        // Its first card opened (as the card's CardEvent tells) as soon as it shows: OK stays hidden, the next card shows.
+        var open = Window<Cards.UI.OpenChestPanel>();
+        var cards = (Transform[])Get(open, "_cardsTransforms");
+        Assert.True(Wait(() => cards[0].gameObject.activeSelf));
+        open.CardWasOpened();
+        Assert.False(((GameObject)Get(open, "_okButton")).activeSelf);
+        Assert.True(Wait(() => cards[1].gameObject.activeSelf, 30));
     }
 
     /// <summary>

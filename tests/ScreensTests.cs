@@ -173,7 +173,8 @@ public class ScreensTests
 
     /// <summary>
     /// In the collection as the scene lays it out, a card of the tile view that a finger presses, moves sideways and
-    /// releases over deck slot N takes that slot: the slot's card leaves the deck and the dragged one shows there.
+    /// releases over deck slot N takes that slot: the slot's card leaves the deck and the dragged one shows there. A press
+    /// on another tile while the card still moves into the slot changes nothing of that.
     /// </summary>
     [Fact]
     public void ACardDraggedByTouchOntoDeckSlotNReplacesThatSlotsCard()
@@ -185,14 +186,16 @@ public class ScreensTests
         new GameObject("BuildVersionsConfig").AddComponent<BuildVersionsConfig>();
         new Cards.Networking.CardsController();
         var deck = PlayerProfile.Instance.CurrentHero.deck;
-        CardCollection.RemoveUnitCard(deck, 0); // a card of the pool out of the deck
+        CardCollection.RemoveUnitCard(deck, 0); // two cards of the pool out of the deck
+        CardCollection.RemoveUnitCard(deck, 0);
         Player.MenuScenes.CardsCollection();
         EngineLoop.RunFrame();
         var panel = Object.FindObjectOfType<CollectionCardsPanel>();
         var slot = ((CardViewItem[])Field(panel, "_unitSlots"))[5];
         int replaced = slot.Id;
-        var tile = ((CardsTileView)Field(panel, "_cardsTileView")).GetComponentsInChildren<CardViewItem>()
-            .First(t => t.Card.cardType == CardType.Unit && !CardCollection.Contain(deck, t.Id));
+        var tiles = ((CardsTileView)Field(panel, "_cardsTileView")).GetComponentsInChildren<CardViewItem>()
+            .Where(t => t.Card.cardType == CardType.Unit && !CardCollection.Contain(deck, t.Id)).ToArray();
+        var tile = tiles[0];
         int dragged = tile.Id;
         Vector2 from = Camera.main.WorldToScreenPoint(tile.transform.position), to = Camera.main.WorldToScreenPoint(slot.transform.position);
 
@@ -203,11 +206,13 @@ public class ScreensTests
             EngineLoop.RunFrame();
         }
         Input.touches = new Touch[0];
+        tiles[1].OnPointerDown(new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current) { position = from });
         EngineLoop.RunFrames(10); // the card's move into the slot
 
         Assert.Equal(dragged, slot.Id);
         Assert.True(CardCollection.Contain(deck, dragged));
         Assert.False(CardCollection.Contain(deck, replaced));
+        Assert.False(CardCollection.Contain(deck, tiles[1].Id));
     }
 
     /// <summary>
