@@ -12,21 +12,21 @@ namespace Gameplay.Model.Bot.Sophisticated.Actions
 	{
 		public override void Execute(SophisticatedBotLogic context)
 		{
-			var playerDamageBlock = new System.Collections.Generic.List<UnitInfo>();
-			var enemyDamageBlock = 0;
+			var killedUnits = new System.Collections.Generic.List<UnitInfo>();
+			var damageToHero = 0;
 			
 			// Simulates attacks on all four lines first to collect the damage already headed for
 			// the hero and the units left standing.
 			for (var i = 0; i < 4; i++)
 			{
-				var lineDamageBlock = new System.Collections.Generic.List<UnitInfo>();
-				BattleProcessHelper.ProcessAttackForSingleLine(context.Model, false, i, ref lineDamageBlock, ref enemyDamageBlock);
-				playerDamageBlock.AddRange(lineDamageBlock);
+				var lineKilledUnits = new System.Collections.Generic.List<UnitInfo>();
+				BattleProcessHelper.ProcessAttackForSingleLine(context.Model, false, i, ref lineKilledUnits, ref damageToHero);
+				killedUnits.AddRange(lineKilledUnits);
 			}
 
 			// Hp left after the simulated attacks, e.g. 12 hp minus 7 incoming leaves 5 for the
 			// placed unit to deal.
-			var damageToKill = GameModel.GetHero(context.Model, true).currentHp - enemyDamageBlock;
+			var damageToKill = GameModel.GetHero(context.Model, true).currentHp - damageToHero;
 			
 			var availableCard = context.UnitsInHandCards.Where(card => card.cardType == CardType.Unit && card.unitInfo != null).Where(card =>
 				UnitPropertiesHelper.GetOverallUnitDamage(card.unitInfo, true) >= damageToKill );
@@ -38,7 +38,7 @@ namespace Gameplay.Model.Bot.Sophisticated.Actions
 				for (var row = 0; row < 4; row++)
 				{
 					//place unit
-					if (BattleProcessHelper.LineIsFreeAfterAttack(context.Model, true, row, playerDamageBlock) &&
+					if (BattleProcessHelper.LineIsFreeAfterAttack(context.Model, true, row, killedUnits) &&
 						BattleProcessHelper.CanChosenUnitBePlacedAndAttack(context.Model, card.unitInfo, row, out var targetPosition, false))
 					{
 						foreach (var position in context.Positions)

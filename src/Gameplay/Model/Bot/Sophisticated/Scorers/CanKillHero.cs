@@ -25,16 +25,16 @@ namespace Gameplay.Model.Bot.Sophisticated.Scorers
 
         public override float Score(SophisticatedBotLogic context)
         {
-            var damageLines = new List<UnitInfo>();
+            var killedUnits = new List<UnitInfo>();
             var totalDamage = 0;
 
             // Lines 0 to 3 are checked. totalDamage builds up across the lines through ref; each
-            // line's killed units are added to damageLines.
+            // line's killed units are added to killedUnits.
             for (var lineNumber = 0; lineNumber < 4; lineNumber++)
             {
-                var lineKills = new List<UnitInfo>();
-                BattleProcessHelper.ProcessAttackForSingleLine(context.Model, !player1Hero, lineNumber, ref lineKills, ref totalDamage);
-                damageLines.AddRange(lineKills);
+                var lineKilledUnits = new List<UnitInfo>();
+                BattleProcessHelper.ProcessAttackForSingleLine(context.Model, !player1Hero, lineNumber, ref lineKilledUnits, ref totalDamage);
+                killedUnits.AddRange(lineKilledUnits);
             }
             
             // The HP left after all line attacks. For example, 12 HP minus 9 damage leaves 3,
@@ -56,7 +56,7 @@ namespace Gameplay.Model.Bot.Sophisticated.Scorers
                 {
                     // A candidate counts only on a line that is free after the attacks and where
                     // that unit can be placed and attack. The first match is enough.
-                    if (BattleProcessHelper.LineIsFreeAfterAttack(context.Model, true, lineNumber, damageLines) && BattleProcessHelper.CanChosenUnitBePlacedAndAttack(context.Model, dr, lineNumber, out var place))
+                    if (BattleProcessHelper.LineIsFreeAfterAttack(context.Model, true, lineNumber, killedUnits) && BattleProcessHelper.CanChosenUnitBePlacedAndAttack(context.Model, dr, lineNumber, out var place))
                         return score;
                 }
             }
