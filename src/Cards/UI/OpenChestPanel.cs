@@ -31,8 +31,8 @@ namespace Cards.UI
     [SerializeField] private Canvas _mainCanvas;
     [SerializeField] private Transform _cardsParent;
 
-    private int _index1;
-    private int _index2;
+    private int _shownCount;
+    private int _unopenedShownCount;
     private int _cardsToShow;
     private Vector3? _cardsParentScale;
 
@@ -176,8 +176,8 @@ namespace Cards.UI
       {
         _sequence = DOTween.Sequence();
 
-        _index1 = 0;
-        _index2 = 0;
+        _shownCount = 0;
+        _unopenedShownCount = 0;
 
         for (int i = 0; i < cardsToInit; i++)
         {
@@ -203,8 +203,8 @@ namespace Cards.UI
         _cardsTransforms[i].localPosition = _startPosition.localPosition;
       }
 
-      _index1 = 0;
-      _index2 = 0;
+      _shownCount = 0;
+      _unopenedShownCount = 0;
       _sequence = null;
     }
 
@@ -296,13 +296,13 @@ namespace Cards.UI
     }
 
     /// <summary>
-    /// Runs inside the sequence, so _index1 follows the order in which the cards appear.
+    /// Runs inside the sequence, so _shownCount follows the order in which the cards appear.
     /// </summary>
     private void SetActiveCard()
     {
-      _cardsTransforms[_index1].gameObject.SetActive(true);
-      _index1++;
-      _index2++;
+      _cardsTransforms[_shownCount].gameObject.SetActive(true);
+      _shownCount++;
+      _unopenedShownCount++;
     }
 
     /// <summary>
@@ -310,10 +310,10 @@ namespace Cards.UI
     /// </summary>
     public void CardWasOpened()
     {
-      _index2--;
-      if (_index2 == 0 && _index1 >= _cardsToShow)
+      _unopenedShownCount--;
+      if (_unopenedShownCount == 0 && _shownCount >= _cardsToShow)
       {
-        _index1 = 0;
+        _shownCount = 0;
         _okButton.SetActive(true);
       }
     }
