@@ -159,23 +159,23 @@ namespace Cards.Model
 			player1Turn = player1TurnFirst;
 			permanentEffectsManager = new PermanentEffectsManager();
 
-			// Thorns takes priority over Block: 3 with Thorns, else 2 with Block, else 0. The
-			// value is sent to the log alongside the hero's current HP.
-			int heroLogHp1 = Hero.GetAbility(player1Hero, UnitAbilityType.Thorns) != null 
-												? 3
+			// Thorns takes priority over Block, else 0. The ability type is sent to the log
+			// alongside the hero's current HP, for its HP icon.
+			int player1HpIconAbility = Hero.GetAbility(player1Hero, UnitAbilityType.Thorns) != null 
+												? (int)UnitAbilityType.Thorns
 												: (Hero.GetAbility(player1Hero, UnitAbilityType.Block) != null 
-													? 2 
+													? (int)UnitAbilityType.Block 
 													: 0);
-			int heroLogHp2 = Hero.GetAbility(player2Hero, UnitAbilityType.Thorns) != null
-												? 3
+			int player2HpIconAbility = Hero.GetAbility(player2Hero, UnitAbilityType.Thorns) != null
+												? (int)UnitAbilityType.Thorns
 												: (Hero.GetAbility(player2Hero, UnitAbilityType.Block) != null
-													? 2
+													? (int)UnitAbilityType.Block
 													: 0);
 
 			if (log != null)
 			{
-				log.AddLog(new BattleLogEvent(BattleEventType.SetHeroHp, player1Hero.currentHp, true, FieldPosition.NullObject, FieldPosition.NullObject, heroLogHp1, 0, null));
-				log.AddLog(new BattleLogEvent(BattleEventType.SetHeroHp, player2Hero.currentHp, false, FieldPosition.NullObject, FieldPosition.NullObject, heroLogHp2, 0, null));
+				log.AddLog(new BattleLogEvent(BattleEventType.SetHeroHp, player1Hero.currentHp, true, FieldPosition.NullObject, FieldPosition.NullObject, player1HpIconAbility, 0, null));
+				log.AddLog(new BattleLogEvent(BattleEventType.SetHeroHp, player2Hero.currentHp, false, FieldPosition.NullObject, FieldPosition.NullObject, player2HpIconAbility, 0, null));
 			}
 
 			// The field is generated last so that start bonuses see empty boards, the final
