@@ -69,13 +69,13 @@ public class CardsFiller : MonoBehaviour
             card.cardVisualizationData.combatType = unitinfo.combatType;
             _cards.Add(card);
         }
-        foreach (SpellInfo spellid in BalanceInfo.basicBalanceData.basicSpellInfo)
+        foreach (SpellInfo spellInfo in BalanceInfo.basicBalanceData.basicSpellInfo)
         {
             CardVisualizationController card = ((GameObject)Instantiate(Resources.Load(standartCardPrefabPath), _cardsParent)).GetComponent<CardVisualizationController>();
-            card.Setup(false, null, spellid);
-            card.internalObjectId = spellid.id;
+            card.Setup(false, null, spellInfo);
+            card.internalObjectId = spellInfo.id;
             card.cardVisualizationData.cardType = CardType.Spell;
-            card.cardVisualizationData.targetingType = spellid.initialTargetType;
+            card.cardVisualizationData.targetingType = spellInfo.initialTargetType;
             card.cardVisualizationData.combatType = UnitCombatType.Melee;
             _cards.Add(card);
         }

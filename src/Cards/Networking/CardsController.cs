@@ -48,16 +48,16 @@ namespace Cards.Networking
 			{
 				UnitInfo basicUnit = BasicBalanceData.GetUnitById(BalanceInfo.basicBalanceData, BalanceInfo.basicBalanceData.basicUnitInfo[i].id);
 
-				UnitInfo ai =  UnitInfo.DeepCopyFromBasicBalance(basicUnit);
+				UnitInfo unitInfo =  UnitInfo.DeepCopyFromBasicBalance(basicUnit);
 
 				// Entries that fail to copy or are not flagged as cards are skipped, so they never
 				// get a dictionary entry.
-				if (ai == null || !ai.isCard)
+				if (unitInfo == null || !unitInfo.isCard)
 					continue;
 
-				if (PlayerProfile.Instance.profileData.cardPool != null && CardCollection.Contain (PlayerProfile.Instance.profileData.cardPool, ai.id)) {
-					Card card = CardCollection.GetCard (PlayerProfile.Instance.profileData.cardPool, ai.id);
-					card.unitInfo = ai;
+				if (PlayerProfile.Instance.profileData.cardPool != null && CardCollection.Contain (PlayerProfile.Instance.profileData.cardPool, unitInfo.id)) {
+					Card card = CardCollection.GetCard (PlayerProfile.Instance.profileData.cardPool, unitInfo.id);
+					card.unitInfo = unitInfo;
 					// Dictionary.Add throws on a duplicate id, so a unit and a spell sharing an id
 					// would stop the load.
 					_cards.Add (card.id, card);
@@ -66,7 +66,7 @@ namespace Cards.Networking
 				{
 					// A card the player does not own is still added, at level 1, so every playable
 					// card can be looked up by id.
-					_cards.Add (ai.id, new Card( ai.unitName, ai.id, ai.race, ai.rarity, 1, 100, CardType.Unit, ai, null ));
+					_cards.Add (unitInfo.id, new Card( unitInfo.unitName, unitInfo.id, unitInfo.race, unitInfo.rarity, 1, 100, CardType.Unit, unitInfo, null ));
 				}
 			}
 

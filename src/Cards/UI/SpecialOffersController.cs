@@ -43,8 +43,8 @@ namespace Cards.UI
 		private TMP_Text _timer;
         
 		private string _iappId;
-		private SpecialOffersInitializer _initializer;
-		private ShopOrCollectionInitializer _initializer2;
+		private SpecialOffersInitializer _specialOffersInitializer;
+		private ShopOrCollectionInitializer _shopOrCollectionInitializer;
 
 		
 		
@@ -63,22 +63,22 @@ namespace Cards.UI
             
             // Settings come from whichever initializer is in the scene, with
             // SpecialOffersInitializer preferred.
-            _initializer = FindObjectOfType<SpecialOffersInitializer>();
-			if (_initializer != null)
+            _specialOffersInitializer = FindObjectOfType<SpecialOffersInitializer>();
+			if (_specialOffersInitializer != null)
 			{
-				ChestSettings chestSettings = _initializer.GetChestSettings();
+				ChestSettings chestSettings = _specialOffersInitializer.GetChestSettings();
 				InitItems(chestSettings);
-				_iappId = _initializer.GetIAppId();
+				_iappId = _specialOffersInitializer.GetIAppId();
 				GetPurchaseLocalizedCostWhenPurchaserInitialized(chestSettings);
 			}
 			else
 			{
-				_initializer2 = FindObjectOfType<ShopOrCollectionInitializer>();
-				if (_initializer2 != null)
+				_shopOrCollectionInitializer = FindObjectOfType<ShopOrCollectionInitializer>();
+				if (_shopOrCollectionInitializer != null)
 				{
-					ChestSettings chestSettings = _initializer2.GetChestSettings();
+					ChestSettings chestSettings = _shopOrCollectionInitializer.GetChestSettings();
 					InitItems(chestSettings);
-					_iappId = _initializer2.GetIAppId();
+					_iappId = _shopOrCollectionInitializer.GetIAppId();
 					GetPurchaseLocalizedCostWhenPurchaserInitialized(chestSettings);
 				}
 
@@ -163,13 +163,13 @@ namespace Cards.UI
 		private void Quit()
 		{
 			string nextScene;
-			if (_initializer != null)
+			if (_specialOffersInitializer != null)
 			{
-				nextScene = _initializer.GetPrevScene();
+				nextScene = _specialOffersInitializer.GetPrevScene();
 			}
-			else if (_initializer2 != null)
+			else if (_shopOrCollectionInitializer != null)
 			{
-				nextScene = _initializer2.GetPrevScene();
+				nextScene = _shopOrCollectionInitializer.GetPrevScene();
 			}
 			else
 			{
