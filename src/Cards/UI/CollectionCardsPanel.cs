@@ -96,12 +96,12 @@ namespace Cards.UI
             _darkScreensInactiveColor = new Color(0f, 0f, 0f, 0f);
             _darkScreensActiveColor = new Color(0f, 0f, 0f, 0.5f);
 
-            ShopOrCollectionInitializer SCInit = FindObjectOfType<ShopOrCollectionInitializer>();
+            ShopOrCollectionInitializer shopOrCollectionInitializer = FindObjectOfType<ShopOrCollectionInitializer>();
 
             // Without a ShopOrCollectionInitializer in the scene, the quit button gets no listener
             // and does nothing.
-            if(SCInit!= null)
-                _quit.onClick.AddListener(() => ScreenFader.Instance.LoadScene(SCInit.GetPrevScene()));
+            if(shopOrCollectionInitializer!= null)
+                _quit.onClick.AddListener(() => ScreenFader.Instance.LoadScene(shopOrCollectionInitializer.GetPrevScene()));
 
             _nameText.text = PlayerProfile.Instance.CurrentHero.Name;
             // A missing translation falls back to the English format string. The level is stored
@@ -711,24 +711,24 @@ namespace Cards.UI
         {
             AudioManager.Instance.RunCardSwipeSound();
 
-            bool specCase = cardToMove == null;
+            bool removesDraggedCard = cardToMove == null;
             cardToMove = cardToMove ?? _card;
 
             if (cardToMove.cardType == CardType.Unit)
             {
-                int unitcardi = 0;
+                int unitCardIndex = 0;
 
                 // If the id is not found, index 0 stays selected and the first card is removed.
                 for (int i = 0; i < PlayerProfile.Instance.CurrentHero.deck.UnitCards.Length; i++)
                 {
                     if (PlayerProfile.Instance.CurrentHero.deck.UnitCards[i].id == cardToMove.id)
                     {
-                        unitcardi = i;
+                        unitCardIndex = i;
                         break;
                     }
                 }
 
-                CardCollection.RemoveUnitCard(PlayerProfile.Instance.CurrentHero.deck, unitcardi);
+                CardCollection.RemoveUnitCard(PlayerProfile.Instance.CurrentHero.deck, unitCardIndex);
 
                 CardsController.Instance.MoveCardFromDeck(cardToMove.id);
 
@@ -754,18 +754,18 @@ namespace Cards.UI
             }
             else
             {
-                int spellcardi = 0;
+                int spellCardIndex = 0;
 
                 for (int i = 0; i < PlayerProfile.Instance.CurrentHero.deck.SpellCards.Length; i++)
                 {
                     if (PlayerProfile.Instance.CurrentHero.deck.SpellCards[i].id == cardToMove.id)
                     {
-                        spellcardi = i;
+                        spellCardIndex = i;
                         break;
                     }
                 }
 
-                CardCollection.RemoveSpellCard(PlayerProfile.Instance.CurrentHero.deck, spellcardi);
+                CardCollection.RemoveSpellCard(PlayerProfile.Instance.CurrentHero.deck, spellCardIndex);
 
                 CardsController.Instance.MoveCardFromDeck(cardToMove.id);
 
@@ -788,7 +788,7 @@ namespace Cards.UI
                 }
             }
 
-            if (specCase)
+            if (removesDraggedCard)
             {
                 _cardViewItem.Deactive();
             }
