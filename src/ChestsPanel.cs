@@ -37,7 +37,7 @@ public class ChestsPanel : MonoBehaviour
             // object compares references, so a null slot counts any opening chest.
             _battleChestControllers[i].Initialize(chestToInitialize, 
                 i < PlayerProfile.Instance.profileData.chestsSlotsCount, 
-                chests.Any(chest0 => (object)chestToInitialize != (object)chest0 && chest0.startOpeningTime > 0));
+                chests.Any(otherChest => chestToInitialize != otherChest && otherChest.startOpeningTime > 0));
         }
     }
 

@@ -11,11 +11,11 @@ public class PopupBouncer : MonoBehaviour
     int _easingDirection = 1;
     float _easingDuration = 1;
     public float _easingScale = 1.55f;
-    Vector3 _scale1;
+    Vector3 _baseScale;
 
     private void Start()
     {
-        _scale1 = transform.localScale;
+        _baseScale = transform.localScale;
         _easing = true;
     }
 
@@ -24,7 +24,7 @@ public class PopupBouncer : MonoBehaviour
         if (_easing)
         {
             // With the defaults, x = 0.5 gives 1 + 0.55 × 0.5 = 1.275 times the base scale.
-            transform.localScale = _scale1 * (1 + (_easingScale - 1) * _easingX / _easingDuration);
+            transform.localScale = _baseScale * (1 + (_easingScale - 1) * _easingX / _easingDuration);
 
             _easingX += _easingDirection * Time.deltaTime;
             // The direction flips only after x leaves [0, duration], so x can overshoot by one

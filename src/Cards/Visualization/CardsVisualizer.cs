@@ -121,8 +121,8 @@ namespace Cards.Visualization
                 throw new Exception("Card not found!");
             var unitName = unitCard ? BasicBalanceData.GetUnitById(BalanceInfo.basicBalanceData, internalObjectId).unitName : 
                         BasicBalanceData.GetSpellById(BalanceInfo.basicBalanceData, internalObjectId).spellName;
-            const string montarPrefabResource = "Cards/StandartCardPrefab";
-            var cardObject = ((GameObject) GameObject.Instantiate(Resources.Load(montarPrefabResource), 
+            const string cardPrefabResource = "Cards/StandartCardPrefab";
+            var cardObject = ((GameObject) GameObject.Instantiate(Resources.Load(cardPrefabResource), 
                 (player1Hand ? _playerHandObjectBase : _opponentHandObjectBase))).GetComponent<CardVisualizationController>();
             cardObject.Setup(unitCard, card, spell);
             //by default, getting card position is what is being used here from BattleVisualizationHelper
