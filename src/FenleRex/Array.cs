@@ -262,7 +262,7 @@ namespace FenleRex
         /// Swaps whenever compareCondition(left, right) is true, so a "greater than" test sorts
         /// ascending. Sorts in place and always makes Length full passes.
         /// </summary>
-        public static T[] BubbleSort<T>(this T[] array, ActionBool<T, T> compareCondition)
+        public static T[] BubbleSort<T>(this T[] array, Func<T, T, bool> compareCondition)
 		{
 			T temp;
 			for (int i = 0; i < array.Length; i++)
@@ -284,7 +284,7 @@ namespace FenleRex
 		/// Starts from item and takes each element for which compareCondition(element, best so far)
 		/// holds; with "greater than" this is the maximum, or item if none beat it.
 		/// </summary>
-		public static T GetItem<T>(this T[] array, T item, ActionBool<T, T> compareCondition)
+		public static T GetItem<T>(this T[] array, T item, Func<T, T, bool> compareCondition)
 		{
             T result = item;
             for (int i = 0; i < array.Length; i++)
@@ -413,9 +413,5 @@ namespace FenleRex
 
 
 
-        /// <summary>
-        /// Compare for BubleSort method
-        /// </summary>
-        public delegate bool ActionBool<T1, T2>(T1 arg1, T2 arg2);
     }
 }
