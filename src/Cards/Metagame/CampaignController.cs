@@ -2,7 +2,6 @@ using System;
 using Cards.Metagame;
 using Cards.Model;
 using UnityEngine;
-using BalanceData = Cards.Model.BalanceInfo;
 
 namespace Cards.Metagame
 {
@@ -45,14 +44,14 @@ namespace Cards.Metagame
             {
                 // An id that is not a unit is taken to be a spell; an id that is neither leaves
                 // spellInfo null.
-                UnitInfo unitInfo = BasicBalanceData.GetUnitById(BalanceData.basicBalanceData, opponent.cards[i]);
+                UnitInfo unitInfo = BasicBalanceData.GetUnitById(BalanceInfo.basicBalanceData, opponent.cards[i]);
                 if (unitInfo != null)
                 {
                     CardCollection.AddCard(heroDeck, new Card(unitInfo.unitName, unitInfo.id, unitInfo.race, unitInfo.rarity, cardLevelBonus, 0, CardType.Unit, null, null));
                 }
                 else
                 {
-                    SpellInfo spellInfo = BasicBalanceData.GetSpellById(BalanceData.basicBalanceData, opponent.cards[i]);
+                    SpellInfo spellInfo = BasicBalanceData.GetSpellById(BalanceInfo.basicBalanceData, opponent.cards[i]);
                     if (spellInfo != null)
                         CardCollection.AddCard(heroDeck, new Card(spellInfo.spellName, spellInfo.id, spellInfo.race, spellInfo.rarity, cardLevelBonus, 0, CardType.Spell, null, null));
                 }
@@ -66,7 +65,7 @@ namespace Cards.Metagame
             
             for (int i = 0; i < opponent.heroAbilitiesData.Length; i++)
             {
-                UnitAbility unitAbility = BasicBalanceData.GetUnitAbilityById(BalanceData.basicBalanceData, opponent.heroAbilitiesData[i].abilityId);
+                UnitAbility unitAbility = BasicBalanceData.GetUnitAbilityById(BalanceInfo.basicBalanceData, opponent.heroAbilitiesData[i].abilityId);
                 if (unitAbility != null)
                 {
                     // This writes the value onto the ability object returned by the lookup, and
