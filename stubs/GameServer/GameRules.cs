@@ -154,14 +154,14 @@ namespace GameServer
 
                 case "profileAct.getTestOpponent": return GetTestOpponent(a);
                 case "profileAct.sendTestCommand":
-                    if (Battle0 == null) return Ok(new JObject { ["error"] = "No PVE battling" });
-                    Battle0["commands"] = (int)Battle0["commands"] + 1;
+                    if (OpenBattle == null) return Ok(new JObject { ["error"] = "No PVE battling" });
+                    OpenBattle["commands"] = (int)OpenBattle["commands"] + 1;
                     return Ok(new JObject { ["result"] = "Command successfully processed" });
                 case "profileAct.requestModelVerificationTest": return VerifyModel(a.Body);
                 case "profileAct.surrenderTest":
                 case "surrender":
                 case "profileAct.autoWinTest":
-                    if (Battle0 == null) return Ok(new JObject { ["error"] = "No PVE battling" });
+                    if (OpenBattle == null) return Ok(new JObject { ["error"] = "No PVE battling" });
                     bool win = action == "profileAct.autoWinTest" || a.Bool("autoWin");
                     RecordBattle(win);
                     return Ok(new JObject { ["result"] = win ? "Autowin accepted" : "Autodefeat accepted" });
@@ -624,7 +624,7 @@ namespace GameServer
 
         #region battles (the ladder test requests)
 
-        JObject Battle0 => _state["battle"] as JObject;
+        JObject OpenBattle => _state["battle"] as JObject;
 
         /// <summary>
         /// Starts a battle: the player's current hero against the profile's next hero (the stand-in has no
@@ -632,7 +632,7 @@ namespace GameServer
         /// </summary>
         (int, string) GetTestOpponent(Args a)
         {
-            if (Battle0 != null) RecordBattle(false);
+            if (OpenBattle != null) RecordBattle(false);
             int n = Heroes.Count, current = (int)PD["currentHeroNum"];
             JObject Ready(JToken hero)
             {
@@ -714,10 +714,10 @@ namespace GameServer
         /// <summary>The stand-in does not replay the commands: it takes the client's model as right, and closes the battle when that model is over.</summary>
         (int, string) VerifyModel(JToken model)
         {
-            if (Battle0 == null) return Ok(new JObject { ["error"] = "No PVE battling" });
+            if (OpenBattle == null) return Ok(new JObject { ["error"] = "No PVE battling" });
             if (model is JObject m)
             {
-                Battle0["lastModel"] = new JObject
+                OpenBattle["lastModel"] = new JObject
                 {
                     ["isGameOver"] = m["isGameOver"], ["player1Wins"] = m["player1Wins"],
                     ["player1Hp"] = m["player1Hero"]?["currentHp"], ["player2Hp"] = m["player2Hero"]?["currentHp"],
@@ -733,8 +733,8 @@ namespace GameServer
         /// </summary>
         void CloseBattleByLastModel()
         {
-            if (Battle0 == null) return;
-            var last = Battle0["lastModel"] as JObject;
+            if (OpenBattle == null) return;
+            var last = OpenBattle["lastModel"] as JObject;
             RecordBattle(last != null && ((bool?)last["isGameOver"] == true ? (bool?)last["player1Wins"] == true : (int?)last["player2Hp"] < (int?)last["player1Hp"]));
         }
 
@@ -745,7 +745,7 @@ namespace GameServer
         /// </summary>
         void RecordBattle(bool win)
         {
-            var b = Battle0;
+            var b = OpenBattle;
             _state["battle"] = null;
             if (b == null) return;
             Profile["battles"] = (int)Profile["battles"] + 1;

@@ -93,9 +93,9 @@ namespace UnityEngine
             s_Coroutines.RemoveAll(c => c.m_Done);
 
             // 8. Destroy
-            var due2 = s_Destroys.Where(d => d.at <= Time.s_Time + 1e-6).ToList();
+            var dueDestroys = s_Destroys.Where(d => d.at <= Time.s_Time + 1e-6).ToList();
             s_Destroys.RemoveAll(d => d.at <= Time.s_Time + 1e-6);
-            foreach (var d in due2) if (Object.IsAlive(d.obj)) Safe(d.obj.DestroyNow);
+            foreach (var d in dueDestroys) if (Object.IsAlive(d.obj)) Safe(d.obj.DestroyNow);
 
             // 9. a requested scene load
             SceneManager.ProcessPendingLoad();
