@@ -365,7 +365,7 @@ namespace Cards.Model
         log.AddLog(new BattleLogEvent(BattleEventType.AllSpellCardsRemoved, 0, model.player1Turn));
         log.AddLog(new BattleLogEvent(BattleEventType.PlaySpell, spellCard.id, model.player1Turn, FieldPosition.NullObject, spellCommand.target));
         log.AddLog(new BattleLogEvent(BattleEventType.UnitUsesAbilitySound, (int) GameModel.GetActiveHero(model).race, model.player1Turn, FieldPosition.NullObject, FieldPosition.NullObject, 1)); // silent breathing
-        log.AddLog(new BattleLogEvent(BattleEventType.SpellSound, (int) spellToPlay.id, model.player1Turn));
+        log.AddLog(new BattleLogEvent(BattleEventType.SpellSound, spellToPlay.id, model.player1Turn));
       }
 
       int randomEffect = 0;
@@ -684,7 +684,7 @@ namespace Cards.Model
       // Units need a free cell suited to their combat type. Other bonuses need a cell with no rune
       // and no unit.
       TargetTypeFilter filterType = (bonusType == StartBonusType.Unit) ? TargetTypeFilter.SuitsForCombatType : TargetTypeFilter.HasNoRunesAndUnits;
-      int typeFilterData1 = (bonusType == StartBonusType.Unit) ? 0 : 0;
+      int typeFilterData1 = 0;
       TargetTypeFilter filterType2 = (bonusType == StartBonusType.Unit) ? TargetTypeFilter.HasNoRunesAndUnits : TargetTypeFilter.None;
       int typeFilterData2 = 0;
 

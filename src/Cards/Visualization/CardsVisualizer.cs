@@ -119,15 +119,13 @@ namespace Cards.Visualization
             var spell = !unitCard ? BasicBalanceData.GetSpellById(BalanceInfo.basicBalanceData, internalObjectId) : null;
             if (unitCard && card == null || !unitCard && spell == null)
                 throw new Exception("Card not found!");
-            var unitName = unitCard ? BasicBalanceData.GetUnitById(BalanceInfo.basicBalanceData, internalObjectId).unitName : 
-                        BasicBalanceData.GetSpellById(BalanceInfo.basicBalanceData, internalObjectId).spellName;
             const string cardPrefabResource = "Cards/StandartCardPrefab";
             var cardObject = ((GameObject) GameObject.Instantiate(Resources.Load(cardPrefabResource), 
                 (player1Hand ? _playerHandObjectBase : _opponentHandObjectBase))).GetComponent<CardVisualizationController>();
             cardObject.Setup(unitCard, card, spell);
             //by default, getting card position is what is being used here from BattleVisualizationHelper
             cardObject.gameObject.transform.localPosition = BattleVisualizationHelper.GetCardPosition(unitCard, 
-                unitCard ? cardsToUse.Count : cardsToUse.Count);
+                cardsToUse.Count);
 
             // Only the hand that owns the shared popup component is registered for popup and
             // darkening: the first-turn player's hand when both hands are shown, otherwise the
@@ -200,7 +198,6 @@ namespace Cards.Visualization
         {
             var cardsToUse = (player1Hand ?
                 (unitCards ? _player1UnitCards : _player1SpellCards) : (unitCards ? _player2UnitCards : _player2SpellCards));
-            var cardsCount = cardsToUse.Count;
             // Going from last to first keeps the remaining indices valid while entries are
             // removed.
             for ( int i = cardsToUse.Count - 1; i >= 0; i-- )
@@ -282,7 +279,7 @@ namespace Cards.Visualization
                 _tempUnit.GetGameObject().GetComponentInChildren<Animator>().gameObject.transform.localRotation = player1Unit ? 
                     Quaternion.identity : Quaternion.Euler(new Vector3(0, 180, 0));
                 _tempUnit.GetGameObject().GetComponentInChildren<Canvas>().enabled = false;
-                BattleVisualizer.Instance.ShowAllTargets((UnitCombatType) _chosenCard.cardVisualizationData.combatType, player1Unit);
+                BattleVisualizer.Instance.ShowAllTargets(_chosenCard.cardVisualizationData.combatType, player1Unit);
                 BattleVisualizer.Instance.MakeRunesTransparent();
             }
             // The tag lets input code tell the temporary marker apart from other colliders.
@@ -345,7 +342,7 @@ namespace Cards.Visualization
         {
             // All target hints are hidden whatever was shown, so either marker kind is cleared the
             // same way.
-            BattleVisualizer.Instance.HideAllTargets((UnitCombatType)_chosenCard.cardVisualizationData.combatType, player1Input);
+            BattleVisualizer.Instance.HideAllTargets(_chosenCard.cardVisualizationData.combatType, player1Input);
             BattleVisualizer.Instance.HideTargetSpells(player1Input, _chosenCard.cardVisualizationData.targetingType);
             BattleVisualizer.Instance.MakeRunesNontransparent();
             BattleVisualizer.Instance.HideSpellTargetBigCircle();
@@ -369,7 +366,7 @@ namespace Cards.Visualization
 
         public void UserInputSucceeded(bool player1Input)
         {
-            BattleVisualizer.Instance.HideAllTargets((UnitCombatType)_chosenCard.cardVisualizationData.combatType, player1Input);
+            BattleVisualizer.Instance.HideAllTargets(_chosenCard.cardVisualizationData.combatType, player1Input);
             BattleVisualizer.Instance.HideTargetSpells(player1Input, _chosenCard.cardVisualizationData.targetingType);
             BattleVisualizer.Instance.MakeRunesNontransparent();
             BattleVisualizer.Instance.HideSpellTargetBigCircle();
