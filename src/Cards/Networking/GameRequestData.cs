@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using MadNetworking.Networking;
 using UnityEngine;
 using Cards.Metagame;
-using Dbg = UnityEngine.Debug;
 using Lean.Localization;
 using Cards.UI;
 
