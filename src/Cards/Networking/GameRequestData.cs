@@ -23,7 +23,7 @@ namespace Cards.Networking
 
         public bool refreshSequence;
 
-        public GameRequestData(string url, string bodyData, HTTPMethod method, bool requestStaticResource = false, float timeout = 15f, bool refreshSequence = false)
+        public GameRequestData(string url, string bodyData, HTTPMethod method, bool requestStaticResource = false, float timeout = GeneralGonfig.REQUESTS_TIMEOUT, bool refreshSequence = false)
         {
             this.url = url;
             this.bodyData = bodyData;

@@ -51,7 +51,7 @@ namespace Cards.UI
                 PlayerProfile.Instance.CurrentHero.level + 1);
             
             // Bar is full at level 15; the shown level is level + 1.
-            _levelBar.fillAmount = PlayerProfile.Instance.CurrentHero.level / 15f;
+            _levelBar.fillAmount = (float)PlayerProfile.Instance.CurrentHero.level / Hero.MAX_HERO_LEVEL;
 
             PlayerProfile.Instance.Gold.SubscribeToText(goldNum).AddTo(this);
             PlayerProfile.Instance.Crystals.SubscribeToText(gemsNum).AddTo(this);

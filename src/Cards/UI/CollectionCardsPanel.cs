@@ -110,7 +110,7 @@ namespace Cards.UI
                 PlayerProfile.Instance.CurrentHero.level + 1);
             // The fill assumes 15 levels, so level 0 is empty and level 15 is full. A level above
             // 15 would give a fill amount over 1.
-            _levelBar.fillAmount = (float)PlayerProfile.Instance.CurrentHero.level / 15f;
+            _levelBar.fillAmount = (float)PlayerProfile.Instance.CurrentHero.level / Hero.MAX_HERO_LEVEL;
 
             _hpText.text = PlayerProfile.Instance.CurrentHero.baseHp.ToString();
 
@@ -204,7 +204,7 @@ namespace Cards.UI
                 WindowsManager.Instance.ShowWindow<Alert>(LeanLocalization.GetTranslationText("Hero upgraded!") ?? "Hero upgraded!");
             }
 
-            _levelBar.fillAmount = (float)PlayerProfile.Instance.CurrentHero.level / 15f;
+            _levelBar.fillAmount = (float)PlayerProfile.Instance.CurrentHero.level / Hero.MAX_HERO_LEVEL;
         }
 
         protected override void OnShow()
@@ -810,7 +810,7 @@ namespace Cards.UI
             //unitSlot
             if (_card.cardType == CardType.Unit)
             {
-                if (PlayerProfile.Instance.CurrentHero.deck.UnitCards.Length >= 8)
+                if (PlayerProfile.Instance.CurrentHero.deck.UnitCards.Length >= CardCollection.FULL_DECK_SIZE)
                 {
                     WindowsManager.Instance.ShowWindow<Alert>(LeanLocalization.GetTranslationText("Not enough space for the card!") ?? "Not enough space for the card!");
                     FinishMoveCard(-1);

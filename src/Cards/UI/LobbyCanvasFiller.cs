@@ -62,7 +62,7 @@ namespace Cards.UI
 			// Levels are stored from zero and shown from one, e.g. stored 4 shows "LVL 5".
 			_level.text = string.Format(Lean.Localization.LeanLocalization.GetTranslationText("LVL {0}") ?? "LVL {0}", PlayerProfile.Instance.CurrentHero.level + 1);
 			// Full bar at level 15, e.g. level 6 fills 6/15 = 0.4.
-			_levelBar.fillAmount = PlayerProfile.Instance.CurrentHero.level / 15f;
+			_levelBar.fillAmount = (float)PlayerProfile.Instance.CurrentHero.level / Hero.MAX_HERO_LEVEL;
 
 			PlayerProfile.Instance.Gold.SubscribeToText(_gold).AddTo(this);
 			PlayerProfile.Instance.Crystals.SubscribeToText(_crystals).AddTo(this);

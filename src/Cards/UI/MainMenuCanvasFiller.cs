@@ -64,7 +64,7 @@ namespace Cards.UI
 
 			_level.text = string.Format(Lean.Localization.LeanLocalization.GetTranslationText("LVL {0}") ?? "LVL {0}", PlayerProfile.Instance.CurrentHero.level + 1);
 			// Same scale as the lobby: full at level 15.
-			_levelBar.fillAmount = PlayerProfile.Instance.CurrentHero.level / 15f;
+			_levelBar.fillAmount = (float)PlayerProfile.Instance.CurrentHero.level / Hero.MAX_HERO_LEVEL;
 
 			_subscriptions.Clear();
 			PlayerProfile.Instance.Gold.SubscribeToText(_gold).AddTo(_subscriptions);

@@ -1,4 +1,5 @@
 using Cards.Metagame;
+using Cards.Model;
 using Lean.Localization;
 using TMPro;
 using UniRx;
@@ -52,7 +53,7 @@ namespace Cards.UI
 			// used as fallback.
 			_level.text = string.Format(LeanLocalization.GetTranslationText("LVL {0}") ?? "LVL {0}", PlayerProfile.Instance.CurrentHero.level + 1);
 			// The bar assumes 15 levels: level 3 fills 0.2.
-			_levelBar.fillAmount = (float)PlayerProfile.Instance.CurrentHero.level / 15;
+			_levelBar.fillAmount = (float)PlayerProfile.Instance.CurrentHero.level / Hero.MAX_HERO_LEVEL;
 			PlayerProfile.Instance.Gold.SubscribeToText(_gold).AddTo(_subscriptions);
 			PlayerProfile.Instance.Crystals.SubscribeToText(_crystals).AddTo(_subscriptions);
 		}
