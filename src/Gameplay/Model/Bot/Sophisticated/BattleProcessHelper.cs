@@ -26,9 +26,7 @@ namespace Gameplay.Model.Bot.Sophisticated
             ref int damageToHero
         )
         {
-            // Each call gives the caller a fresh list, so kills from an earlier line are never
-            // carried over.
-            killedUnits = new List<UnitInfo>();
+            // Kills are added to the caller's list, so calls for several lines gather them all.
             if (_damageAmount == null)
             {
                 _damageAmount = new int[3];

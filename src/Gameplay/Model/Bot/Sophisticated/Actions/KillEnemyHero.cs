@@ -19,9 +19,7 @@ namespace Gameplay.Model.Bot.Sophisticated.Actions
 			// the hero and the units left standing.
 			for (var i = 0; i < 4; i++)
 			{
-				var lineKilledUnits = new System.Collections.Generic.List<UnitInfo>();
-				BattleProcessHelper.ProcessAttackForSingleLine(context.Model, false, i, ref lineKilledUnits, ref damageToHero);
-				killedUnits.AddRange(lineKilledUnits);
+				BattleProcessHelper.ProcessAttackForSingleLine(context.Model, false, i, ref killedUnits, ref damageToHero);
 			}
 
 			// Hp left after the simulated attacks, e.g. 12 hp minus 7 incoming leaves 5 for the

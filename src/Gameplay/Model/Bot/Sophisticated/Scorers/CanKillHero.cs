@@ -28,14 +28,10 @@ namespace Gameplay.Model.Bot.Sophisticated.Scorers
             var killedUnits = new List<UnitInfo>();
             var totalDamage = 0;
 
-            // Lines 0 to 3 are checked. totalDamage builds up across the lines through ref; each
-            // line's killed units are added to killedUnits.
+            // Lines 0 to 3 are checked. killedUnits and totalDamage build up across the lines
+            // through ref.
             for (var lineNumber = 0; lineNumber < 4; lineNumber++)
-            {
-                var lineKilledUnits = new List<UnitInfo>();
-                BattleProcessHelper.ProcessAttackForSingleLine(context.Model, !player1Hero, lineNumber, ref lineKilledUnits, ref totalDamage);
-                killedUnits.AddRange(lineKilledUnits);
-            }
+                BattleProcessHelper.ProcessAttackForSingleLine(context.Model, !player1Hero, lineNumber, ref killedUnits, ref totalDamage);
             
             // The HP left after all line attacks. For example, 12 HP minus 9 damage leaves 3,
             // which is the least a single extra unit must deal.
