@@ -101,15 +101,7 @@ namespace UnityEngine
             readonly IValueProvider m_Inner; readonly Type m_Type;
             public UnityValueProvider(IValueProvider inner, Type type) { m_Inner = inner; m_Type = type; }
             public void SetValue(object target, object value) => m_Inner.SetValue(target, value);
-            public object GetValue(object target)
-            {
-                var v = m_Inner.GetValue(target);
-                if (v != null) return v;
-                if (m_Type == typeof(string)) return "";
-                if (m_Type.IsArray) return Array.CreateInstance(m_Type.GetElementType(), 0);
-                if (SerialRules.IsListType(m_Type)) return Activator.CreateInstance(m_Type);
-                return null;
-            }
+            public object GetValue(object target) => m_Inner.GetValue(target) ?? SerialRules.Empty(m_Type);
         }
 
         protected override JsonObjectContract CreateObjectContract(Type objectType)

@@ -46,6 +46,8 @@ namespace UnityEngine
 
         internal static bool IsListType(Type t) => t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>);
         internal static Type ElementType(Type t) => t.IsArray ? t.GetElementType() : IsListType(t) ? t.GetGenericArguments()[0] : null;
+        // What Unity puts in place of a null string, array or list: "", an empty array, a new list; null for any other type.
+        internal static object Empty(Type t) => t == typeof(string) ? "" : t.IsArray ? Array.CreateInstance(t.GetElementType(), 0) : IsListType(t) ? Activator.CreateInstance(t) : null;
         internal static bool IsSerializableClass(Type t) => t.IsClass && !typeof(Object).IsAssignableFrom(t) && !typeof(Delegate).IsAssignableFrom(t)
             && t != typeof(string) && !t.IsAbstract && !t.IsGenericTypeDefinition && t.IsSerializable && !typeof(IDictionary).IsAssignableFrom(t);
 
@@ -78,13 +80,8 @@ namespace UnityEngine
 
         static object Make(Type ft, string name, Component owner, int depth)
         {
-            if (ft == typeof(string)) return "";
-            var et = SerialRules.ElementType(ft);
-            if (et != null)
-            {
-                if (ft.IsArray) return Array.CreateInstance(et, 0);
-                return Activator.CreateInstance(ft);
-            }
+            var empty = SerialRules.Empty(ft);
+            if (empty != null) return empty;
             if (typeof(Object).IsAssignableFrom(ft))
             {
                 if (!SerialRules.IsStubType(ft) || ft.ContainsGenericParameters) return null;
