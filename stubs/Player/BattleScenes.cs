@@ -73,11 +73,7 @@ namespace Player
         /// </summary>
         static SettingsMenu BattleSettings(GameObject canvas)
         {
-            var settings = Texts(Add<SettingsMenu>(canvas, "Settings", false));
-            Set(settings, "_music", new ToggleButton { Button = Add<UnityEngine.UI.Button>(settings.gameObject, "Music") });
-            Set(settings, "_sounds", new ToggleButton { Button = Add<UnityEngine.UI.Button>(settings.gameObject, "Sounds") });
-            var names = (System.Collections.Generic.List<string>)Get(settings, "_languageNames");
-            Set(settings, "_languageButtons", names.ConvertAll(n => Add<UnityEngine.UI.Button>(settings.gameObject, n)));
+            var settings = MenuScenes.Settings(canvas, false);
             var panel = Child(settings.gameObject, "BattlePanel");
             Set(settings, "_battlePanel", panel);
             foreach (var button in new[] { "_incrSpeed", "_skipTurn", "_surrender", "_autoWin" })
@@ -90,7 +86,7 @@ namespace Player
 
         public static void BuildResultScreen()
         {
-            Root("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>().gameObject.SetActive(true);
+            EventSystemRoot();
             var canvas = Root("ResultCanvas");
             var alert = Texts(Add<Alert>(canvas, "Alert", false));
             var filler = Texts(canvas.AddComponent<ResultCanvasFiller>());
@@ -111,16 +107,24 @@ namespace Player
         }
 
         /// <summary>
-        /// The battle as the menu opens it: BattleConfig as FightMenu (ladder, special) or CampaignChapterButton sets it,
-        /// then the Battle scene; stops when the ResultScreen shows the result.
+        /// Starts the battle as the menu does: the tutorial done, BattleConfig chosen, then the Battle scene.
         /// </summary>
-        public static int Run(string battle, int frames)
+        public static void Start(string battle)
         {
             PastTutorial();
             Choose(battle);
             // A battle's waits (search delay, animations, the bot) need no real time.
             EngineLoop.Pace = 0;
             GlobalController.Instance.StartBattle();
+        }
+
+        /// <summary>
+        /// The battle as the menu opens it: BattleConfig as FightMenu (ladder, special) or CampaignChapterButton sets it,
+        /// then the Battle scene; stops when the ResultScreen shows the result.
+        /// </summary>
+        public static int Run(string battle, int frames)
+        {
+            Start(battle);
             bool done = EngineLoop.RunUntil(ResultShown, frames * 20);
             Console.WriteLine(done ? "Player: result screen: " + ResultText() : "Player: no result screen in " + frames * 20 + " frames");
             // A campaign win's chest comes from the server into the open-chest window.
@@ -177,7 +181,7 @@ namespace Player
             var filler = UnityEngine.Object.FindObjectOfType<ResultCanvasFiller>();
             var chest = (ChestSkinChooser)Get(filler, "_chestImage");
             return (string.IsNullOrEmpty(BattleConfig.battleErrorMessage) ? "" : "error '" + BattleConfig.battleErrorMessage + "', ") +
-                   ((TMPro.TMP_Text)Get(filler, "_result")).text + (chest.gameObject.activeSelf ? ", chest " + PlayerProfile.Instance.profileData.lastChest.chestType : ", no chest");
+                   Text(filler, "_result") + (chest.gameObject.activeSelf ? ", chest " + PlayerProfile.Instance.profileData.lastChest.chestType : ", no chest");
         }
     }
 

@@ -26,7 +26,7 @@ namespace Player
         public static void Build(GameObject windows)
         {
             AddOpenChestPanel(windows);
-            AddNicknamePanel(windows);
+            Add<NicknamePanel>(windows, "NicknamePanel", false);
 
             Root("GoogleMobileAdsHelper").AddComponent<GoogleMobileAdsHelper>().gameObject.SetActive(true);
             Root("LocalNotificationsController").AddComponent<LocalNotificationsController>().gameObject.SetActive(true);
@@ -79,7 +79,7 @@ namespace Player
 
             AddChestSettingsPanel(canvas);
             AddOpenChestPanel(canvas);
-            AddNicknamePanel(canvas);
+            Add<NicknamePanel>(canvas, "NicknamePanel", false);
 
             var rate = Add<RateTheGamePanel>(canvas, "RateTheGamePanel");
             var stars = new RectTransform[5];
@@ -131,21 +131,6 @@ namespace Player
             return window;
         }
 
-        static void AddNicknamePanel(GameObject windows)
-        {
-            if (windows.GetComponentInChildren<NicknamePanel>(true) == null)
-            {
-                Add<NicknamePanel>(windows, "NicknamePanel", false);
-            }
-        }
-
-        static Button Button(GameObject parent, string name, UnityEngine.Events.UnityAction onClick)
-        {
-            var button = Add<Button>(parent, name);
-            button.onClick.AddListener(onClick);
-            return button;
-        }
-
         /// <summary>
         /// OpenChestPanel shows (and credits) a chest's content, a card view for each card, gold and crystals.
         /// </summary>
@@ -182,11 +167,8 @@ namespace Player
                 {
                     case 0:
                         if (!Program.Targets["menu"]()) return false;
-                        BattleScenes.PastTutorial();
-                        BattleScenes.Choose("ladder");
                         Finger.AutoWin = true;
-                        EngineLoop.Pace = 0;
-                        GlobalController.Instance.StartBattle();
+                        BattleScenes.Start("ladder");
                         break;
                     case 1:
                         if (!BattleScenes.ResultShown()) return false;
@@ -212,7 +194,7 @@ namespace Player
                         if (untilStarted) return true;
                         Console.WriteLine("Player: chest window: " + WindowText(window) + "; presses the video button");
                         Press(window, "_videoButton");
-                        Console.WriteLine("Player: ad: " + (GoogleMobileAds.Api.RewardBasedVideoAd.Instance.IsLoaded() ? "shown" : "none loaded, the time stays") + "; presses open for " + ((TMPro.TMP_Text)Get(window, "_openButtonText")).text + " gems");
+                        Console.WriteLine("Player: ad: " + (GoogleMobileAds.Api.RewardBasedVideoAd.Instance.IsLoaded() ? "shown" : "none loaded, the time stays") + "; presses open for " + Text(window, "_openButtonText") + " gems");
                         crystals = data.crystals;
                         gold = data.gold;
                         Press(window, "_openButton");
@@ -236,13 +218,12 @@ namespace Player
 
         public static string WindowText(ChestSettingsPanel window)
         {
-            string Text(string field) => ((TMPro.TMP_Text)Get(window, field)).text;
             bool Shown(string field) => ((GameObject)Get(window, field)).activeSelf;
             var rows = ((ChestSlotController[])Get(window, "_slots")).Where(r => r.gameObject.activeSelf)
                 .Select(r => string.Join(" ", r.GetComponentsInChildren<TMP_Text>(true).Select(t => t.text)));
-            return "'" + Text("_name") + "'" + (Shown("_timer") ? ", time left " + Text("_time") : "") +
-                   (Shown("_openButton") ? ", open: " + Text("_openButtonText") : "") + (Shown("_openButton2") ? ", gems: " + Text("_openButtonText2") : "") +
-                   (Shown("_videoButton") ? ", video: " + Text("_videoButtonText") : "") + ", content: " + string.Join(" | ", rows);
+            return "'" + Text(window, "_name") + "'" + (Shown("_timer") ? ", time left " + Text(window, "_time") : "") +
+                   (Shown("_openButton") ? ", open: " + Text(window, "_openButtonText") : "") + (Shown("_openButton2") ? ", gems: " + Text(window, "_openButtonText2") : "") +
+                   (Shown("_videoButton") ? ", video: " + Text(window, "_videoButtonText") : "") + ", content: " + string.Join(" | ", rows);
         }
 
         static ChestSkinChooser SkinChooser(GameObject parent)

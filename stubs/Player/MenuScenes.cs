@@ -16,7 +16,6 @@ namespace Player
 {
     public static class MenuScenes
     {
-        public const string CampaignsDataPath = "Configs/CampaignsData";
 
         /// <summary>
         /// Adds the screens' scenes to the build's scene list, the menu buttons to Main, and a target per screen.
@@ -53,32 +52,21 @@ namespace Player
             var settings = Settings(menu, true);
 
             MenuButtons.Clear();
-            MenuButtons["Collection"] = MenuButton(menu, "Collection", initializer.OpenCardsCollection);
-            MenuButtons["Shop"] = MenuButton(menu, "Shop", () => initializer.OpenShop((int)ShopFilters.Chests));
-            MenuButtons["Campaign"] = MenuButton(menu, "Campaign", () => UIManager.Instance.OpenCampaignsMenu());
-            MenuButtons["Settings"] = MenuButton(menu, "Settings", settings.Toggle);
+            MenuButtons["Collection"] = Button(menu, "Collection", initializer.OpenCardsCollection);
+            MenuButtons["Shop"] = Button(menu, "Shop", () => initializer.OpenShop((int)ShopFilters.Chests));
+            MenuButtons["Campaign"] = Button(menu, "Campaign", () => UIManager.Instance.OpenCampaignsMenu());
+            MenuButtons["Settings"] = Button(menu, "Settings", settings.Toggle);
             MenuButtons["Fight"] = (Button)Get(menu.GetComponent<MainMenuCanvasFiller>(), "_fightButton");
 
             // The player's name in the header opens the nickname window, which writes the new name back into it.
-            var nickname = windows.GetComponentInChildren<NicknamePanel>(true);
-            if (nickname != null)
-            {
-                Set(nickname, "_nickNameUI", Get(menu.GetComponent<MainMenuCanvasFiller>(), "_name"));
-                MenuButtons["Name"] = MenuButton(menu, "Name", () => WindowsManager.Instance.ShowWindow<NicknamePanel>());
-            }
-        }
-
-        private static Button MenuButton(GameObject root, string name, UnityEngine.Events.UnityAction action)
-        {
-            var button = Add<Button>(root, name);
-            button.onClick.AddListener(action);
-            return button;
+            Set(windows.GetComponentInChildren<NicknamePanel>(true), "_nickNameUI", Get(menu.GetComponent<MainMenuCanvasFiller>(), "_name"));
+            MenuButtons["Name"] = Button(menu, "Name", () => WindowsManager.Instance.ShowWindow<NicknamePanel>());
         }
 
         /// <summary>
         /// The settings panel, hidden until its button toggles it; a language button per name of SettingsMenu's list.
         /// </summary>
-        private static SettingsMenu Settings(GameObject parent, bool mainScene)
+        internal static SettingsMenu Settings(GameObject parent, bool mainScene)
         {
             var settings = Texts(Add<SettingsMenu>(parent, "Settings", false));
             Set(settings, "_mainScene", mainScene);
@@ -117,7 +105,7 @@ namespace Player
                 Place(i < units.Length ? units[i] : spells[i - units.Length], 90f * i - 495f, 700f);
             }
             Place((ScrollRect)Get(panel, "_tileViewScrollrect"), 0f, -300f, 1080f, 1200f);
-            MenuButton(panel.gameObject, "SaveDeck", panel.SaveDeck);
+            Button(panel.gameObject, "SaveDeck", panel.SaveDeck);
 
             var heroes = Add<HerosPanel>(panel.gameObject, "Heroes", false);
             Set(heroes, "_herosImages", PlayerProfile.Instance.profileData.heroes.Select((h, i) => Add<Image>(heroes.gameObject, "Hero" + i)).ToArray());
@@ -192,7 +180,7 @@ namespace Player
                     var tabs = (TabsController)Get(panel, "_tabsController");
                     int deckUnits = ((CardViewItem[])Get(panel, "_unitSlots")).Count(s => s.gameObject.activeSelf && s.Card != null);
                     int deckSpells = ((CardViewItem[])Get(panel, "_spellSlots")).Count(s => s.gameObject.activeSelf && s.Card != null);
-                    Console.WriteLine("Player: collection: hero '" + ((TMPro.TMP_Text)Get(panel, "_nameText")).text + "', " + tiles.DataSource.Count +
+                    Console.WriteLine("Player: collection: hero '" + Text(panel, "_nameText") + "', " + tiles.DataSource.Count +
                                       " cards, deck " + deckUnits + " units + " + deckSpells + " spells");
                     // The tabs as pressed one after another: each press toggles its filter; the last two turn them off again.
                     foreach (var tab in new[] { Filters.Spells, Filters.Spells, Filters.Ranged, Filters.Melee, Filters.EpicAndLegend, Filters.Ranged, Filters.Melee, Filters.EpicAndLegend })
@@ -222,8 +210,8 @@ namespace Player
                     Card card = _tapped.Card;
                     var levelUp = (Button)Get(upgrade, "_levelUpButton");
                     bool canLevelUp = ((GameObject)Get(upgrade, "_levelUpGroup")).activeSelf && levelUp.enabled;
-                    Console.WriteLine("Player: collection: tap on '" + card.name + "': upgrade panel for '" + ((TMPro.TMP_Text)Get(upgrade, "_nameText")).text + "' level " + card.level + ": " +
-                                      ((TMPro.TMP_Text)Get(upgrade, "_countText")).text + " cards, price " + ((TMPro.TMP_Text)Get(upgrade, "_priceText")).text +
+                    Console.WriteLine("Player: collection: tap on '" + card.name + "': upgrade panel for '" + Text(upgrade, "_nameText") + "' level " + card.level + ": " +
+                                      Text(upgrade, "_countText") + " cards, price " + Text(upgrade, "_priceText") +
                                       ", level-up button " + (canLevelUp ? "on: pressed" : "off"));
                     if (canLevelUp)
                     {
@@ -251,14 +239,14 @@ namespace Player
 
             var heroes = UnityEngine.Object.FindObjectOfType<HerosPanel>();
             heroes.RightScroll(null);
-            Console.WriteLine("Player: collection: next hero '" + ((TMPro.TMP_Text)Get(panel, "_nameText")).text + "' (" + PlayerProfile.Instance.CurrentHero.race + ")");
+            Console.WriteLine("Player: collection: next hero '" + Text(panel, "_nameText") + "' (" + PlayerProfile.Instance.CurrentHero.race + ")");
             heroes.LeftScroll(null);
 
             panel.transform.Find("SaveDeck").GetComponent<Button>().onClick.Invoke();
             var decks = UnityEngine.Object.FindObjectsOfType<DecksPanel>(true).First();
             decks.gameObject.SetActive(true);
             Console.WriteLine("Player: collection: presses SaveDeck; saved decks: '" + ((Text)Get(decks, "_text")).text + "' " +
-                              string.Join(", ", decks.GetComponentsInChildren<DeckItem>().Select(d => ((TMPro.TMP_Text)Get(d, "_deckText")).text)));
+                              string.Join(", ", decks.GetComponentsInChildren<DeckItem>().Select(d => Text(d, "_deckText"))));
             decks.gameObject.SetActive(false);
             return true;
         }
@@ -315,7 +303,7 @@ namespace Player
             if (_shopStep == 5)
             {
                 var filler = UnityEngine.Object.FindObjectOfType<MainMenuCanvasFiller>();
-                if (filler == null || string.IsNullOrEmpty(((TMPro.TMP_Text)Get(filler, "_name")).text))
+                if (filler == null || string.IsNullOrEmpty(Text(filler, "_name")))
                     return false;
                 EngineLoop.RunFrames(60);
                 Console.WriteLine("Player: shop: closed, back in the " + SceneManager.GetActiveScene().name + " menu, open-chest window " +
@@ -394,7 +382,7 @@ namespace Player
         {
             var alert = UnityEngine.Object.FindObjectOfType<Alert>();
             WindowsManager.Instance.HideWindow<Alert>();
-            return alert != null ? "alert '" + ((TMPro.TMP_Text)Get(alert, "_messageText")).text + "'" : "no alert";
+            return alert != null ? "alert '" + Text(alert, "_messageText") + "'" : "no alert";
         }
 
         // ---- SpecialOffer ----
@@ -448,11 +436,11 @@ namespace Player
                 return true;
             }
             var controller = UnityEngine.Object.FindObjectOfType<SpecialOffersController>();
-            if (controller == null || Get(controller, "_iappId") == null || string.IsNullOrEmpty(((TMPro.TMP_Text)Get(controller, "_price")).text))
+            if (controller == null || Get(controller, "_iappId") == null || string.IsNullOrEmpty(Text(controller, "_price")))
                 return false;
             var items = ((SpecialOfferItem[])Get(controller, "_specialOfferItems")).Where(i => i.initialized).ToArray();
-            Console.WriteLine("Player: special offer: " + items.Length + " lots:" + string.Concat(items.Select(i => " " + i.offerItemType + " " + ((TMPro.TMP_Text)Get(i, "_countText")).text)) +
-                              ", price '" + ((TMPro.TMP_Text)Get(controller, "_price")).text + "'; presses buy");
+            Console.WriteLine("Player: special offer: " + items.Length + " lots:" + string.Concat(items.Select(i => " " + i.offerItemType + " " + Text(i, "_countText"))) +
+                              ", price '" + Text(controller, "_price") + "'; presses buy");
             _wallet = Wallet();
             ((Button)Get(controller, "_buyButton")).onClick.Invoke();
             return false;
@@ -462,7 +450,7 @@ namespace Player
 
         public static void Campaign()
         {
-            var campaignsData = Resources.Load<CampaignsData>(CampaignsDataPath);
+            var campaignsData = Resources.Load<CampaignsData>(BattleScenes.CampaignsDataPath);
             var canvas = Root("CampaignCanvas");
             EventSystemRoot();
             var controller = Texts(canvas.AddComponent<CampaignsUIController>());
@@ -501,7 +489,7 @@ namespace Player
                 return false;
             foreach (var menu in menus)
             {
-                Console.WriteLine("Player: campaign: '" + ((TMPro.TMP_Text)Get(menu, "campaignName")).text + "' " + ((TMPro.TMP_Text)Get(menu, "passedNumber")).text);
+                Console.WriteLine("Player: campaign: '" + Text(menu, "campaignName") + "' " + Text(menu, "passedNumber"));
             }
             ((Button)Get(menus[0], "openCampaignButton")).onClick.Invoke();
             var opened = UnityEngine.Object.FindObjectOfType<OpenedCampaign>();
@@ -532,11 +520,11 @@ namespace Player
         private static bool LobbyShown()
         {
             var filler = UnityEngine.Object.FindObjectOfType<LobbyCanvasFiller>();
-            if (filler == null || string.IsNullOrEmpty(((TMPro.TMP_Text)Get(filler, "_name")).text))
+            if (filler == null || string.IsNullOrEmpty(Text(filler, "_name")))
                 return false;
             var fight = UnityEngine.Object.FindObjectOfType<FightMenu>();
-            Console.WriteLine("Player: lobby: '" + ((TMPro.TMP_Text)Get(filler, "_name")).text + "', league " + ((TMPro.TMP_Text)Get(filler, "_league")).text +
-                              ", " + ((TMPro.TMP_Text)Get(filler, "_reward")).text + ", fight button '" + ((TMPro.TMP_Text)Get(fight, "fightButtonText")).text + "'");
+            Console.WriteLine("Player: lobby: '" + Text(filler, "_name") + "', league " + Text(filler, "_league") +
+                              ", " + Text(filler, "_reward") + ", fight button '" + Text(fight, "fightButtonText") + "'");
             return true;
         }
 
@@ -556,7 +544,7 @@ namespace Player
             languages[2].onClick.Invoke();
             Console.WriteLine("Player: settings: music " + (music.IsActive ? "on" : "off") + ", sounds " + (sounds.IsActive ? "on" : "off") + " (audio sources: " + string.Join("/", AudioManager.Instance.GetSources()) + ")" +
                               ", language " + Lean.Localization.LeanLocalization.CurrentLanguage + " ('Fight': '" + Lean.Localization.LeanLocalization.GetTranslationText("Fight") + "'), " +
-                              ((TMPro.TMP_Text)Get(settings, "_versionText")).text);
+                              Text(settings, "_versionText"));
             // Back as it was: music and sounds toggled again, English picked.
             music.Button.onClick.Invoke();
             sounds.Button.onClick.Invoke();
@@ -591,21 +579,11 @@ namespace Player
                 return false;
             var filler = UnityEngine.Object.FindObjectOfType<MainMenuCanvasFiller>();
             Console.WriteLine("Player: nickname: '" + _newName + "' -> profile '" + PlayerProfile.Instance.profileData.name + "', menu header '" +
-                              ((TMPro.TMP_Text)Get(filler, "_name")).text + "'");
+                              Text(filler, "_name") + "'");
             return true;
         }
 
         // ---- helpers ----
-
-        /// <summary>
-        /// Every scene has its EventSystem (ScreenFader switches it off while a scene loads).
-        /// </summary>
-        private static void EventSystemRoot()
-        {
-            var root = Root("EventSystem");
-            root.AddComponent<UnityEngine.EventSystems.EventSystem>();
-            root.SetActive(true);
-        }
 
         /// <summary>
         /// A target that waits for the main menu, presses its button once, then waits until the screen is shown.

@@ -80,13 +80,17 @@ namespace Player
         /// </summary>
         private static void StartServerOnAlert(bool start)
         {
+            if (s_AlertSeen)
+            {
+                return;
+            }
             var alert = UnityEngine.Object.FindObjectOfType<Alert>();
-            if (s_AlertSeen || alert == null)
+            if (alert == null)
             {
                 return;
             }
             s_AlertSeen = true;
-            Console.WriteLine("Player: alert: '" + ((TMPro.TMP_Text)SceneObjects.Get(alert, "_messageText")).text + "'" + (start ? "; starts the server and presses its button" : ""));
+            Console.WriteLine("Player: alert: '" + SceneObjects.Text(alert, "_messageText") + "'" + (start ? "; starts the server and presses its button" : ""));
             if (start)
             {
                 s_LateServer = StartServer();
@@ -158,12 +162,7 @@ namespace Player
         private static bool MenuFilled()
         {
             var filler = UnityEngine.Object.FindObjectOfType<MainMenuCanvasFiller>();
-            return Targets["loading"]() && filler != null && !string.IsNullOrEmpty(MenuText(filler, "_name"));
-        }
-
-        private static string MenuText(MainMenuCanvasFiller filler, string field)
-        {
-            return ((TMPro.TMP_Text)SceneObjects.Get(filler, field)).text;
+            return Targets["loading"]() && filler != null && !string.IsNullOrEmpty(SceneObjects.Text(filler, "_name"));
         }
 
         /// <summary>
@@ -178,8 +177,8 @@ namespace Player
         private static void PrintMenu()
         {
             var filler = UnityEngine.Object.FindObjectOfType<MainMenuCanvasFiller>();
-            Console.WriteLine("Player: main menu: name '" + MenuText(filler, "_name") + "', " + MenuText(filler, "_level") +
-                              ", gold " + MenuText(filler, "_gold") + ", crystals " + MenuText(filler, "_crystals"));
+            Console.WriteLine("Player: main menu: name '" + SceneObjects.Text(filler, "_name") + "', " + SceneObjects.Text(filler, "_level") +
+                              ", gold " + SceneObjects.Text(filler, "_gold") + ", crystals " + SceneObjects.Text(filler, "_crystals"));
         }
     }
 }

@@ -26,20 +26,14 @@ namespace Player
         private static bool _nicknameTyped;
 
         /// <summary>
-        /// The tutorial's windows, inactive under a scene's WindowsCanvas before it wakes (each once, whoever adds it); the
+        /// The tutorial's windows, inactive under a scene's WindowsCanvas before it wakes; the
         /// nickname window that the tutorial's panel opens is among the Main scene's chest objects (ChestsObjects).
         /// </summary>
         public static void AddWindows(GameObject windowsCanvas)
         {
-            if (windowsCanvas.GetComponentInChildren<TutorialDialogPanel>(true) == null)
-            {
-                Texts(Add<TutorialDialogPanel>(windowsCanvas, "TutorialDialogPanel", false));
-            }
-            if (windowsCanvas.GetComponentInChildren<TutorialHintPanel>(true) == null)
-            {
-                var hint = Add<TutorialHintPanel>(windowsCanvas, "TutorialHintPanel", false);
-                Set(hint, "_arrows", new[] { Add<RectTransform>(hint.gameObject, "Arrow1"), Add<RectTransform>(hint.gameObject, "Arrow2"), Add<RectTransform>(hint.gameObject, "Arrow3") });
-            }
+            Texts(Add<TutorialDialogPanel>(windowsCanvas, "TutorialDialogPanel", false));
+            var hint = Add<TutorialHintPanel>(windowsCanvas, "TutorialHintPanel", false);
+            Set(hint, "_arrows", new[] { Add<RectTransform>(hint.gameObject, "Arrow1"), Add<RectTransform>(hint.gameObject, "Arrow2"), Add<RectTransform>(hint.gameObject, "Arrow3") });
         }
 
         /// <summary>
@@ -59,7 +53,7 @@ namespace Player
             }
             // Back in Main after the battle, GlobalController goes straight to the menu (loadingFinished is set only once).
             var menu = UnityEngine.Object.FindObjectOfType<MainMenuCanvasFiller>();
-            if (GlobalController.Instance == null || menu == null || string.IsNullOrEmpty(((TMPro.TMP_Text)Get(menu, "_name")).text) ||
+            if (GlobalController.Instance == null || menu == null || string.IsNullOrEmpty(Text(menu, "_name")) ||
                 TutorialLogic.IsTutorial || Active<TutorialDialogPanel>() != null || Active<NicknamePanel>() != null)
             {
                 return false;
@@ -138,7 +132,7 @@ namespace Player
             var game = GameController.Instance;
             var bot = game != null && SceneManager.GetActiveScene().name == "Battle" ? Get(game, "_botLogic") : null;
             var filler = UnityEngine.Object.FindObjectOfType<ResultCanvasFiller>();
-            var result = filler != null ? ((TMPro.TMP_Text)Get(filler, "_result")).text : null;
+            var result = filler != null ? Text(filler, "_result") : null;
             string line = bot != null ? "Player: the battle starts against " + bot.GetType().Name + " (" + BattleConfig.specialBattle + ")"
                 : !string.IsNullOrEmpty(result) ? "Player: the battle is over: " + result : null;
             if (line != null && line != _reported)
