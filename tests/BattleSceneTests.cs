@@ -21,7 +21,7 @@ public class BattleSceneTests
     private static void ShowsTheResult()
     {
         var filler = UnityEngine.Object.FindObjectOfType<ResultCanvasFiller>();
-        Assert.Equal(GameController.Instance.Victory ? "VICTORY!" : "DEFEAT!", ((TMPro.TMP_Text)Player.SceneObjects.Get(filler, "_result")).text);
+        Assert.Equal(GameController.Instance.Victory ? "VICTORY!" : "DEFEAT!", Player.SceneObjects.Text(filler, "_result"));
     }
 
     /// <summary>
@@ -40,7 +40,7 @@ public class BattleSceneTests
             RunBattle("ladder", () =>
             {
                 var filler = UnityEngine.Object.FindObjectOfType<ResultCanvasFiller>();
-                Assert.Equal("VICTORY!", ((TMPro.TMP_Text)Player.SceneObjects.Get(filler, "_result")).text);
+                Assert.Equal("VICTORY!", Player.SceneObjects.Text(filler, "_result"));
                 var data = Cards.Metagame.PlayerProfile.Instance.profileData;
                 Assert.Equal(Cards.Metagame.Chests.ChestType.Battle, data.lastChest.chestType);
                 Assert.Contains(data.activeChests, c => c.chestId == data.lastChest.chestId);
@@ -69,13 +69,11 @@ public class BattleSceneTests
 
     private static void RunBattle(string battle, Action check, Func<bool> winWhen = null)
     {
-        var profilePath = Path.Combine(Path.GetTempPath(), "battle-tests-" + Guid.NewGuid().ToString("N") + ".json");
-        using (TestHost.StartServer(profilePath))
+        using (new TestHost.Session("battle"))
         {
-            TestHost.FreshInstall();
             Player.Program.Start();
             EngineLoop.Pace = 0;
-            Assert.True(EngineLoop.RunUntil(() => GlobalController.Instance != null && GlobalController.Instance.loadingFinished, 3000));
+            Assert.True(EngineLoop.RunUntil(Player.Program.Targets["loading"], 3000));
             // A player past the tutorial, whose end is saved on the server as the last step.
             TutorialLogic.TerminateTutorial();
             EngineLoop.RunFrames(10);
@@ -97,10 +95,8 @@ public class BattleSceneTests
             {
                 Player.Finger.AutoWin = false;
                 BattleConfig.ChooseConfig(false);
-                TestHost.FreshInstall();
             }
         }
-        File.Delete(profilePath);
     }
 
 

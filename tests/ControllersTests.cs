@@ -21,21 +21,17 @@ using static Player.SceneObjects;
 /// <summary>One start of the Player against the server stand-in in this process, shared by the tests of the class.</summary>
 public sealed class ControllersSession : IDisposable
 {
-    public readonly string ProfilePath = Path.Combine(Path.GetTempPath(), "controllers-tests-" + Guid.NewGuid().ToString("N") + ".json");
+    readonly TestHost.Session _session = new TestHost.Session("controllers");
+    public string ProfilePath => _session.ProfilePath;
     public readonly StringWriter Log = new StringWriter();
     readonly TextWriter _console = Console.Out;
-    readonly IDisposable _server;
 
     public ControllersSession()
     {
-        _server = TestHost.StartServer(ProfilePath);
-        EngineLoop.Reset();
-        PlayerPrefs.DeleteAll();
-        Cards.Metagame.PlayerProfile.SetDefault();
         Console.SetOut(Log);
         Player.MenuScenes.Register();
         Player.Program.Start();
-        if (!EngineLoop.RunUntil(() => GlobalController.Instance != null && GlobalController.Instance.loadingFinished, 900))
+        if (!EngineLoop.RunUntil(Player.Program.Targets["loading"], 900))
         {
             Dispose();
             throw new TimeoutException("The start did not finish loading");
@@ -57,14 +53,7 @@ public sealed class ControllersSession : IDisposable
     {
         Console.SetOut(_console);
         // The next start in this process begins with no account, as a fresh install does.
-        NetworkManagerBestHttp.Instance.Reset();
-        PlayerAccount.Instance.gClientId = PlayerAccount.Instance.gClientSecret = PlayerAccount.Instance.unicorn = string.Empty;
-        PlayerProfile.Instance.humanId = -1;
-        PlayerPrefs.DeleteAll();
-        _server.Dispose();
-        EngineLoop.Pace = 0;
-        EngineLoop.Reset();
-        File.Delete(ProfilePath);
+        _session.Dispose();
     }
 }
 
@@ -105,7 +94,7 @@ public class ControllersTests : IClassFixture<ControllersSession>
 
     static BattleChestController Slot(Chest chest) => ((BattleChestController[])Get(ChestsPanel.Instance, "_battleChestControllers")).Single(s => s.Id == chest.chestId);
 
-    static int Price(Chest chest) => int.Parse(((TMPro.TMP_Text)Get(Slot(chest), "_priceText")).text);
+    static int Price(Chest chest) => int.Parse(Text(Slot(chest), "_priceText"));
 
     Chest GenerateBattleChest()
     {
@@ -119,7 +108,7 @@ public class ControllersTests : IClassFixture<ControllersSession>
     /// <summary>A tap on the chest's slot opens the chest window; its buttons as a tap presses them.</summary>
     static void Tap(Chest chest) => Slot(chest).GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
 
-    static void Press(string button) => ((GameObject)Get(Window<ChestSettingsPanel>(), button)).GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+    static void Press(string button) => Player.ChestsObjects.Press(Window<ChestSettingsPanel>(), button);
 
     /// <summary>
     /// A battle chest from the cheat, started from its window; the ad that would shorten it never loads; the ad's
@@ -157,7 +146,8 @@ public class ControllersTests : IClassFixture<ControllersSession>
         Assert.Equal((double)Stored["activeChests"].Single(c => (int)c["chestId"] == chest.chestId)["startOpeningTime"], chest.startOpeningTime);
         Assert.True(Data.videoAdsWatchedToday >= 1);
 
-        int shown = Price(chest), crystals = (int)Stored["crystals"], gold = (int)Stored["gold"];
+        var storedBefore = Stored;
+        int shown = Price(chest), crystals = (int)storedBefore["crystals"], gold = (int)storedBefore["gold"];
         int clientCrystals = Data.crystals, clientGold = Data.gold;
         Tap(chest);
         Press("_openButton");

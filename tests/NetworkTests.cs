@@ -36,12 +36,7 @@ public class NetworkTests : IDisposable
         PlayerAccount.Instance.unicorn = "u1";
         NetworkManagerBestHttp.Instance.Reset();
         _server.Prefixes.Add("http://127.0.0.1:8000/");
-        // Another program on this machine may hold the port for a while.
-        for (int i = 0; ; i++)
-        {
-            try { _server.Start(); break; }
-            catch (HttpListenerException) when (i < 120) { System.Threading.Thread.Sleep(500); }
-        }
+        TestHost.OnFreePort(_server.Start);
         Task.Run(Serve);
     }
 

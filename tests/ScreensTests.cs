@@ -7,6 +7,7 @@ using Cards.Model;
 using Cards.UI;
 using UnityEngine;
 using Xunit;
+using static Player.SceneObjects;
 
 /// <summary>
 /// The menu screens' own rules over the project's balance: the collection's filter tabs and its deck by touch, the shop's
@@ -31,23 +32,10 @@ public class ScreensTests
                 if (given.field != null)
                     info.SetValue(component, given.value);
                 else if (info.FieldType == typeof(TMPro.TMP_Text) && info.GetValue(component) == null)
-                    info.SetValue(component, Child<TMPro.TextMeshProUGUI>(component.gameObject, info.Name));
+                    info.SetValue(component, Add<TMPro.TextMeshProUGUI>(component.gameObject, info.Name));
             }
         return component;
     }
-
-    static T Child<T>(GameObject parent, string name, bool active = true) where T : Component => Node(parent, name, active).AddComponent<T>();
-
-    static GameObject Node(GameObject parent, string name, bool active = true)
-    {
-        var go = new GameObject(name);
-        go.transform.SetParent(parent.transform, false);
-        go.SetActive(active);
-        return go;
-    }
-
-    static object Field(object target, string name) =>
-        target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(target);
 
     [Fact]
     public void CollectionTabsFilterTheCardPoolAndAnEmptyResultShowsItsText()
@@ -57,10 +45,10 @@ public class ScreensTests
         var root = new GameObject("Collection");
         root.SetActive(false);
         var panel = root.AddComponent<CollectionCardsPanel>();
-        CardViewItem Item(string name, bool active = true) => Wire(Child<CardViewItem>(root, name, active), ("_collectionCardsPanel", panel));
-        var tiles = Child<CardsTileView>(root, "Tiles");
+        CardViewItem Item(string name, bool active = true) => Wire(Add<CardViewItem>(root, name, active), ("_collectionCardsPanel", panel));
+        var tiles = Add<CardsTileView>(root, "Tiles");
         tiles.DefaultItem = Item("Template", false);
-        var tabs = Wire(Child<TabsController>(root, "Tabs"), ("_tabs", Enumerable.Range(0, 12).Select(i => Child<UnityEngine.UI.Image>(root, "Tab" + i)).ToArray()));
+        var tabs = Wire(Add<TabsController>(root, "Tabs"), ("_tabs", Enumerable.Range(0, 12).Select(i => Add<UnityEngine.UI.Image>(root, "Tab" + i)).ToArray()));
         Wire(panel, ("_cardsTileView", tiles), ("_tabsController", tabs),
             ("_spellSlots", Enumerable.Range(0, 4).Select(i => Item("Spell" + i)).ToArray()),
             ("_unitSlots", Enumerable.Range(0, 8).Select(i => Item("Unit" + i)).ToArray()), ("_movedCard", Item("Moved", false)));
@@ -68,7 +56,7 @@ public class ScreensTests
         root.SetActive(true);
         EngineLoop.RunFrame();
 
-        var noCards = (GameObject)Field(panel, "_noSuchCardsText");
+        var noCards = (GameObject)Get(panel, "_noSuchCardsText");
         CardCollection pool = PlayerProfile.Instance.profileData.cardPool;
         Assert.Equal(pool.UnitCards.Length + pool.SpellCards.Length, tiles.DataSource.Count);
 
@@ -96,13 +84,13 @@ public class ScreensTests
         EngineLoop.RunFrame();
         var root = new GameObject("Shop");
         root.SetActive(false);
-        var shop = Child<ShopPanel>(root, "ShopPanel", false);
-        var tiles = Child<ShopTileView>(shop.gameObject, "Tiles");
-        tiles.DefaultItem = Wire(Child<ShopViewItem>(root, "Template", false));
-        var tabList = new[] { "Chests", "Gold", "Crystals", "Offers" }.Select(n => Child<Tab>(root, n)).ToArray();
+        var shop = Add<ShopPanel>(root, "ShopPanel", false);
+        var tiles = Add<ShopTileView>(shop.gameObject, "Tiles");
+        tiles.DefaultItem = Wire(Add<ShopViewItem>(root, "Template", false));
+        var tabList = new[] { "Chests", "Gold", "Crystals", "Offers" }.Select(n => Add<Tab>(root, n)).ToArray();
         foreach (var tab in tabList)
             Wire(tab, ("_other", tabList.Where(t => t != tab).ToList()));
-        var tabs = Wire(Child<ShopTabsController>(root, "Tabs"), ("_tabs", tabList));
+        var tabs = Wire(Add<ShopTabsController>(root, "Tabs"), ("_tabs", tabList));
         Wire(shop, ("_shopTileView", tiles), ("_tabsController", tabs), ("_speccialOferrs", new BigSpecialOffer[0]));
         var initializer = new GameObject("Initializer").AddComponent<ShopOrCollectionInitializer>();
         root.AddComponent<WindowsManager>();
@@ -127,7 +115,7 @@ public class ScreensTests
         var root = new GameObject("ShopMenu");
         root.SetActive(false);
         var menu = root.AddComponent<ShopMenu>();
-        var example = Child<ShopItem>(root, "Offer");
+        var example = Add<ShopItem>(root, "Offer");
         var exampleRect = example.gameObject.AddComponent<RectTransform>();
         exampleRect.sizeDelta = new Vector2(100f, 216f);
         exampleRect.anchorMax = new Vector2(0.24f, 1f);
@@ -137,13 +125,13 @@ public class ScreensTests
         var offers = Enumerable.Range(1, 9).Select(i => new ShopItemData { OfferValue = 100 * i, Price = i, HasTimer = true, IsActive = i != 5 }).ToArray();
         menu.Setup(new ShopItemData[0], offers);
 
-        var content = (RectTransform)Field(menu, "_content");
+        var content = (RectTransform)Get(menu, "_content");
         float row = 5f + 216f * Screen.currentResolution.height / 1080f;
         Assert.Equal(3 * (row + 5f), content.sizeDelta.y, 3); // nine offers: two full rows and a third
         var tiles = content.GetComponentsInChildren<ShopItem>(true);
         Assert.Equal(9, tiles.Length);
         Assert.False(tiles[4].gameObject.activeSelf);
-        Assert.Equal("900", ((TMPro.TMP_Text)Field(tiles[8], "_currentOffer")).text);
+        Assert.Equal("900", Text(tiles[8], "_currentOffer"));
         Assert.Equal(-2 * row, tiles[8].GetComponent<RectTransform>().offsetMax.y - tiles[3].GetComponent<RectTransform>().offsetMax.y, 3); // offer 8 two rows below offer 3
         Assert.False(example.gameObject.activeSelf);
     }
@@ -156,11 +144,11 @@ public class ScreensTests
         PlayerProfile.Instance.profileData.campaignsProgress = new[] { 1 };
         CampaignController.campaignsData = Resources.Load<CampaignsData>("Configs/CampaignsData");
         var root = new GameObject("Campaign");
-        var screen = new CampaignScreen { Self = Node(root, "Screen"), Chapters = 3 };
-        screen.ProgressFiller = Child<UnityEngine.UI.Image>(screen.Self, "Progress");
-        var chapters = Enumerable.Range(0, 3).Select(i => Node(screen.Self, "Chapter" + i).transform).ToArray();
-        var startButton = Child<CampaignChapterButton>(root, "StartChapterButton", false).gameObject;
-        var map = Wire(Child<OpenedCampaign>(root, "Map"), ("_campaignScreens", new[] { screen }), ("_chaptersBaseObjects", chapters),
+        var screen = new CampaignScreen { Self = Child(root, "Screen"), Chapters = 3 };
+        screen.ProgressFiller = Add<UnityEngine.UI.Image>(screen.Self, "Progress");
+        var chapters = Enumerable.Range(0, 3).Select(i => Child(screen.Self, "Chapter" + i).transform).ToArray();
+        var startButton = Add<CampaignChapterButton>(root, "StartChapterButton", false).gameObject;
+        var map = Wire(Add<OpenedCampaign>(root, "Map"), ("_campaignScreens", new[] { screen }), ("_chaptersBaseObjects", chapters),
             ("_startChapterButtonPrefab", startButton));
 
         map.Initialize(() => true);
@@ -191,9 +179,9 @@ public class ScreensTests
         Player.MenuScenes.CardsCollection();
         EngineLoop.RunFrame();
         var panel = Object.FindObjectOfType<CollectionCardsPanel>();
-        var slot = ((CardViewItem[])Field(panel, "_unitSlots"))[5];
+        var slot = ((CardViewItem[])Get(panel, "_unitSlots"))[5];
         int replaced = slot.Id;
-        var tiles = ((CardsTileView)Field(panel, "_cardsTileView")).GetComponentsInChildren<CardViewItem>()
+        var tiles = ((CardsTileView)Get(panel, "_cardsTileView")).GetComponentsInChildren<CardViewItem>()
             .Where(t => t.Card.cardType == CardType.Unit && !CardCollection.Contain(deck, t.Id)).ToArray();
         var tile = tiles[0];
         int dragged = tile.Id;
@@ -227,13 +215,13 @@ public class ScreensTests
         data.activeChests = new[] { 4, 5 }.Select(id => new Chest { chestId = id, chestType = ChestType.Battle }).ToArray();
         var root = new GameObject("Lobby");
         root.SetActive(false);
-        var panel = Child<ChestsPanel>(root, "ChestsPanel");
-        var skin = Child<ChestSkinChooser>(root, "ChestSkin");
+        var panel = Add<ChestsPanel>(root, "ChestsPanel");
+        var skin = Add<ChestSkinChooser>(root, "ChestSkin");
         skin.gameObject.AddComponent<UnityEngine.UI.Image>();
-        var slots = Enumerable.Range(0, 2).Select(i => Wire(Child<BattleChestController>(root, "BattleChest" + i),
+        var slots = Enumerable.Range(0, 2).Select(i => Wire(Add<BattleChestController>(root, "BattleChest" + i),
             ("_chestsPanel", panel), ("_circles", new Sprite[2]), ("_skinChooser", skin))).ToArray();
         Wire(panel, ("_battleChestControllers", slots));
-        var window = Wire(Child<ChestSettingsPanel>(root, "ChestSettingsPanel", false));
+        var window = Wire(Add<ChestSettingsPanel>(root, "ChestSettingsPanel", false));
         root.AddComponent<WindowsManager>();
         root.SetActive(true);
         EngineLoop.RunFrame();

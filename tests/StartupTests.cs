@@ -22,19 +22,15 @@ public class StartupTests
     [Fact]
     public void FreshStartCreatesAccountAndProfileUpToLoadingFinished()
     {
-        var profilePath = Path.Combine(Path.GetTempPath(), "startup-tests-" + System.Guid.NewGuid().ToString("N") + ".json");
-        using (TestHost.StartServer(profilePath))
+        using (new TestHost.Session("startup"))
         {
-            TestHost.FreshInstall();
             Player.Program.Start();
 
-            Assert.True(EngineLoop.RunUntil(() => GlobalController.Instance != null && GlobalController.Instance.loadingFinished, 900));
+            Assert.True(EngineLoop.RunUntil(Player.Program.Targets["loading"], 900));
             Assert.True(PlayerProfile.Instance.humanId >= 0);
             Assert.Equal(PlayerAccount.Instance.gClientId, PlayerPrefs.GetString("LocalServer.PlayerAccount.gClientId"));
             Assert.NotEqual("", PlayerAccount.Instance.unicorn);
         }
-        TestHost.FreshInstall();
-        File.Delete(profilePath);
     }
 
     /// <summary>
@@ -49,7 +45,7 @@ public class StartupTests
         Player.Program.Start();
         Assert.True(EngineLoop.RunUntil(() => UnityEngine.Object.FindObjectOfType<Alert>() != null, 300));
         var alert = UnityEngine.Object.FindObjectOfType<Alert>();
-        Assert.Equal("No connection", ((TMPro.TMP_Text)Player.SceneObjects.Get(alert, "_messageText")).text);
+        Assert.Equal("No connection", Player.SceneObjects.Text(alert, "_messageText"));
         using (TestHost.StartServer(profilePath))
         {
             alert.OnClick();
@@ -66,10 +62,8 @@ public class StartupTests
     [Fact]
     public void PauseSchedulesTheInactivePlayerAndChestReadyNotifications()
     {
-        var profilePath = Path.Combine(Path.GetTempPath(), "startup-tests-" + Guid.NewGuid().ToString("N") + ".json");
-        using (TestHost.StartServer(profilePath))
+        using (new TestHost.Session("startup"))
         {
-            TestHost.FreshInstall();
             Player.Program.Start();
             Assert.True(EngineLoop.RunUntil(Player.Program.Targets["loading"], 900));
 
@@ -85,7 +79,5 @@ public class StartupTests
             Assert.Equal(2, LocalNotification.Pending.Count);
             Assert.InRange(LocalNotification.Pending.Values.Min(n => n.delay), remaining, remaining + TimeSpan.FromSeconds(1));
         }
-        TestHost.FreshInstall();
-        File.Delete(profilePath);
     }
 }

@@ -18,10 +18,42 @@ static class TestHost
     /// </summary>
     public static GameServer.GameServerHost StartServer(string profilePath)
     {
+        GameServer.GameServerHost server = null;
+        OnFreePort(() => server = GameServer.GameServerHost.Start(8000, profilePath, null, Player.Program.HmacKey));
+        return server;
+    }
+
+    /// <summary>Starts a listener on port 8000, which another program on this machine may hold for a while.</summary>
+    public static void OnFreePort(System.Action start)
+    {
         for (int i = 0; ; i++)
         {
-            try { return GameServer.GameServerHost.Start(8000, profilePath, null, Player.Program.HmacKey); }
+            try { start(); return; }
             catch (System.Net.HttpListenerException) when (i < 120) { System.Threading.Thread.Sleep(500); }
+        }
+    }
+
+    /// <summary>
+    /// The server stand-in on a new profile file, after a fresh install; at its end a fresh install again, the server
+    /// stopped and the file deleted.
+    /// </summary>
+    public sealed class Session : System.IDisposable
+    {
+        public readonly string ProfilePath;
+        readonly System.IDisposable _server;
+
+        public Session(string name)
+        {
+            ProfilePath = System.IO.Path.Combine(System.IO.Path.GetTempPath(), name + "-tests-" + System.Guid.NewGuid().ToString("N") + ".json");
+            _server = StartServer(ProfilePath);
+            FreshInstall();
+        }
+
+        public void Dispose()
+        {
+            FreshInstall();
+            _server.Dispose();
+            System.IO.File.Delete(ProfilePath);
         }
     }
 

@@ -1,5 +1,4 @@
 using System.IO;
-using System.Reflection;
 using Cards;
 using Cards.Metagame;
 using Cards.Model;
@@ -79,10 +78,8 @@ public class TutorialTests
     [Fact]
     public void FingerPlaysTheHintedCardOnTheHintedCell()
     {
-        var profilePath = Path.Combine(Path.GetTempPath(), "tutorial-tests-" + System.Guid.NewGuid().ToString("N") + ".json");
-        using (TestHost.StartServer(profilePath))
+        using (new TestHost.Session("tutorial"))
         {
-            TestHost.FreshInstall();
             Player.Program.Start();
             EngineLoop.Pace = 0;
             var cell = new FieldPosition(2, 0); // the graph's battle step: card 14 at row 2, column 0
@@ -102,10 +99,8 @@ public class TutorialTests
             finally
             {
                 BattleConfig.ChooseConfig(false);
-                TestHost.FreshInstall();
             }
         }
-        File.Delete(profilePath);
     }
 
 
@@ -113,8 +108,7 @@ public class TutorialTests
 
     private static void Turn(GameController game, int turn, bool player1Turn)
     {
-        const BindingFlags flags = BindingFlags.Instance | BindingFlags.NonPublic;
-        typeof(GameController).GetField("_gameState", flags).SetValue(game, BattleState.WaitingForPlayerCommands);
-        typeof(GameController).GetField("_gameModel", flags).SetValue(game, new GameModel { turnCount = turn, player1Turn = player1Turn });
+        Player.SceneObjects.Set(game, "_gameState", BattleState.WaitingForPlayerCommands);
+        Player.SceneObjects.Set(game, "_gameModel", new GameModel { turnCount = turn, player1Turn = player1Turn });
     }
 }
