@@ -110,7 +110,7 @@ public class GooglePlayGamesManager : MonoBehaviour
     public void Load()
     {
         // Load and Save share a guard so a read and a write are never pending together. A check
-        // can still overlap either.
+        // can still overlap a load; a save is refused during a check, as an open then reads.
         if (!_loading &&
             !_saving)
         {
@@ -121,7 +121,7 @@ public class GooglePlayGamesManager : MonoBehaviour
     
     public void Save()
     {
-        if (!_loading && !_saving)
+        if (!_loading && !_saving && !_checking)
         {
             _saving = true;
             OpenSavedData();
@@ -182,6 +182,7 @@ public class GooglePlayGamesManager : MonoBehaviour
         else
         {
             _loading = false;
+            _checking = false;
             GlobalController.Instance.GooglePlayGamesCallback(false);
         }
     }
