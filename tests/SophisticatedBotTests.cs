@@ -6,6 +6,8 @@ using ApexSerialization;
 using Cards.Metagame;
 using Cards.Model;
 using Gameplay.Model.Bot.Sophisticated;
+using Gameplay.Model.Bot.Sophisticated.Actions;
+using Gameplay.Model.Bot.Sophisticated.Scorers;
 using UnityEngine;
 using Xunit;
 
@@ -108,6 +110,27 @@ public class SophisticatedBotTests
         Assert.True(units > 3);
         Assert.True(spells > 0);
         Assert.Contains(log.Logs, e => e.battleEventType == BattleEventType.SpawnUnit && !e.controlledByPlayer1);
+    }
+
+    /// <summary>
+    /// At the start the enemy's (player 1's) field is empty: its free lines score, and the random spell action
+    /// plays a spell aimed at the enemy on the enemy's side.
+    /// </summary>
+    [Fact]
+    public void FreeEnemyLinesScoreAndTheRandomSpellIsPlayedOnItsSide()
+    {
+        TestHost.LoadBalance();
+        var model = new GameModel(4, PlayerProfile.DefaultHeroTutorialOrder, PlayerProfile.DefaultHeroTutorialChaos, null, 25);
+        var bot = new SophisticatedBotLogic { Model = model };
+        bot.UnitsInHandCards.AddRange(model.player2Hero.hand.UnitCards);
+        Assert.Equal(5f, new HasFreeEnemyLine { score = 5 }.Score(bot));
+        Assert.Equal(5f, new CanAttackHero { score = 5 }.Score(bot));
+
+        model.player2Hero.hand.SpellCards = new[] { model.player2Hero.deck.SpellCards.First(c => c.spellInfo.initialTargetType == SpellTargetingType.Enemy) };
+        new PlayRandomSpellAction().Execute(bot);
+        PlayerCommand command = Assert.Single(bot.Commands);
+        Assert.Equal(CardType.Spell, command.cardType);
+        Assert.True(command.targetBelongsToPlayer1);
     }
 
     static void Swap(GameModel m)

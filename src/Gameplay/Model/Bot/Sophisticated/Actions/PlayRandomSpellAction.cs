@@ -45,7 +45,8 @@ namespace Gameplay.Model.Bot.Sophisticated.Actions
 					break;
 			}
 			var playCommand = new PlayerCommand(false, CardType.Spell, targetPosition, spellNumberInHand,
-				false);
+				SpellPropertiesHelper.SpellTargetBelongsToPlayer1(spellCard.spellInfo, false));
+			context.Commands.Add(playCommand);
 			
 			
 

@@ -6,7 +6,7 @@ namespace Gameplay.Model.Bot.Sophisticated.Scorers
 {
     /// <summary>
     /// Returns score only if some hand unit can be placed somewhere and GetLinesWithoutUnits(true)
-    /// gives a null or empty result.
+    /// finds an enemy line without units.
     /// </summary>
     public class CanAttackHero : ContextualScorerBase<SophisticatedBotLogic>
     {
@@ -21,8 +21,8 @@ namespace Gameplay.Model.Bot.Sophisticated.Scorers
 
             // A null result is treated the same as an empty one.
             return Array.IsNullOrEmpty(GameModel.GetLinesWithoutUnits(context.Model, true))
-                ? score
-                : 0f;
+                ? 0f
+                : score;
         }
 
         /// <summary>

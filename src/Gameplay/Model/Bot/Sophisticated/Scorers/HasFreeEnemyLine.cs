@@ -5,7 +5,7 @@ using FenleRex;
 namespace Gameplay.Model.Bot.Sophisticated.Scorers
 {
     /// <summary>
-    /// Returns score when GetLinesWithoutUnits(true) gives a null or empty result, and 0 otherwise.
+    /// Returns score when GetLinesWithoutUnits(true) finds an enemy line without units, and 0 otherwise.
     /// </summary>
     public class HasFreeEnemyLine : ContextualScorerBase<SophisticatedBotLogic>
     {
@@ -16,8 +16,8 @@ namespace Gameplay.Model.Bot.Sophisticated.Scorers
         public override float Score(SophisticatedBotLogic context)
         {
             return Array.IsNullOrEmpty(GameModel.GetLinesWithoutUnits(context.Model, true))
-                ? score
-                : 0f;
+                ? 0f
+                : score;
         }
     }
 }
