@@ -148,6 +148,10 @@ public class BattleModelTests
         Assert.Equal(recorded, commands);
         AssertLegal(model, commands);
         Assert.Empty(simulated.ProduceCommands(model));
+        // Spells left at the list's end with no unit command after them are one last turn.
+        simulated = new SimulatedBotLogic(new List<PlayerCommand> { new PlayerCommand(false, CardType.Spell, new FieldPosition(0, 0), 0, true) });
+        Assert.Single(simulated.ProduceCommands(model));
+        Assert.Empty(simulated.ProduceCommands(model));
     }
 
     [Fact]
@@ -240,5 +244,25 @@ public class BattleModelTests
         }
         Assert.Equal(3, Assert.Single(unit.abilities, a => a.abilityType == UnitAbilityType.AttackBonus).abilityRemainingTurns);
         Assert.Equal(3, Assert.Single(hero.abilities, a => a.abilityType == UnitAbilityType.AttackBonus).abilityRemainingTurns);
+    }
+
+    /// <summary>
+    /// A passed turn's new unit and spell cards have their levels logged, as the hand's visualizer reads them.
+    /// </summary>
+    [Fact]
+    public void CardsChangedOnAPassedTurnLogTheirLevels()
+    {
+        BattleLogging log = new BattleLogging();
+        GameModel model = NewBattle(2, null, null, false);
+        Play(model, new List<PlayerCommand> { null }, null);
+        Play(model, new List<PlayerCommand> { null }, null);
+        Hero hero = GameModel.GetActiveHero(model);
+        Assert.NotEmpty(hero.hand.SpellCards);
+        CardCollection.ChangeCardsIfTurnPass(model, log);
+
+        Card unit = hero.hand.UnitCards[hero.hand.UnitCards.Length - 1], spell = hero.hand.SpellCards[hero.hand.SpellCards.Length - 1];
+        Assert.Equal(new[] { (hero.hand.UnitCards.Length - 1, unit.level, 0), (hero.hand.SpellCards.Length - 1, spell.level, 1) },
+            log.Logs.Where(e => e.battleEventType == BattleEventType.SetCardLevel).Select(e => (e.numericValue, e.secondNumericValue, e.thirdNumericValue)));
+        Assert.Equal(unit.unitInfo.baseAttack, Assert.Single(log.Logs, e => e.battleEventType == BattleEventType.SetCardAttack).secondNumericValue);
     }
 }

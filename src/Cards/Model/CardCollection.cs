@@ -384,7 +384,7 @@ namespace Cards.Model
                                     // set attack
                                     log.AddLog(new BattleLogEvent(BattleEventType.SetCardAttack, hand.UnitCards.Length - 1, model.player1Turn, FieldPosition.NullObject, FieldPosition.NullObject, card.unitInfo.baseAttack));
                                     // set level
-                                    log.AddLog(new BattleLogEvent(BattleEventType.SetCardAttack, hand.UnitCards.Length - 1, model.player1Turn, FieldPosition.NullObject, FieldPosition.NullObject, card.level));
+                                    log.AddLog(new BattleLogEvent(BattleEventType.SetCardLevel, hand.UnitCards.Length - 1, model.player1Turn, FieldPosition.NullObject, FieldPosition.NullObject, card.level));
                                 }
                             }
                             // Stops the loop because the hand array has been replaced and only one
@@ -435,6 +435,7 @@ namespace Cards.Model
                                     if (log != null)
                                     {
                                         log.AddLog(new BattleLogEvent(BattleEventType.SpellCardAdded, card.id, model.player1Turn, FieldPosition.NullObject, FieldPosition.NullObject, card.spellInfo.id));
+                                        log.AddLog(new BattleLogEvent(BattleEventType.SetCardLevel, hand.SpellCards.Length - 1, model.player1Turn, FieldPosition.NullObject, FieldPosition.NullObject, card.level, 1));
                                     }
                                 }
                                 break;

@@ -26,9 +26,9 @@ namespace Cards.Model
 			for(int i = _commandCounter; i < _simulatedCommands.Count; i++)
 			{
 				result.Add(_simulatedCommands[i]);
+				_commandCounter = i + 1;
 				if(_simulatedCommands[i].cardType == CardType.Unit)
 				{
-					_commandCounter = i + 1;
 					break;
 				}
 			}
