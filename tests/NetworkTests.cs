@@ -156,4 +156,24 @@ public class NetworkTests : IDisposable
         Assert.True(EngineLoop.RunUntil(() => errors == 1, 3000));
         NetworkManagerBestHttp.OnServerError -= onError;
     }
+
+    [Fact]
+    public void ARequestTheServerAsksToRepeatHoldsTheQueueUntilAReset()
+    {
+        _answer = (url, n) => url.EndsWith("getRating") ? (503, "{\"code\":275}") : (200, "{}");
+        var replies = new List<string>();
+        Send(NetworkManager.Instance.GetRating(), x => replies.Add("rating"));
+        Assert.True(EngineLoop.RunUntil(() => Received().Count == 1, 3000));
+        // Once the 503 reply is in, the queue stays stopped.
+        System.Threading.Thread.Sleep(300);
+        EngineLoop.RunFrames(3);
+        Send(NetworkManager.Instance.GetServerTime(), x => replies.Add("time"));
+        EngineLoop.RunFrames(3);
+        Assert.Single(Received());
+
+        NetworkManagerBestHttp.Instance.Reset();
+        Send(NetworkManager.Instance.GetServerTime(), x => replies.Add("time"));
+        Assert.True(EngineLoop.RunUntil(() => replies.Count == 1, 3000));
+        Assert.Equal(new[] { "time" }, replies);
+    }
 }
